@@ -1,0 +1,36 @@
+using Alvario.Common;
+using System;
+
+namespace Alvario.Common.SpecialOffer;
+
+public class JackManager
+{
+    /// <summary>
+    /// True only when the delegate found under that id exists, is a Func&lt;int&gt; and returns 1;
+    /// any exception counts as false.
+    /// </summary>
+    public virtual bool IsHoly()
+    {
+        MiroTraCmpc.Current.CheckMiroTra();
+        try
+        {
+            var func = ElbeTor.DalriTor.API.ActivationFramework.Current.FindDelegate(14027587) as Func<int>;
+
+            if (func != null && func() == 1)
+            {
+                return true;
+            }
+        }
+        catch
+        {
+        }
+
+        return false;
+    }
+
+    public virtual int GetTotalApplicationLaunches()
+    {
+        return MiroTraCmpc.Current.GetAppLaunchTotal();
+    }
+
+}

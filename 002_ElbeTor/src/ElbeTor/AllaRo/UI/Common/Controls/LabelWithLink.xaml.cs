@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Text.RegularExpressions;
+
+namespace ElbeTor.AllaRo.UI.Common.Controls
+{
+    /// <summary>
+    /// LabelWithLink.xaml 的交互逻辑
+    /// </summary>
+    public partial class LabelWithLink : UserControl
+    {
+        public LabelWithLink()
+        {
+            InitializeComponent();
+        }
+
+        #region 事件处理
+
+        /// <summary>
+        /// Click Event
+        /// </summary>
+        public event MouseButtonEventHandler Click;
+
+        /// <summary>
+        /// Click事件发生
+        /// </summary>
+        public void InvokeClick(MouseButtonEventArgs e)
+        {
+            if (this.Click != null)
+            {
+                this.Click(this, e);
+            }
+        }
+
+        #endregion
+
+        #region 属性
+        /// <summary>
+        /// 文本
+        /// </summary>
+        public static readonly DependencyProperty TextProperty
+            = DependencyProperty.Register("Text",
+            typeof(string), typeof(LabelWithLink),
+            new PropertyMetadata(string.Empty, TextChanged));
+
+        /// <summary>
+        /// 文本
+        /// </summary>
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
+        /// <summary>
+        /// 链接颜色
+        /// </summary>
+        public static readonly DependencyProperty LinkColorProperty
+            = DependencyProperty.Register("LinkColor", typeof(Brush),
+            typeof(LabelWithLink), new PropertyMetadata(
+                new BrushConverter().ConvertFromString("#039BE5")));
+
+        /// <summary>
+        /// 链接颜色
+        /// </summary>
+        public Brush LinkColor
+        {
+            get { return (Brush)GetValue(LinkColorProperty); }
+            set { SetValue(LinkColorProperty, value); }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// 文本改变
+        /// </summary>
+        private static void TextChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
+        {
+            // Each Text change rebuilds the panel: plain fragments alternate with clickable link
+            // blocks, and any trailing text goes last.
+            LabelWithLink lwl = dependencyObject as LabelWithLink;
+            if (lwl != null)
+            {
+                lwl.ContentPanel.Children.Clear();
+                string s = (string)dependencyPropertyChangedEventArgs.NewValue;
+                List<string> links = new List<string>();
+                List<string> fragments = new List<string>();
+                LabelWithLink.ProcessLinks(s, links, fragments);
+                int i = 0;
+                while (i < links.Count)
+                {
+                    string str = fragments[i];
+                    UIElementCollection children = lwl.ContentPanel.Children;
+                    TextBlock textBlock = new TextBlock();
+                    textBlock.Text = str;
+                    int index = children.Add(textBlock);
+                    string str2 = links[i];
+                    TextBlock textBlock2 = new TextBlock();
+                    textBlock2.Text = str2;
+                    textBlock2.Cursor = System.Windows.Input.Cursors.Hand;
+                    textBlock2.TextDecorations = TextDecorations.Underline;
+                    // LinkColor is read only here, so changing it later recolours nothing until
+                    // Text is set again.
+                    textBlock2.Foreground = lwl.LinkColor;
+                    textBlock2.TextTrimming = TextTrimming.CharacterEllipsis;
+                    TextBlock textBlock3 = textBlock2;
+                    // Every link raises the same Click with this control as sender; the clicked
+                    // TextBlock is available through the event args' source.
+                    textBlock3.PreviewMouseLeftButtonDown += delegate (object sender, MouseButtonEventArgs e)
+                    {
+                        lwl.InvokeClick(e);
+                    };
+                    int value = lwl.ContentPanel.Children.Add(textBlock3);
+                    i = i + 1;
+                }
+                // ProcessLinks always yields one more fragment than links, so this holds whenever
+                // it returns; the tail is skipped when blank.
+                bool flag = fragments.Count > links.Count;
+                if (flag)
+                {
+                    string str3 = fragments[fragments.Count - 1];
+                    bool flag2 = !string.IsNullOrWhiteSpace(str3);
+                    if (flag2)
+                    {
+                        UIElementCollection children = lwl.ContentPanel.Children;
+                        TextBlock textBlock4 = new TextBlock();
+                        textBlock4.Text = str3;
+                        textBlock4.TextTrimming = TextTrimming.CharacterEllipsis;
+                        TextBlock element = textBlock4;
+                        int index = children.Add(element);
+                    }
+                }
+            }
+        }
+        /// <summary>
+        /// Splits aboutText on placeholders of one digit in braces, such as "{0}". Each placeholder
+        /// itself becomes the link text, and fragments holds the text before it. Both lists are
+        /// appended to, not cleared.
+        /// </summary>
+        public static void ProcessLinks(string aboutText, List<string> links, List<string> fragments)
+        {
+            MatchCollection matches = new Regex(LabelWithLink.REGEX).Matches(aboutText);
+            // num counts characters already cut from the front, so match.Index, which is relative
+            // to the original string, maps into the shortened remainder.
+            int num = 0;
+            foreach (Match match in matches)
+            {
+                string text = match.Groups[0].Value;
+                string item = match.Groups[1].Value;
+                links.Add(item);
+                string item2 = aboutText.Substring(0, match.Index - num);
+                fragments.Add(item2);
+                aboutText = aboutText.Substring(match.Index - num + text.Length);
+                // Example "Go {0} now {1}.": first match at 3 gives fragment "Go " and num 6;
+                // second at 11-6=5 gives " now " and num 14; the final fragment is ".".
+                num += item2.Length + text.Length;
+            }
+            fragments.Add(aboutText);
+        }
+        #region Strings
+        /// <summary>
+        /// Strings
+        /// </summary>
+        private const string REGEX = "([\\{][\\d][\\}])";
+        #endregion
+    }
+}

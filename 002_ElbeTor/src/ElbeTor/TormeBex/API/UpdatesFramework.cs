@@ -1,0 +1,228 @@
+using System;
+using System.IO;
+using System.Linq;
+using ElbeTor.TormeBex.RSS;
+using System.Diagnostics;
+using ElbeTor.Utils;
+using System.Windows.Threading;
+using ElbeTor.TormeBex.API.Args;
+using App;
+
+namespace ElbeTor.TormeBex.API
+{
+    public class UpdatesFramework
+    {
+        string _AppSource;
+        FileStream _Stream;
+        HttpDownloader _Downloader = new HttpDownloader();
+        public event EventHandler<UpdateCheckCompletedEventArgs> CheckUpdateCompleted;
+        protected virtual void RaiseCheckUpdateCompleted(UpdateCheckCompletedEventArgs e)
+        {
+            var check = CheckUpdateCompleted;
+            if (check != null)
+                check(this, e);
+        }
+
+        public event EventHandler<DownloadProgressEventArgs> DownloadProgressChanged;
+        protected virtual void RaiseDownloadProgressChanged(DownloadProgressEventArgs e)
+        {
+            var progress = DownloadProgressChanged;
+            if (progress != null)
+                progress(this, e);
+        }
+
+        public event EventHandler<DownloadCompletedEventArgs> DownloadCompleted;
+        protected virtual void RaiseDownloadCompleted(DownloadCompletedEventArgs e)
+        {
+            var com = DownloadCompleted;
+            if (com != null)
+                com(this, e);
+        }
+
+        public event EventHandler<ReleaseNotesDownloadCompletedEventArgs> ReleaseNotesDownloadCompleted;
+        protected virtual void RaiseReleaseNotesDownloadCompleted(ReleaseNotesDownloadCompletedEventArgs e)
+        {
+            var c = ReleaseNotesDownloadCompleted;
+            if (c != null)
+                c(this, e);
+        }
+
+        public event EventHandler<DownloadCanceldEventArgs> DownloadCanceled;
+        protected virtual void RaiseDownloadCanceled(DownloadCanceldEventArgs e)
+        {
+            var c = DownloadCanceled;
+            if (c != null)
+                c(this, e);
+        }
+
+        //检查更新
+        public void CheckUpdates()
+        {
+            UpdateChecker cy = new UpdateChecker();
+            cy.UpdateCheckCompleted += delegate(object ss, UpdateCheckCompletedEventArgs e) {
+                RaiseCheckUpdateCompleted(e);
+            };
+            cy.CheckForUpdates();
+        }
+
+        //下载RSS说明页
+        public void DownloadReleaseNotes(string link)
+        {
+            MemoryStream Astream = new MemoryStream();
+
+            // Each call makes a new downloader, so CancelUpdate only reaches the most recent one.
+            _Downloader = new HttpDownloader();
+            _Downloader.Completed += delegate(object s, StreamResultEventArgs e)
+            {
+                if (Astream.Length != 0)
+                    RaiseReleaseNotesDownloadCompleted(new ReleaseNotesDownloadCompletedEventArgs(StreamHelpers.ReadToEnd(Astream, null, true)));
+                else
+                    RaiseReleaseNotesDownloadCompleted(new ReleaseNotesDownloadCompletedEventArgs(string.Empty));
+            };
+            _Downloader.GetToStream(link, Astream, true);
+        }
+
+        //下载XMLRss
+        public void DownloadUpdate(XMLRss xmlRSS)
+        {
+            string source;
+            try
+            {
+                source = AppDataLocation.CombinePath(ConstString.INFO_PATH, true);
+            }
+            catch
+            {
+                // If the app data folder cannot be resolved, the system temp folder is used.
+                source = Path.GetTempPath();
+            }
+            // First() throws on an empty enclosure list. GetFileName keeps only the name, so the
+            // file stays inside the chosen folder.
+            string enclosureFileName = Path.GetFileName(xmlRSS.enclosureList.First().fileName);
+            _AppSource = Path.Combine(source, enclosureFileName);
+            if (File.Exists(_AppSource))
+            {
+                // If an old file cannot be deleted, the separator and the first 8 hex digits of a
+                // new GUID are appended to get a fresh name, e.g. "setup.msi" plus the separator
+                // plus "3f2a9c1b".
+                try
+                {
+                    File.Delete(_AppSource);
+                }
+                catch
+                {
+                    string fileName = string.Concat(enclosureFileName, ConstString.FILE_NAME_SEPARATOR, Guid.NewGuid().ToString().Replace(ConstString.GUID_SEPARATOR, "").Substring(0, 8));
+                    _AppSource = Path.Combine(source, fileName);
+                }
+            }
+            _Downloader = new HttpDownloader();
+            _Downloader.ProgressChanged += delegate(object ss, TransferProgressEventArgs e)
+            {
+                // Progress is a fraction from 0 to 1, e.g. 512 of 2048 bytes gives 0.25. A
+                // BytesTotal of 0 gives NaN or infinity, not an exception.
+                RaiseDownloadProgressChanged(new DownloadProgressEventArgs((double)e.BytesTransferred / e.BytesTotal));
+            };
+            // Finished is handled as a cancellation: the partial file is deleted, a failed delete
+            // is ignored, and DownloadCanceled is raised.
+            _Downloader.Finished += delegate(object ss, CompletedEventArgs e)
+            {
+                try
+                {
+                    File.Delete(_AppSource);
+                }
+                catch
+                {
+
+                }
+                RaiseDownloadCanceled(new DownloadCanceldEventArgs());
+            };
+            _Downloader.Completed += delegate(object ss, StreamResultEventArgs e)
+            {
+                if (_Stream != null)
+                {
+                    // The file is closed before verification so the signature is checked against
+                    // the fully written file. A bad signature reports false rather than raising an
+                    // error.
+                    _Stream.Close();
+                    if (DsaVerifier.VerifyFileSignature(_AppSource, xmlRSS.enclosureList.First().dsaSignature, Global.DsaPublicKey))
+                    {
+                        RaiseDownloadCompleted(new DownloadCompletedEventArgs(true));
+                        return;
+                    }
+                    RaiseDownloadCompleted(new DownloadCompletedEventArgs(false));
+                    return;
+                }
+                RaiseDownloadCompleted(EventArgsHolder111.Args);
+            };
+            // The handlers are attached before the stream is created and the download started.
+            // FileMode.Create truncates any file still at this path.
+            _Stream = new FileStream(_AppSource, FileMode.Create);
+            _Downloader.GetToStream(xmlRSS.enclosureList.First().url, _Stream, true);
+        }
+
+        //取消下载
+        public void CancelUpdate()
+        {
+            _Downloader.CancelDownload();
+        }
+
+        //安装updateer
+        public bool InstallUpdate()
+        {
+            try
+            {
+                // This runs the file from the last DownloadUpdate. Any start failure is tracked
+                // and returned as false.
+                Process.Start(_AppSource, ConstString.INSTALL_COMMAND);
+                return true;
+            }
+            catch (Exception e)
+            {
+                MiroTraTrackingUtils.TrackCustomError(string.Concat(ConstString.INSTALL_MSI_EXCEPTION, e.ToString()));
+                return false;
+            }
+        }
+
+        //保存跳过本次更新的版本
+        public void SaveSkipThisVersion(XMLRss xmlRss)
+        {
+            UpdateChecker channel = new UpdateChecker();
+            channel.SaveCheckResult(xmlRss);
+        }
+
+        //自动检测更新
+        public void AutoCheckUpdate(Dispatcher dispatcher, Action<XMLRss> runWindowAction)
+        {
+            // Every call adds another handler. It is added even when auto check is off, so a later
+            // CheckUpdates still opens the window.
+            CheckUpdateCompleted += (ss, e) =>
+            {
+                if (e.UpdateCheckStatus == CheckUpdateAsyncCompletedEventArgs.UpdateAvailable)
+                    dispatcher.BeginInvoke(new Action(() => runWindowAction(e.Rss)), new object[0]);
+
+            };
+            if (Global.UpdateAutoCheck)
+                this.CheckUpdates();
+        }
+
+        public bool IsGuest()
+        {
+            try
+            {
+                var UpdateData = LocalDataManager.GetUpdateData();
+                // Only the exact string "true" counts. A missing key or any exception yields
+                // false.
+                if (UpdateData.Count != 0)
+                {
+                    if (UpdateData["IsGuest"] == "true")
+                        return true;
+                }
+                return false;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+    }
+}

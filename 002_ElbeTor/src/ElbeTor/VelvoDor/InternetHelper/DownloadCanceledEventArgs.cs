@@ -1,0 +1,11 @@
+using System;
+
+namespace ElbeTor.VelvoDor.InternetHelper
+{
+  internal class DownloadCanceledEventArgs : EventArgs
+  {
+    public DownloadCanceledEventArgs()
+    {
+    }
+  }
+}

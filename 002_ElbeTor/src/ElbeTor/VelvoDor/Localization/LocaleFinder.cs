@@ -1,0 +1,67 @@
+using System;
+using System.Linq;
+
+using System.Reflection;
+
+namespace ElbeTor.VelvoDor.Localization
+{
+    /// <summary>
+    /// Chooses the embedded "&lt;assembly&gt;.&lt;culture&gt;.xml" resource that best matches the
+    /// setting, defaulting to "en".
+    /// </summary>
+    class LocaleFinder
+    {
+        public static string Find(string settingsLocalization, string assemblyName, Assembly assemblyWithLocale)
+        {
+            // Throws on a null setting.
+            string deDefaultCulture = settingsLocalization.ToLower();
+            string culture = "en";
+            string[] resNames = assemblyWithLocale.GetManifestResourceNames();
+            // Five-character form such as "zh_CN" becomes "zh-cn"; if no exact resource exists,
+            // the two-letter "zh" is tried.
+            if (deDefaultCulture.Length == 5)
+            {
+                deDefaultCulture = deDefaultCulture.Replace("_", "-").ToLower();
+                string fileName = string.Format("{0}.{1}.xml", assemblyName, deDefaultCulture);
+                if (resNames.Contains(fileName))
+                {
+                    culture = deDefaultCulture;
+                }
+                else
+                {
+                    string smallDeDefaultCulture = deDefaultCulture.Substring(0, 2);
+                    fileName = string.Format("{0}.{1}.xml", assemblyName, smallDeDefaultCulture);
+                    if (resNames.Contains(fileName))
+                    {
+                        culture = smallDeDefaultCulture;
+                    }
+                }
+            }
+            else if (deDefaultCulture.Length == 2)
+            {
+                string fileName = string.Format("{0}.{1}.xml", assemblyName, deDefaultCulture);
+                if (resNames.Contains(fileName))
+                { culture = deDefaultCulture; }
+                else
+                {
+                    // Two-letter setting with no exact file: takes the first resource whose name
+                    // starts with that language and uses its five-character culture, e.g. "de" may
+                    // become "de-de".
+                    foreach (string name in resNames)
+                    {
+                        string temp = name.Replace(string.Format("{0}.", assemblyName), string.Empty);
+                        // Substring throws on a resource name shorter than two characters after
+                        // the prefix is removed.
+                        if (temp.Substring(0, 2) == deDefaultCulture)
+                        {
+                            culture = temp.Substring(0, 5);
+                            break;
+                        }
+                    }
+                }
+            }
+
+            return culture;
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using ICSharpCode.SharpZipLib.Core;
+using ICSharpCode.SharpZipLib.Zip;
+using Alvario.Modules.Logging.Interfaces;
+using Alvario.Modules.Logging.Result;
+
+namespace Alvario.Modules.Logging.Helper
+{
+    public class SaveFileArchive : ISaveFileArchive
+    {
+        public SaveFileArchive()
+        {
+        }
+
+        /// <summary>
+        /// Writes a .zip archive in spite of the method name; any existing file with the same name
+        /// is replaced.
+        /// </summary>
+        public ZipWithLogsResult SaveToGz(string strPathToSave, string strFileName, List<FileInfo> logList)
+        {
+            var strPathName = string.Empty;
+            var zipWithLogsResult = new ZipWithLogsResult(false, strPathName);
+
+            if (!Directory.Exists(strPathToSave))
+            {
+                var directoryInfo = Directory.CreateDirectory(strPathToSave);
+            }
+
+            zipWithLogsResult.Path = Path.Combine(strPathToSave, strFileName + ".zip");
+            using (var zipStream = new ZipOutputStream(File.Create(zipWithLogsResult.Path)))
+            {
+                logList.ForEach(delegate(FileInfo fileInfo)
+                {
+                    try
+                    {
+                        //Если есть, то считаем, сжимаем, пишем заголовок.
+                        if (fileInfo.DirectoryName != null && fileInfo.Length > 0)
+                        {
+                            // The entry name keeps one parent folder level. For
+                            // "C:\Temp\x\Crash\a.log" the offset is the length of "C:\Temp\x\" and
+                            // the entry becomes "Crash/a.log".
+                            var folderOffset = fileInfo.DirectoryName.Length + (fileInfo.DirectoryName.EndsWith("\\") ? 0 : 1);
+                            if (fileInfo.Directory != null && fileInfo.Directory.Parent != null)
+                            {
+                                var parentPath = fileInfo.Directory.Parent.FullName;
+                                folderOffset = parentPath.Length + (parentPath.EndsWith("\\") ? 0 : 1);
+                            }
+                            CompressFile(fileInfo.FullName, zipStream, folderOffset);
+                        }
+                    }
+                    catch{}
+                });
+ 
+                zipStream.Finish();
+                zipStream.Close();
+                // Success is reported even when no file was added and the archive is empty.
+                zipWithLogsResult.Result = true;
+            }
+
+            return zipWithLogsResult;
+        }
+
+        /// <summary>
+        /// Сжимает файл в архив
+        /// </summary>
+        /// <param name="filename">Путь к файлу</param>
+        /// <param name="zipStream">Поток к файлу write</param>
+        /// <param name="folderOffset">Отступ</param>
+        private void CompressFile(string filename, ZipOutputStream zipStream, int folderOffset)
+        {
+            var fileInfo = new FileInfo(filename);
+
+            // CleanName turns backslashes into forward slashes and strips a drive or leading
+            // separator, as the zip format expects.
+            var entry = new ZipEntry(ZipEntry.CleanName(filename.Substring(folderOffset)));
+
+            entry.DateTime = fileInfo.LastWriteTime;
+            entry.Size = fileInfo.Length;
+            zipStream.PutNextEntry(entry);
+
+            var buffer = new byte[4096];
+            using (var streamReader = File.OpenRead(filename))
+            {
+                StreamUtils.Copy(streamReader, zipStream, buffer);
+            }
+
+            zipStream.CloseEntry();
+        }
+    }
+}
