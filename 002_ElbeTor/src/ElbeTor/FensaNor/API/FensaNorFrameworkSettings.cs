@@ -50,6 +50,24 @@ namespace ElbeTor.FensaNor.API
             }
         }
 
+        static string feedbackUrl;
+
+        /// <summary>
+        /// The address that FeedbackFramework posts reports to. The code names no server, so the
+        /// host sets it; while it is empty every send fails.
+        /// </summary>
+        public static string FeedbackUrl
+        {
+            get
+            {
+                return feedbackUrl;
+            }
+            set
+            {
+                feedbackUrl = value;
+            }
+        }
+
         static string logs;
 
         public static string Logs

@@ -44,7 +44,7 @@ namespace ElbeTor.FensaNor.UI
             // The completion handler is hooked once per instance. A retry from the error box goes
             // through the same instance, so it reports back to this handler again.
             feedbackFrameworkGlobal.SendReportCompleted += FeedbackFrameworkOnSendReportCompleted;
-            if (Application.Current != null)
+            if (Application.Current != null && Application.Current.MainWindow != null)
             {
                 // Closing the application's main window cancels any send in progress. This covers
                 // a dialog that was hidden by sending in the background.

@@ -1,11 +1,9 @@
-using ElbeTor.FensaNor.API;
-
-namespace App
+namespace ElbeTor.FensaNor.Data
 {
     /// <summary>
     /// Holds the id, name and path of a file attached to a feedback report.
     /// </summary>
-    internal class FileReference
+    internal class AttachedFile
     {
         // Fields
         private string fileId;
