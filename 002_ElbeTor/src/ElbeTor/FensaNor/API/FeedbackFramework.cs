@@ -131,9 +131,22 @@ namespace ElbeTor.FensaNor.API
             }
         }
 
+        /// <summary>
+        /// The system information of the dm-sysinfo header as indented JSON; each value that cannot
+        /// be read keeps its default. Null when it cannot be collected at all, so that a report
+        /// still goes without it.
+        /// </summary>
         public string LoadSystemInfo()
         {
-            return null;
+            try
+            {
+                return new HeaderHelper.DMSysInfo().Json;
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Send Feedback could not collect the system information: " + ex.Message);
+                return null;
+            }
         }
 
         /// <summary>
