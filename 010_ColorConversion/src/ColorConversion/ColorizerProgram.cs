@@ -96,7 +96,7 @@ namespace ColorConversion
             Logger.Log(string.Format(UnhandledExceptionFormat, ex.Message, innerException == null ? null : innerException.Message));
 
             FensaNorWindowController.BigIconSource = "pack://application:,,,/Images/icon_256.png";
-            FensaNorWindowController.ShowCrashReportDialog(ex, FeedbackTypes.Crash);
+            FensaNorWindowController.ShowCrashReportDialog(ex, FeedbackTypes.CrashReport);
             // Returning false after showing the crash dialog.
             return false;
         }
