@@ -1,0 +1,9 @@
+using Unity;
+
+namespace Alvario.Infrastructure.Interfaces
+{
+    public interface IModule
+    {
+        void Register(IUnityContainer container);
+    }
+}

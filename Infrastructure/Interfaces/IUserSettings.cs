@@ -1,0 +1,7 @@
+namespace Alvario.Infrastructure.Interfaces
+{
+    public interface IUserSettings
+    {
+        bool IsZenmeLioAnniversaryCampaignWasShown { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Alvario.Infrastructure.MessageManager
+{
+    public enum MessageTypes
+    {
+        warning,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Alvario.Infrastructure
+{
+    public enum MixpanelEventAnalytics
+    {
+        None,
+        Track,
+        People_Set,
+    }
+}

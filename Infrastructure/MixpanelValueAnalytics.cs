@@ -1,0 +1,7 @@
+namespace Alvario.Infrastructure
+{
+    public enum MixpanelValueAnalytics
+    {
+        None,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Alvario.Infrastructure
+{
+    public enum ScreensAnalytics
+    {
+        None,
+        Friends,
+        MainScreen,
+        CleanUsb,
+        CleanTrash,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Alvario.Infrastructure
+{
+    public enum StartAppType
+    {
+        None,
+        AppLaunch,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Alvario.Infrastructure.TerminationProcesses.Enums
+{
+    public enum TerminationAlertState
+    {
+        Start,
+        ProcessesWillBeClosed,
+        ProcessesForSkip,
+        ProcessesHaveBeenClosed,
+    }
+}

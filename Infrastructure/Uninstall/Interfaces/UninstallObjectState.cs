@@ -1,0 +1,6 @@
+namespace Alvario.Infrastructure.Uninstall.Interfaces
+{
+    public enum UninstallObjectState
+    {
+    }
+}
