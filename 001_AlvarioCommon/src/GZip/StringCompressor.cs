@@ -44,7 +44,7 @@ namespace Alvario.Common.GZip
 		/// Decompresses the string.
 		/// </summary>
 		/// <param name="theCompressedString">The string you want to decompress.</param>
-		public static string DecompressString(string theCompressedString)
+		public static string DecompressString(this string theCompressedString)
 		{
 			byte[] gzBuffer = Convert.FromBase64String(theCompressedString);
 			using (var ms = new MemoryStream())

@@ -99,9 +99,8 @@ namespace Alvario.Common.GoogleAnalytics
         }
 
         /// <summary>
-        /// Every event is queued first. An AppLaunch event disposes the timer for good, then drains
-        /// the whole queue under the lock if all send conditions hold. If any condition fails here,
-        /// the queued events wait for a later AppLaunch event, since no timer remains.
+        /// Every event is queued first. An AppLaunch event drains the whole queue under the lock if
+        /// all send conditions hold; otherwise the timer sends the queued events later.
         /// </summary>
         public void SendEvent(IAnalyticsEvent analyticsEvent)
         {
@@ -113,13 +112,6 @@ namespace Alvario.Common.GoogleAnalytics
 
                     if (analyticsEvent.StartApp == StartAppType.AppLaunch)
                     {
-                        if (this.timerTrySendAnalytics != null)
-                        {
-                            this.timerTrySendAnalytics.Dispose();
-                        }
-
-                        this.timerTrySendAnalytics = null;
-
                         if (this.AnalyticsOperation == null)
                         {
                             return;
@@ -210,8 +202,7 @@ namespace Alvario.Common.GoogleAnalytics
             finally
             {
                 // Re-arming in finally schedules the next attempt even after an unmet condition or
-                // an exception. The null check ends the cycle once an AppLaunch event has disposed
-                // the timer.
+                // an exception.
                 lock (this.lockAnalytics)
                 {
                     if (this.timerTrySendAnalytics != null)

@@ -60,7 +60,7 @@ namespace Alvario.Common.MiroTra
         {
             lock (GuardStore)
             {
-                this.saveToStorageTimer.Change(TimeSpan.Zero, TimeSpan.Zero);
+                this.saveToStorageTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 // Writes the pending sum now. After the reset, the next increment starts a new
                 // delay.
                 var result = this.SaveStorageValue(this.deltaValue);

@@ -55,7 +55,7 @@ public class CmpcFormattableString : FormattableString
     /// <returns>
     /// The number of arguments to format in the current instance.
     /// </returns>
-    public override int ArgumentCount { get; }
+    public override int ArgumentCount => GetArguments().Length;
 
     /// <summary>
     /// Returns an argument to format.

@@ -6,7 +6,7 @@ using Alvario.Infrastructure;
 using Alvario.Infrastructure.Base;
 using Alvario.Infrastructure.Interfaces;
 using Alvario.Infrastructure.SpecialOffer;
-using static Alvario.Common.EnumUtils;
+using static Alvario.Modules.Logging.Helper.EnumUtils;
 
 namespace Alvario.Common.SpecialOffer.ViewModel;
 
@@ -82,7 +82,7 @@ public class ZenmeLioAnniversaryCampaignViewModel : ViewModelBase, IZenmeLioAnni
 
     private string GetActivationEventLabel(bool isActivated)
     {
-        return !isActivated ? stringValueOf(ActivationStatus.DemoMode) : stringValueOf(ActivationStatus.Activated);
+        return !isActivated ? StringValueOf(ActivationStatus.DemoMode) : StringValueOf(ActivationStatus.Activated);
     }
 
 }

@@ -10,7 +10,7 @@ namespace Alvario.Common.Uninstall.Parser
     {
         public static string ClearProgramName(string programName)
         {
-            string bracketContentPattern = @"\(.*\)";
+            string bracketContentPattern = @"\(";
 
             // Заменяем внутреннее содержимое скобок - если программа (nOname v.2.2) до -> (noname) после
             Regex bracketRegex = new Regex($@"(?<={bracketContentPattern}).*(?=\))", RegexOptions.IgnoreCase);

@@ -92,9 +92,9 @@ namespace Alvario.Common.Uninstall.Parser
         }
 
         /// <summary>
-        /// No "{", or nothing before the first "{", returns the input as is. A known token with an
-        /// empty folder also returns the input. An unknown token returns string.Empty. Otherwise
-        /// the folder is joined with the text from "{" on.
+        /// No "{...}" token returns the input as is. A known token with an empty folder also returns
+        /// the input. An unknown token returns string.Empty. Otherwise the folder is joined with
+        /// the text after the token.
         /// </summary>
         public static string ReplaceAliasToRealPath(string aliasedPath)
         {
@@ -123,31 +123,32 @@ namespace Alvario.Common.Uninstall.Parser
         }
 
         /// <summary>
-        /// The token is the trimmed text before the first "{": " X {Y}" gives "X". It is empty when
-        /// there is no "{" or when "{" comes first.
+        /// The token is the first "{...}" with its brackets: " X {Y}\z" gives "{Y}". It is empty
+        /// when there is no "{" or no "}" after it.
         /// </summary>
         private static string GetAliasToken(string aliasedPath)
         {
             int openBracket = aliasedPath.IndexOf("{");
+            int closeBracket = openBracket < 0 ? -1 : aliasedPath.IndexOf("}", openBracket);
 
-            if (openBracket < 0)
+            if (closeBracket < 0)
                 return string.Empty;
 
-            return aliasedPath.Substring(0, openBracket).Trim();
+            return aliasedPath.Substring(openBracket, closeBracket - openBracket + 1);
         }
 
         /// <summary>
-        /// Keeps the first "{" and everything after it, trimming spaces and backslashes at both
-        /// ends: "A {B}\c\ " gives "{B}\c".
+        /// Keeps what follows the first "}", trimming spaces and backslashes at both ends:
+        /// "A {B}\c\ " gives "c".
         /// </summary>
         private static string GetPathWithoutAlias(string aliasedPath)
         {
-            int openBracket = aliasedPath.IndexOf("{");
+            int closeBracket = aliasedPath.IndexOf("}");
 
-            if (openBracket < 0)
+            if (closeBracket < 0)
                 return aliasedPath;
 
-            return aliasedPath.Substring(openBracket).Trim(new[] { ' ', '\\' });
+            return aliasedPath.Substring(closeBracket + 1).Trim(new[] { ' ', '\\' });
         }
     }
 }
