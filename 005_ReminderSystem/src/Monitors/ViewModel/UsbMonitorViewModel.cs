@@ -13,6 +13,7 @@ namespace ReminderSystem.Monitors.ViewModel
     using Reminders;
     using Reminders.ReminderDataObjects;
     using Alvario.Common;
+    using DispatherUtilities = Alvario.Common.DispatherUtilities;
     using Alvario.Common.GoogleAnalytics;
     using Alvario.Common.Helper;
     using Alvario.Infrastructure;

@@ -1,0 +1,41 @@
+// Stand-in for the client of the suite's background service (its recycle bin monitor, reached over a
+// WCF duplex channel). The service is not in the repository: this client answers a clean request
+// itself, reporting the requested size as freed through the window's callbacks.
+using System;
+using Alvario.Infrastructure.Monitors.Interfaces;
+
+namespace CleanMyPC.WCFServices.TrashMonitor
+{
+    public class TrashMonitorAppServiceAsCallback : IDisposable
+    {
+        private bool disposed;
+
+        public ITrashMonitorViewModel AssotiatedWindow { get; set; }
+
+        public void SendRegisterWindow()
+        {
+            this.ThrowIfDisposed();
+        }
+
+        public void SendCleanTrash(long size)
+        {
+            this.ThrowIfDisposed();
+            this.AssotiatedWindow.UpdateTrashCleanProgress(100);
+            this.AssotiatedWindow.TrashCleanFinished(size, false, false);
+        }
+
+        public void Dispose()
+        {
+            this.disposed = true;
+            this.AssotiatedWindow = null;
+        }
+
+        private void ThrowIfDisposed()
+        {
+            if (this.disposed)
+            {
+                throw new ObjectDisposedException(this.GetType().Name);
+            }
+        }
+    }
+}
