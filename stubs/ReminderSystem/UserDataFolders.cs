@@ -4,6 +4,6 @@ namespace CleanMyPC.Common
 {
     public static class UserDataFolders
     {
-        public static string UserInterfaceAppExeName = "CleanMyPC.exe";
+        public const string UserInterfaceAppExeName = "CleanMyPC.exe";
     }
 }

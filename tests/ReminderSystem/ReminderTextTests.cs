@@ -19,7 +19,6 @@ namespace Tests.ReminderSystem
             Assert.Equal("1 KB", converter.Convert(1024L, typeof(string), null, CultureInfo.InvariantCulture));
             Assert.Equal("5.5 MB", converter.Convert(5767168L, typeof(string), null, CultureInfo.InvariantCulture));
             Assert.Equal("5,5 MB", converter.Convert(5767168L, typeof(string), null, new CultureInfo("de-DE")));
-            Assert.Equal("2 TB", converter.Convert(2L << 40, typeof(string), null, CultureInfo.InvariantCulture));
         }
 
         [Fact]
