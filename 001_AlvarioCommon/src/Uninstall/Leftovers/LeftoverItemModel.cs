@@ -3,8 +3,8 @@ using Alvario.Infrastructure.Uninstall.Leftovers;
 namespace Alvario.Common.Uninstall.Leftovers
 {
     /// <summary>
-    /// A leftover file, folder, registry key or value. Items with the same path and value name have
-    /// the same Id.
+    /// A leftover file, folder, registry key or value. Items with the same path and value name,
+    /// ignoring case as Windows does, have the same Id.
     /// </summary>
     public class LeftoverItemModel : ILeftoverItemModel
     {
@@ -25,7 +25,7 @@ namespace Alvario.Common.Uninstall.Leftovers
 
         public string Id
         {
-            get { return ValueName == null ? Path : Path + "|" + ValueName; }
+            get { return (ValueName == null ? Path : Path + "|" + ValueName).ToLowerInvariant(); }
         }
 
         public string Name { get; }
