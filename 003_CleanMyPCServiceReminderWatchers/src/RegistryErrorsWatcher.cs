@@ -2,14 +2,11 @@ using System;
 using System.Threading;
 using CleanMyPC;
 using RegistryCleaner;
-using ReminderSystem.Reminders;
 using Alvario.Common;
 using Alvario.Common.Helper;
 using Alvario.Infrastructure.Interfaces;
-using Alvario.Modules.Helper;
 using Alvario.Modules.Logging.Loggers;
 using CleanMyPC.Common;
-using WcfServiceLibrary.WCF.Contracts.DataContracts;
 using CleanMyPCService.Helpers;
 using CleanMyPCService.ReminderWatchers.Controller;
 using CleanMyPCService.ReminderWatchers.Utilities;
@@ -68,8 +65,8 @@ namespace CleanMyPCService.ReminderWatchers
 		}
 
 		/// <summary>
-		/// Runs when a scan ends and always rearms the timer in finally, because the timer callback
-		/// skipped rearming once it started the scan.
+		/// Runs when a scan ends and rearms the timer in finally unless stopped, because the timer
+		/// callback skipped rearming once it started the scan.
 		/// </summary>
 		void OnRegistryScanCompleted(int count)
 		{
@@ -182,8 +179,15 @@ namespace CleanMyPCService.ReminderWatchers
 
 		void RestartTimer()
 		{
-			// One-shot: no period, so each tick or scan completion must rearm explicitly.
-			bool success = updateTimer.Change(TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
+			// One-shot: no period, so each tick or scan completion must rearm explicitly; never
+			// after Stop.
+			lock (stoppingLockObj)
+			{
+				if (!stopped)
+				{
+					bool success = updateTimer.Change(TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
+				}
+			}
 		}
 	}
 }

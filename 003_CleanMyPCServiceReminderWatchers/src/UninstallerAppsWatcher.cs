@@ -2,16 +2,12 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using CleanMyPC;
-using ReminderSystem.Reminders;
 using Alvario.Common;
 using Alvario.Common.Helper;
 using Alvario.Infrastructure.Interfaces;
-using Alvario.Modules.Helper;
 using Alvario.Modules.Logging.Loggers;
 using Alvario.Modules.Uninstall.Explorer;
-using Alvario.Uninstall.Explorer;
 using CleanMyPC.Common;
-using CleanMyPCSystemInterop;
 using Unity;
 using CleanMyPCService.Helpers;
 using CleanMyPCService.ReminderWatchers.Controller;
@@ -165,7 +161,13 @@ namespace CleanMyPCService.ReminderWatchers
 
 		void RestartTimer()
 		{
-			bool success = updateTimer.Change(TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
+			lock (stoppingLockObj)
+			{
+				if (!stopped)
+				{
+					bool success = updateTimer.Change(TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
+				}
+			}
 		}
 	}
 }
