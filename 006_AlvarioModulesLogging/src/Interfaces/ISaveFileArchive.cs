@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.IO;
+using Alvario.Modules.Logging.Result;
+
+namespace Alvario.Modules.Logging.Interfaces
+{
+    public interface ISaveFileArchive
+    {
+        ZipWithLogsResult SaveToGz(string strPathToSave, string strFileName, List<FileInfo> logList);
+    }
+}
