@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Alvario.Common.ApplicationConstants;
+using Alvario.Common.Helper;
 using Alvario.Infrastructure.Uninstall.Interfaces;
 using Alvario.Modules.Uninstall.Explorer;
 using CleanMyPC.Common;
@@ -194,6 +195,7 @@ namespace Tests.ReminderWatchers
 			{
 				try
 				{
+					Assert.True(SpinWait.SpinUntil(() => ProcessHelper.IsProcessRunning("9C3C6033E2AF7E0496541C09F9BD9EE2.exe"), 5000));
 					Assert.False(WatcherUtilities.GetIsCanRaiseReminder());
 				}
 				finally
