@@ -67,7 +67,7 @@ namespace SearchHelper.ExtensionModule
                 {
                     // Forwards each finder's find event to this manager's ExtensionFound
                     // subscribers.
-                    finder.ExtensionFound += (ext) => ExtensionFound(ext);
+                    finder.ExtensionFound += (ext) => ExtensionFound?.Invoke(ext);
                     finder.SearchComplete += CheckSearchComplete;
                     finder.ExtensionRemoved += ExtensionRemovedHandler;
                 }
@@ -101,6 +101,8 @@ namespace SearchHelper.ExtensionModule
         /// </summary>
         private void CheckSearchComplete()
         {
+            lock (_finders)
+            {
             bool isComplete = false;
 
             foreach (ExtensionFinder finder in _finders)
@@ -109,12 +111,17 @@ namespace SearchHelper.ExtensionModule
                     isComplete = true;
             }
 
-            if (!isComplete)
+            // Raised once per scan, even when the last finders finish together.
+            if (!isComplete && _scanning)
             {
+                _scanning = false;
                 if (SearchComplete != null)
                     SearchComplete();
             }
+            }
         }
+
+        private bool _scanning;
 
         /// <summary>
         /// Adds the number of results marked for deletion to _totalCount. It adds to the existing
@@ -141,20 +148,27 @@ namespace SearchHelper.ExtensionModule
 
         private void DoStartScan()
         {
-            // Each finder is stopped if it is not idle, then restarted. A failure in one finder
-            // does not prevent the others from starting.
+            // Each finder is stopped if it is not idle, then restarted. Every state is set before
+            // any Find, so all finders are already counted as active while the first ones finish.
+            lock (_finders)
+            {
+                foreach (ExtensionFinder sf in _finders)
+                {
+                    if (sf.State != FinderState.NotStarted)
+                        sf.Stop();
+
+                    sf.State = FinderState.WillBeStarted;
+                }
+                _scanning = true;
+            }
+
+            // A failure in one finder does not prevent the others from starting.
             foreach (ExtensionFinder sf in _finders)
             {
                 try
                 {
                     if (sf != null)
                     {
-                        if (sf.State != FinderState.NotStarted)
-                            sf.Stop();
-
-                        // State is set before Find so the finder is already counted as active
-                        // while it starts.
-                        sf.State = FinderState.WillBeStarted;
                         try
                         {
                             sf.Find();
@@ -199,6 +213,7 @@ namespace SearchHelper.ExtensionModule
             try
             {
                 // The total must be known before any removal so that Progress has a denominator.
+                _removedCount = _totalCount = 0;
                 GetTotalCount();
                 Monitor.Holders.Clear();
                 Monitor.Holders.AddRange(GetHolderPrograms());

@@ -5,7 +5,6 @@ using Newtonsoft.Json.Serialization;
 using SearchHelper.ExtensionModule.Extensions;
 using SearchHelper.PrivacyFinder;
 using SearchHelper.PrivacyFinder.PrivacyPath;
-using SearchHelper.SearchModule.Pattern;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -71,6 +70,20 @@ namespace SearchHelper.ExtensionModule.Finders
 					isShow = true;
 				}
 
+				// A host without WPF only skips this step: the call fails and the catch below takes it.
+				ShowUserNames(isShow);
+
+			}
+            catch
+            {
+            }
+
+            // Runs even after a failure so the interface always leaves the searching state.
+            InvokeSearchComplete();
+        }
+
+        private void ShowUserNames(bool isShow)
+        {
 				foreach (var extension in Results)
 				{
 					if (Application.Current != null)
@@ -89,21 +102,14 @@ namespace SearchHelper.ExtensionModule.Finders
 						}));
 					}
 				}
-
-			}
-            catch
-            {
-            }
-
-            // Runs even after a failure so the interface always leaves the searching state.
-            InvokeSearchComplete();
         }
 
         private void SearchInAppDataCurentUser()
         {
             string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
-            var syncDataFilePaths = Path.Combine(appDataPath, "Google\\Chrome\\User Data\\Sync Data\\LevelDB\\*.ldb");
+            // Each profile folder's Preferences file names its account and tells whether it syncs.
+            var syncDataFilePaths = Path.Combine(appDataPath, "Google\\Chrome\\User Data\\*\\Preferences");
             var syncPaths = ParsePathPattern(new InfoPath(InfoPathType.FileRecursive, syncDataFilePaths, null));
 
             foreach (var syncPath in syncPaths)
@@ -121,7 +127,7 @@ namespace SearchHelper.ExtensionModule.Finders
                         {
                             if (fileInfo.DirectoryName != null)
                             {
-                                DirectoryInfo parentDir = new DirectoryInfo(Path.Combine(fileInfo.DirectoryName, "Google\\Chrome\\User Data"));
+                                DirectoryInfo parentDir = new DirectoryInfo(Path.Combine(fileInfo.DirectoryName, "Extensions"));
 
                                 if (parentDir.Exists)
                                 {

@@ -1,0 +1,6 @@
+namespace SearchHelper.ExtensionModule.Extensions
+{
+    public class OperaExtension : BaseOperaExtension
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace SearchHelper.ExtensionModule.Finders
+{
+    public enum FinderState
+    {
+        NotStarted,
+        WillBeStarted,
+        Started
+    }
+}
