@@ -2,7 +2,8 @@ namespace ElbeTor.TormeBex.API
 {
     using System;
     using Microsoft.Win32;
-    using App;
+    using ElbeTor.AllaRo;
+    using ElbeTor.VelvoDor.Cryptography;
 
     /// <summary>
     /// Process-wide settings with no per-instance state; every caller shares the same values for
@@ -49,12 +50,12 @@ namespace ElbeTor.TormeBex.API
         /// Opens the per-user key for writing and creates it when absent, so the first call on a
         /// fresh profile still stores the flag.
         /// </summary>
-        static private void SetCheckForUpdatesAutomatically( bool value )
+        static internal void SetCheckForUpdatesAutomatically( bool value )
         {
-            RegistryKey lKey = Registry.CurrentUser.OpenSubKey( @"SOFTWARE\MiroTra\TormeBexFramework\" + KitApplicationSettings.Title, true );
+            RegistryKey lKey = Registry.CurrentUser.OpenSubKey( @"SOFTWARE\MiroTra\TormeBexFramework\" + AllaRoSettings.ApplicationName, true );
             if ( lKey == null )
             {
-                lKey = Registry.CurrentUser.CreateSubKey( @"SOFTWARE\MiroTra\TormeBexFramework\" + KitApplicationSettings.Title );
+                lKey = Registry.CurrentUser.CreateSubKey( @"SOFTWARE\MiroTra\TormeBexFramework\" + AllaRoSettings.ApplicationName );
             }
             if ( lKey != null )
             {
@@ -84,7 +85,11 @@ namespace ElbeTor.TormeBex.API
             }
             set
             {
-                SetCheckForUpdatesAutomatically( value );
+                // The host sets this on every start: it is only the default until a choice is
+                // stored, and the dialog stores the user's choice through
+                // SetCheckForUpdatesAutomatically.
+                if ( GetCheckForUpdatesAutomatically() == null )
+                    SetCheckForUpdatesAutomatically( value );
             }
         }
 
@@ -97,7 +102,7 @@ namespace ElbeTor.TormeBex.API
             try
             {
                 RegistryKey lKey = Registry.CurrentUser.OpenSubKey(
-                    @"SOFTWARE\MiroTra\TormeBexFramework\" + KitApplicationSettings.Title, false );
+                    @"SOFTWARE\MiroTra\TormeBexFramework\" + AllaRoSettings.ApplicationName, false );
                 if ( lKey == null )
                 {
                     return null;
@@ -122,6 +127,14 @@ namespace ElbeTor.TormeBex.API
 
         #endregion
 
+        /// <summary>
+        /// The per-user key of the update settings: the check flag and the skipped version.
+        /// </summary>
+        static internal string RegistryPath
+        {
+            get { return @"SOFTWARE\MiroTra\TormeBexFramework\" + AllaRoSettings.ApplicationName; }
+        }
+
 
         static private string _PublicDSAKey = String.Empty;
 
@@ -141,9 +154,9 @@ namespace ElbeTor.TormeBex.API
             }
             set
             {
-                // Every value must pass DsaVerifier.IsKeyValid, so a key that fails the check is
+                // Every value must pass DSAVerifier.IsDSAKeyValid, so a key that fails the check is
                 // rejected and the previous key stays in place.
-                if ( !DsaVerifier.IsKeyValid( value ) )
+                if ( !DSAVerifier.IsDSAKeyValid( value ) )
                 {
                     throw new Exception( "Cannot set a default value for the DSA key parameter" );
                 }
@@ -157,6 +170,11 @@ namespace ElbeTor.TormeBex.API
         /// Null until set, so consumers must handle the case of no arguments.
         /// </summary>
         static private String _UpdateArguments = null;
+
+        /// <summary>
+        /// The address of the update feed (RSS). Null until set, so a check without it fails.
+        /// </summary>
+        static public String UpdateFeedUrl { get; set; }
 
         #region UpdateArguments
 

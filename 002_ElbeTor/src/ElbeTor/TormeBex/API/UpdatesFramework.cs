@@ -6,7 +6,8 @@ using System.Diagnostics;
 using ElbeTor.Utils;
 using System.Windows.Threading;
 using ElbeTor.TormeBex.API.Args;
-using App;
+using ElbeTor.VelvoDor.Cryptography;
+using ElbeTor.VelvoDor.InternetHelper;
 
 namespace ElbeTor.TormeBex.API
 {
@@ -14,7 +15,7 @@ namespace ElbeTor.TormeBex.API
     {
         string _AppSource;
         FileStream _Stream;
-        HttpDownloader _Downloader = new HttpDownloader();
+        InternetHelper _Downloader = new InternetHelper();
         public event EventHandler<UpdateCheckCompletedEventArgs> CheckUpdateCompleted;
         protected virtual void RaiseCheckUpdateCompleted(UpdateCheckCompletedEventArgs e)
         {
@@ -71,8 +72,8 @@ namespace ElbeTor.TormeBex.API
             MemoryStream Astream = new MemoryStream();
 
             // Each call makes a new downloader, so CancelUpdate only reaches the most recent one.
-            _Downloader = new HttpDownloader();
-            _Downloader.Completed += delegate(object s, StreamResultEventArgs e)
+            _Downloader = new InternetHelper();
+            _Downloader.RequestCompleted += delegate(object s, RequestCompletedEventArgs e)
             {
                 if (Astream.Length != 0)
                     RaiseReleaseNotesDownloadCompleted(new ReleaseNotesDownloadCompletedEventArgs(StreamHelpers.ReadToEnd(Astream, null, true)));
@@ -114,19 +115,20 @@ namespace ElbeTor.TormeBex.API
                     _AppSource = Path.Combine(source, fileName);
                 }
             }
-            _Downloader = new HttpDownloader();
-            _Downloader.ProgressChanged += delegate(object ss, TransferProgressEventArgs e)
+            _Downloader = new InternetHelper();
+            _Downloader.DownloadProgressChanged += delegate(object ss, DownloadProgressChangedEventArgs e)
             {
                 // Progress is a fraction from 0 to 1, e.g. 512 of 2048 bytes gives 0.25. A
-                // BytesTotal of 0 gives NaN or infinity, not an exception.
-                RaiseDownloadProgressChanged(new DownloadProgressEventArgs((double)e.BytesTransferred / e.BytesTotal));
+                // TotalSize of 0 gives NaN or infinity, not an exception.
+                RaiseDownloadProgressChanged(new DownloadProgressEventArgs((double)e.DownloadedSize / e.TotalSize));
             };
-            // Finished is handled as a cancellation: the partial file is deleted, a failed delete
-            // is ignored, and DownloadCanceled is raised.
-            _Downloader.Finished += delegate(object ss, CompletedEventArgs e)
+            // On cancellation the partial file is closed and deleted, a failed delete is ignored,
+            // and DownloadCanceled is raised.
+            _Downloader.DownloadCanceled += delegate(object ss, DownloadCanceledEventArgs e)
             {
                 try
                 {
+                    _Stream.Close();
                     File.Delete(_AppSource);
                 }
                 catch
@@ -135,15 +137,17 @@ namespace ElbeTor.TormeBex.API
                 }
                 RaiseDownloadCanceled(new DownloadCanceldEventArgs());
             };
-            _Downloader.Completed += delegate(object ss, StreamResultEventArgs e)
+            _Downloader.RequestCompleted += delegate(object ss, RequestCompletedEventArgs e)
             {
-                if (_Stream != null)
+                _Stream.Close();
+                // A failed transfer is a download error (null arguments), not a validation error.
+                if (e.Successful)
                 {
                     // The file is closed before verification so the signature is checked against
                     // the fully written file. A bad signature reports false rather than raising an
                     // error.
                     _Stream.Close();
-                    if (DsaVerifier.VerifyFileSignature(_AppSource, xmlRSS.enclosureList.First().dsaSignature, Global.DsaPublicKey))
+                    if (DSAVerifier.Validate(_AppSource, xmlRSS.enclosureList.First().dsaSignature, TormeBexFrameworkSettings.PublicDSAKey))
                     {
                         RaiseDownloadCompleted(new DownloadCompletedEventArgs(true));
                         return;
@@ -151,7 +155,7 @@ namespace ElbeTor.TormeBex.API
                     RaiseDownloadCompleted(new DownloadCompletedEventArgs(false));
                     return;
                 }
-                RaiseDownloadCompleted(EventArgsHolder111.Args);
+                RaiseDownloadCompleted(null);
             };
             // The handlers are attached before the stream is created and the download started.
             // FileMode.Create truncates any file still at this path.
@@ -172,7 +176,7 @@ namespace ElbeTor.TormeBex.API
             {
                 // This runs the file from the last DownloadUpdate. Any start failure is tracked
                 // and returned as false.
-                Process.Start(_AppSource, ConstString.INSTALL_COMMAND);
+                Process.Start(_AppSource, TormeBexFrameworkSettings.UpdateArguments);
                 return true;
             }
             catch (Exception e)
@@ -196,11 +200,11 @@ namespace ElbeTor.TormeBex.API
             // CheckUpdates still opens the window.
             CheckUpdateCompleted += (ss, e) =>
             {
-                if (e.UpdateCheckStatus == CheckUpdateAsyncCompletedEventArgs.UpdateAvailable)
-                    dispatcher.BeginInvoke(new Action(() => runWindowAction(e.Rss)), new object[0]);
+                if (e.Reason == UpdateCheckResults.UpdateExist)
+                    dispatcher.BeginInvoke(new Action(() => runWindowAction(e.FinalUpdateRss)), new object[0]);
 
             };
-            if (Global.UpdateAutoCheck)
+            if (TormeBexFrameworkSettings.CheckForUpdatesAutomatically)
                 this.CheckUpdates();
         }
 

@@ -171,30 +171,29 @@ namespace ElbeTor.TormeBex.RSS
                 // entries without one.
                 if (Enclosure != null)
                 {
-                    return Enclosure.Version;
+                    return Enclosure.EnclosureRealVersion;
                 }
 
                 var node = mNode.SelectSingleNode("dmext:realVersion", mNameSpaceManager);
 
                 string realVersion = node == null ? string.Empty : node.InnerText;
 
-                // The value is checked only at positions 4, 8, 12 and so on. The text is cut
-                // before the first of these positions that holds a digit. A findPos of 0 means no
-                // cut, and the full text is returned.
+                // The text is cut before its first letter, so "1.2.3b4" gives "1.2.3". A findPos
+                // of 0 means no cut, and the full text is returned.
                 int findPos = 0;
-                int i = 4;
+                int i = 0;
 
                 while (i < realVersion.Length)
                 {
                     char c = realVersion[i];
 
-                    if (Char.IsDigit(c))
+                    if (Char.IsLetter(c))
                     {
                         findPos = i;
                         break;
                     }
 
-                    i += 4;
+                    i += 1;
                 }
 
                 if (findPos != 0)
@@ -213,7 +212,7 @@ namespace ElbeTor.TormeBex.RSS
                 // As with RealVersion, the enclosure decides when present.
                 if (Enclosure != null)
                 {
-                    return Enclosure.IsBeta;
+                    return Enclosure.EnclosureIsBeta;
                 }
 
                 var node = mNode.SelectSingleNode("dmext:realVersion", mNameSpaceManager);
@@ -225,18 +224,18 @@ namespace ElbeTor.TormeBex.RSS
 
                 string tag = node.InnerText;
 
-                // Only positions 3, 10, 17 and so on are tested, and a digit at any of them marks
-                // the entry as beta. A missing node or a shorter text gives false.
-                int i = 3;
+                // A letter anywhere marks the entry as beta, as in "1.2.3b4". A missing node or a
+                // text of digits and dots gives false.
+                int i = 0;
 
                 while (i < tag.Length)
                 {
                     char c = tag[i];
-                    if (Char.IsDigit(c))
+                    if (Char.IsLetter(c))
                     {
                         return true;
                     }
-                    i += 7;
+                    i += 1;
                 }
                 return false;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using App;
 using ElbeTor.TormeBex.RSS;
 
 namespace ElbeTor.TormeBex.UI
@@ -10,13 +9,19 @@ namespace ElbeTor.TormeBex.UI
     /// <summary> 版本更新窗口 </summary>
     public partial class TormeBexWindow
     {
+        static TormeBexWindow()
+        {
+            // The texts are loaded before the first window binds them.
+            Localization.Texts.LoadLocalization();
+        }
+
         public TormeBexWindow()
         {
             this.InitializeComponent();
             BindWindowBigIconSource();
             BindWindowIcon();
             // Passes default(XMLRss), so the view model is given no feed.
-            DataContext = new UpdateViewModel(this, default(XMLRss));
+            DataContext = new TormeBexWindowViewModel(this, default(XMLRss));
         }
 
         public TormeBexWindow(XMLRss xmlRss)
@@ -24,7 +29,7 @@ namespace ElbeTor.TormeBex.UI
             this.InitializeComponent();
             BindWindowBigIconSource();
             BindWindowIcon();
-            DataContext = new UpdateViewModel(this, xmlRss);
+            DataContext = new TormeBexWindowViewModel(this, xmlRss);
         }
 
         public static readonly DependencyProperty BigIconSourceProperty =

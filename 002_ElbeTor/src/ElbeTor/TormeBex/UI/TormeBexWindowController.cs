@@ -5,14 +5,6 @@ namespace ElbeTor.TormeBex.UI
     /// <summary> 更新向导窗口 </summary>
     public static class TormeBexWindowController
     {
-        /// <summary>
-        /// Runs once, before the first use of this class, including setting BigIconSource.
-        /// </summary>
-        static TormeBexWindowController()
-        {
-            AppVerifyWindow.SetWindowSizeOptions(Properties.Resources.ElbeTor_BugReport_and_AutoUpdates_Mini_Logo_24px);
-        }
-
         static Window _currentWindow;
 
 

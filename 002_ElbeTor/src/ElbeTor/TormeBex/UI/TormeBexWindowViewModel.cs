@@ -7,7 +7,6 @@ using ElbeTor.TormeBex.API;
 using ElbeTor.TormeBex.API.Args;
 using ElbeTor.TormeBex.RSS;
 using ElbeTor.TormeBex.UI.States;
-using ElbeTor.AllaRo.UI.Common.Extensions;
 using System.Windows.Threading;
 using ElbeTor.TormeBex.UI.Localization;
 
@@ -131,7 +130,7 @@ namespace ElbeTor.TormeBex.UI
                 OnPropertyChanged("AutomaticallyCheck");
                 // The setting is saved on every change from the view; the constructor sets the
                 // field directly, so loading the value does not write it back.
-                TormeBexFrameworkSettings.CheckForUpdatesAutomatically = value;
+                TormeBexFrameworkSettings.SetCheckForUpdatesAutomatically(value);
             }
         }
 
@@ -190,6 +189,7 @@ namespace ElbeTor.TormeBex.UI
             if(xmlRss != null)
             {
                 CurrentState = UpdateStates.ReleaseNotesState;
+                updateRss = xmlRss;
                 PrepareReleaseNotes(xmlRss);
             }
             else
@@ -236,7 +236,11 @@ namespace ElbeTor.TormeBex.UI
                 return;
             }
 
-            // Handlers are attached before the download starts so its first events are received.
+            // Handlers are attached before the download starts so its first events are received,
+            // and once only, so a retry does not install twice.
+            updatesFramework.DownloadCompleted -= UpdatesFrameworkOnDownloadCompleted;
+            updatesFramework.DownloadCanceled -= UpdatesFrameworkOnDownloadCanceled;
+            updatesFramework.DownloadProgressChanged -= UpdatesFrameworkOnDownloadProgressChanged;
             updatesFramework.DownloadCompleted += UpdatesFrameworkOnDownloadCompleted;
             updatesFramework.DownloadCanceled += UpdatesFrameworkOnDownloadCanceled;
             updatesFramework.DownloadProgressChanged += UpdatesFrameworkOnDownloadProgressChanged;

@@ -45,4 +45,8 @@ namespace ElbeTor.TormeBex.API.Args
 
         public String HTML { get { return _html; } }
     }
+
+    public class DownloadCanceldEventArgs : EventArgs
+    {
+    }
 }

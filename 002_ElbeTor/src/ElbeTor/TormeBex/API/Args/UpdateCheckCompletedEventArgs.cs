@@ -16,12 +16,12 @@ namespace ElbeTor.TormeBex.API.Args
         }
 
         /// <summary>
-        /// Always reports UpdateIsAvailable, with Error left null.
+        /// Always reports UpdateExist, with Error left null.
         /// </summary>
         public UpdateCheckCompletedEventArgs(XMLRss finalUpdateRss)
         {
 
-            Reason = UpdateCheckResults.UpdateIsAvailable;
+            Reason = UpdateCheckResults.UpdateExist;
             
             FinalUpdateRss = finalUpdateRss;
         }

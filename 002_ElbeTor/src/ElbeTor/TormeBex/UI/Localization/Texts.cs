@@ -7,8 +7,6 @@ namespace ElbeTor.TormeBex.UI.Localization
     using System.Reflection;
     using System.Xml.Serialization;
 
-    using App;
-
     /// <summary>
     /// Catalogue of captions and messages; XmlSerializer fills its public properties from one
     /// embedded Texts_&lt;code&gt;.xml resource.
@@ -100,13 +98,13 @@ namespace ElbeTor.TormeBex.UI.Localization
             _current = (Texts)xmlSerializer.Deserialize(stream);
 
             // The XML stores line breaks as the two characters \n. Every public instance property
-            // except those marked TextPlacement gets them turned into real newlines, and each such
+            // except those marked Ignore gets them turned into real newlines, and each such
             // property must be a string.
             var props = typeof(Texts).GetProperties(BindingFlags.Instance | BindingFlags.Public);
             for (var i = 0; i < props.Length; i++)
             {
                 PropertyInfo propertyInfo = props[i];
-                if (!propertyInfo.GetCustomAttributes(typeof(TextPlacementAttribute), true).Any())
+                if (!propertyInfo.GetCustomAttributes(typeof(IgnoreAttribute), true).Any())
                 {
                     string value = (string)propertyInfo.GetValue(_current, null);
                     propertyInfo.SetValue(_current, value.Replace(@"\n", "\n"), null);
@@ -136,7 +134,7 @@ namespace ElbeTor.TormeBex.UI.Localization
 
         public string ReleaseNotes_NewVersion { get; set; }
 
-        [TextPlacement]
+        [Ignore]
         public string ReleaseNotes_Description { get; set; }
 
         public string ReleaseNotes_Label { get; set; }
