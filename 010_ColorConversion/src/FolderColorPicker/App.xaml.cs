@@ -83,6 +83,9 @@ namespace FolderColorPicker
 
             // Keep the colors file in sync with the palette.
             ColorCollection.Collection.CollectionChanged += (sender, args) => ColorCollection.Collection.SaveToFile(colorsFilePath);
+            // The Explorer context menu offers the palette, so it follows it too.
+            ColorCollection.Collection.CollectionChanged += (sender, args) => ExplorerIntegration.CheckIntegration();
+            ExplorerIntegration.CheckIntegration();
 
             foreach (var arg in e.Args)
             {
@@ -189,7 +192,8 @@ namespace FolderColorPicker
             // elevation would not help.
             if (!IsUserAdministrator())
             {
-                var startInfo = new ProcessStartInfo(Assembly.GetExecutingAssembly().Location, string.Join(" ", e.Args.Select(QuoteArgument).ToArray()))
+                // "/restart" makes the elevated copy the first instance while this one still runs.
+                var startInfo = new ProcessStartInfo(Assembly.GetExecutingAssembly().Location, "/restart " + string.Join(" ", e.Args.Select(QuoteArgument).ToArray()))
                 {
                     Verb = "runas"
                 };
