@@ -147,6 +147,18 @@ namespace ElbeTor.AllaRo
             }
         }
 
+        /// <summary>
+        /// Address the activation request is posted to; the host sets it (runs and tests point it
+        /// at the licence-server stand-in on 127.0.0.1).
+        /// </summary>
+        public static string ActivationURL { get; set; }
+
+        /// <summary>
+        /// Store page opened by the buy button; the machine id, version and
+        /// StoreAdditionalParameters are added as query parameters.
+        /// </summary>
+        public static string StoreURL { get; set; }
+
         static public bool _allowContinueAtEndOfTrial = false;
         public static bool AllowContinueAtEndOfTrial
         {
@@ -220,9 +232,9 @@ namespace ElbeTor.AllaRo
                     }
                 }
 
-                // Every other value must match a list entry exactly after trimming. Case counts,
-                // so "EN" throws.
-                if (!langs.Contains(value.Trim()))
+                // Every other value must match a list entry exactly after trimming (underscore read
+                // as hyphen, so "zh_CN" is "zh-CN"). Case counts, so "EN" throws.
+                if (!langs.Contains(selected))
                 {
                     throw new ApplicationException( comment + value );
                 }

@@ -20,169 +20,22 @@ namespace ElbeTor.DalriTor.API
 		{
 			get
 			{
-				// The first access creates the instance through the factory; later accesses reuse
-				// it.
+				// The first access creates the instance; later accesses reuse it.
 				if(_current != null)
 					return _current;
 
-				_current = ActivationInstanceFactory.GetCurrent();
+				_current = new ActivationFramework();
 				return _current;
 			}
 		}
 
 		/// <summary>
-		/// Scans the public instance methods of every type in this assembly and wraps the first
-		/// match in a dynamic method that creates a new instance of the declaring type and calls
-		/// that method on it. Returns null when nothing matches.
+		/// Returns the service behind a <see cref="DelegateType"/> id as a typed Func (for
+		/// example Func&lt;int&gt; for IsActivated). Returns null for an unknown id.
 		/// </summary>
 		public Delegate FindDelegate(int delegateType)
 		{
-			var types = typeof (ElbeTor.DalriTor.API.ActivationFramework).Assembly.GetTypes();
-
-			for(var i = 0; i < types.Count(); i++)
-			{
-				var type = types[i];
-
-				var methods = type.GetMethods(BindingFlags.Instance | BindingFlags.Public);
-				for(var index = 0; index < methods.Count(); index++)
-				{
-					var methodInfo = methods[index];
-
-					var paramTypeCount = 0;
-					var paramsCount = 0;
-					// The dashes are stripped from a fresh GUID so each dynamic method gets its
-					// own 32-character hex name.
-					Guid rcvGuid = Guid.NewGuid();
-					var methodName = rcvGuid.ToString().Replace("-","");
-					Type parameterType = typeof(int);
-					Type[] paramTypes = new Type[0];
-					Type returnType = typeof(void);
-
-					if(delegateType == DMRemoteCallServices.GetSettingInt)
-					{
-						parameterType = typeof(bool);
-						paramTypes = new Type[] { typeof(int) };
-						returnType = typeof(object);
-					}
-					else if(delegateType == DMRemoteCallServices.Activate)
-					{
-						paramTypes = new Type[] { typeof(string), typeof(string), typeof(string), typeof(bool?) };
-						returnType = typeof(long);
-					}
-					else if(delegateType == DMRemoteCallServices.CheckTrial)
-					{
-						paramTypes = new Type[] { typeof(long) };
-						returnType = typeof(bool);
-					}
-
-					var parameters = methodInfo.GetParameters();
-
-					if(parameters.Count() == paramTypeCount)
-					{
-						if(parameters.Count(n => n.ParameterType == parameterType && n.IsOptional) == paramsCount)
-						{
-							var dMethod = new DynamicMethod(methodName,
-							                                MethodAttributes.Public | MethodAttributes.Static,
-							                                CallingConventions.Standard,
-																			returnType,
-							                                paramTypes,
-							                                type.Module,
-							                                false);
-
-							ILGenerator il = dMethod.GetILGenerator();
-							LocalBuilder instance = il.DeclareLocal(type);
-							LocalBuilder returnValue = il.DeclareLocal(returnType);
-							
-							il.Emit(OpCodes.Newobj, type.GetConstructor(Type.EmptyTypes));
-							il.Emit(OpCodes.Stloc_0);
-							il.Emit(OpCodes.Ldloc_0);
-
-							// A XOR that yields zero is an equality test, so each branch runs only
-							// for that one service id.
-							if((delegateType ^ DMRemoteCallServices.SendRegistredUsersMeasurements) == 0
-								)
-							{
-								il.Emit(OpCodes.Ldarg_0);
-								il.Emit(OpCodes.Ldarg_1);
-								il.Emit(OpCodes.Ldarg_2);
-								il.Emit(OpCodes.Ldarg_3);
-							}
-
-							if( (delegateType ^ DMRemoteCallServices.GetSettingString) == 0 ||
-								(delegateType ^DMRemoteCallServices.GetSettingInt) == 0)
-							{
-								paramsCount = 1;
-								il.DeclareLocal(typeof (string));
-								il.DeclareLocal(typeof(string));
-								il.DeclareLocal(typeof(string));
-								il.DeclareLocal(typeof(bool));
-								il.Emit(OpCodes.Ldnull);
-								il.Emit(OpCodes.Stloc_2);
-								il.Emit(OpCodes.Ldloc_2);
-
-								il.Emit(OpCodes.Ldnull);
-								il.Emit(OpCodes.Stloc_3);
-								il.Emit(OpCodes.Ldloc_3);
-
-								il.Emit(OpCodes.Ldnull);
-								il.Emit(OpCodes.Stloc, (byte)5);
-								il.Emit(OpCodes.Ldloc_S, (byte)5);
-								il.Emit(OpCodes.Ldc_I4_0);
-								il.Emit(OpCodes.Stloc, (byte)6);
-								il.Emit(OpCodes.Ldloc_S, (byte)6);
-
-								if( (delegateType ^ DMRemoteCallServices.GetSettingString) == 0)
-									il.Emit(OpCodes.Ldc_I4_1);
-
-								if( (delegateType ^ DMRemoteCallServices.GetSettingInt) == 0)
-									il.Emit(OpCodes.Ldc_I4_2);
-							}
-
-							if( (delegateType ^ DMRemoteCallServices.GetSettingString) == 0 ||
-								(delegateType ^ DMRemoteCallServices.GetSettingInt) == 0 ||
-								(delegateType ^ DMRemoteCallServices.SendRegistredUsersMeasurements) == 0 )
-							{
-								il.Emit(OpCodes.Ldarg_0);
-							}
-
-							if( (delegateType ^ DMRemoteCallServices.GetSettingString) == 0 ||
-								(delegateType ^ DMRemoteCallServices.GetSettingInt) == 0)
-							{
-								il.Emit(OpCodes.Ldarg_0);
-								il.Emit(OpCodes.Ldarg_1);
-							}
-
-							for ( int j = 0; j < paramsCount; j++ )
-								il.Emit(OpCodes.Ldc_I4_0);
-
-							il.Emit(OpCodes.Callvirt,methodInfo);
-
-							if (returnType != typeof (void))
-							{
-								il.Emit(OpCodes.Stloc_1);
-								il.Emit(OpCodes.Ldloc_1);
-							}
-
-							il.Emit(OpCodes.Ret);
-							
-							
-							// The Func type is the parameter types followed by the return type.
-							// For Activate this gives Func<string, string, string, bool?, long>,
-							// which is the cast Activate depends on.
-							var typeArray = new List<Type>();
-							foreach(Type param in paramTypes)
-								typeArray.Add(param);
-
-							typeArray.Add(returnType);
-
-							return dMethod.CreateDelegate(Expression.GetFuncType(typeArray.ToArray()));
-
-						}
-					}
-
-				}
-			}
-			return null;
+			return ActivationServices.Find(delegateType);
 		}
 		
 		/// <summary>
@@ -194,14 +47,14 @@ namespace ElbeTor.DalriTor.API
 		{
 			var lError = string.Empty;
 
-			// If no delegate is found or it returns null, the result carries an empty string
-			// instead.
-			var target = FindDelegate(DMRemoteCallServices.GetSettingInt) as Func<int, object>;
+			// If no delegate is found or it returns null, the result fails and carries an empty
+			// string instead.
+			var target = FindDelegate(DelegateType.LicenseInformation) as Func<int, object>;
 			if(target != null)
 			{
 				var ret = target((int)informationKeys);
 				if(ret != null)
-					return new ActivationInfo(lError != string.Empty, ret);
+					return new ActivationInfo(lError == string.Empty, ret);
 			}
 
 			return new ActivationInfo(lError != string.Empty, string.Empty);
@@ -218,7 +71,7 @@ namespace ElbeTor.DalriTor.API
 			// The long returned by the delegate is read as the address of an ActivationResult and
 			// copied into a managed value. If no delegate is found, this line throws a
 			// NullReferenceException.
-			return (ActivationResult)Marshal.PtrToStructure(new IntPtr((Current.FindDelegate(DMRemoteCallServices.Activate) as Func<string, string, string, bool?, long>)(activationCode, userName, userEmail, keepUpToDate)), typeof(ActivationResult));
+			return (ActivationResult)Marshal.PtrToStructure(new IntPtr((Current.FindDelegate(DelegateType.Activate) as Func<string, string, string, bool?, long>)(activationCode, userName, userEmail, keepUpToDate)), typeof(ActivationResult));
 		}
 		/// <summary>
 		/// Checks for app trial
@@ -228,7 +81,7 @@ namespace ElbeTor.DalriTor.API
 		{
 			// The delegate receives the address of an unmanaged copy of trialType, passed as a
 			// long.
-			var getTrial = Current.FindDelegate(DMRemoteCallServices.CheckTrial) as Func<long, bool>;
+			var getTrial = Current.FindDelegate(DelegateType.StartTrial) as Func<long, bool>;
 
 			IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(trialType));
 			//marshals managed object from trialType object to unmanaged memory block ptr
@@ -277,7 +130,9 @@ namespace ElbeTor.DalriTor.API
 		/// <returns>true if valid false if invalid</returns>
 		public bool IsKeyValid(string actNumber)
 		{
-			if (actNumber.Length > 6 && actNumber.IndexOf('-') == -1 && (actNumber.IndexOf('-') == actNumber.Length - 4 || actNumber.IndexOf('-') == actNumber.Length - 5))
+			// Longer than 6 characters, and either without '-' (a prepared key) or with its first
+			// '-' fourth or fifth from the end.
+			if (actNumber.Length > 6 && (actNumber.IndexOf('-') == -1 || actNumber.IndexOf('-') == actNumber.Length - 4 || actNumber.IndexOf('-') == actNumber.Length - 5))
 				return true;
 			return false;
 		}
@@ -329,7 +184,7 @@ namespace ElbeTor.DalriTor.API
 				// A blank argument name never matches, so the method returns an empty string.
 				if(!string.IsNullOrWhiteSpace(new DMKeyArgName().ToString()))
 					if(s.ToLower().StartsWith(new DMKeyArgName().ToString().ToLower()))
-						return s.Replace(new DMKeyArgName().ToString(), string.Empty).Trim();
+						return s.Substring(new DMKeyArgName().ToString().Length).Trim();
 			}
 			return string.Empty;
 		}

@@ -66,32 +66,31 @@ namespace ElbeTor.DalriTor.API
 		}
 
 		/// <summary>
-		/// Writes UTF-16 bytes plus four zero bytes as a terminator, so "OK" takes 4 + 4 = 8 bytes.
-		/// A null string throws in GetByteCount.
+		/// Writes UTF-8 bytes plus one zero byte as a terminator, as the producer
+		/// (ActivationResultPrivate) does. A null string throws in GetByteCount.
 		/// </summary>
 		private static nint ccafd8f9266e124ad5995f4f464260c8f(string c7bac9b8256613b674ecb71e54778a133)
 		{
-			byte[] array = new byte[System.Text.Encoding.Unicode.GetByteCount(c7bac9b8256613b674ecb71e54778a133) + 4];
-			int bytes = System.Text.Encoding.Unicode.GetBytes(c7bac9b8256613b674ecb71e54778a133, 0, c7bac9b8256613b674ecb71e54778a133.Length, array, 0);
+			byte[] array = new byte[System.Text.Encoding.UTF8.GetByteCount(c7bac9b8256613b674ecb71e54778a133) + 1];
+			int bytes = System.Text.Encoding.UTF8.GetBytes(c7bac9b8256613b674ecb71e54778a133, 0, c7bac9b8256613b674ecb71e54778a133.Length, array, 0);
 			nint num = Marshal.AllocHGlobal((int)array.LongLength);
 			Marshal.Copy(array, 0, num, (int)array.LongLength);
 			return num;
 		}
 
 		/// <summary>
-		/// Scans in 2-byte steps until it meets a zero byte. For "OK", num stops at 4, on the first
-		/// terminator byte.
+		/// Reads UTF-8 bytes up to the zero terminator. For "OK", num stops at 2.
 		/// </summary>
 		private static string c9254254f881eb20448ae109120342962(nint cb0006f14c24de961c3a15a64287cf98f)
 		{
 			int num = 0;
 			while (Marshal.ReadByte(cb0006f14c24de961c3a15a64287cf98f, num) != 0)
 			{
-				num += 2;
+				num += 1;
 			}
 			byte[] array = new byte[num];
 			Marshal.Copy(cb0006f14c24de961c3a15a64287cf98f, array, 0, (int)array.LongLength);
-			return System.Text.Encoding.Unicode.GetString(array);
+			return System.Text.Encoding.UTF8.GetString(array);
 		}
 	}
 }

@@ -142,7 +142,7 @@ namespace ElbeTor.DalriTor.InternetHelper
 
         public Tuple<bool, byte[], byte[]> ParseReponse(MemoryStream response)
         {
-            var headerIndex = StreamHelper.FindIndexOfSequence(StreamHelper.ConvertToArray(response, true), new byte[] { 0, 1, 2, 3 });
+            var headerIndex = StreamHelper.FindIndexOfSequence(response.ToArray(), new byte[] { 0, 1, 2, 3 });
             response.Seek(0, SeekOrigin.Begin);
             BinaryReader reader = new BinaryReader(response, Encoding.UTF8);
             reader.ReadBytes(headerIndex);
