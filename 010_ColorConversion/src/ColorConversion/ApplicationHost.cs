@@ -74,7 +74,7 @@ namespace ColorConversion
             AllaRoSettings.ApplicationBundleId = "YOUR_APPLICATION_BUNDLE_ID";
             // Reads the version from the running App, so this must run after the WPF application
             // object exists.
-            AllaRoSettings.ApplicationVersion = ((App)App.Current).AppInfo.FileVersion;
+            AllaRoSettings.ApplicationVersion = ((FolderColorPicker.App)FolderColorPicker.App.Current).AppInfo.FileVersion;
             
             AllaRoSettings.Localization = "en";
 
