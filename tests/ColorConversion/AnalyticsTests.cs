@@ -45,14 +45,10 @@ namespace Tests.ColorConversion
                 listener.Close();
             }
 
-            tracker2Fails(port);
-        }
-
-        private static void tracker2Fails(int port)
-        {
-            var tracker = new Tracker(new GeneralMeasurements("UA-0-1", "1", "SOFTWARE\\Tests\\None"));
-            tracker.AddMeasurement(new EventMeasurement("a", "b", "c", "d", "1"));
-            Assert.False(tracker.Track());
+            // Nothing listens any more: the event is not accepted.
+            var refused = new Tracker(new GeneralMeasurements("UA-0-1", "1", "SOFTWARE\\Tests\\None"));
+            refused.AddMeasurement(new EventMeasurement("a", "b", "c", "d", "1"));
+            Assert.False(refused.Track());
         }
     }
 }

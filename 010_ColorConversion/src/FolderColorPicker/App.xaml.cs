@@ -127,10 +127,13 @@ namespace FolderColorPicker
                 }
             }
 
-            // Shutdown is only requested here; startup continues and still sets the window and
-            // analytics below.
+            // Shutdown is only requested here, so startup must end here too, or the main window
+            // would still open.
             if (FolderPaths.Count == 0)
+            {
                 Current.Shutdown();
+                return;
+            }
 
             StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);
 
@@ -294,9 +297,11 @@ namespace FolderColorPicker
         /// </summary>
         private void DispatcherOnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs args)
         {
-            // AppInfo is only set late in OnStartup, so an exception thrown before that point
-            // makes this handler throw.
+            // AppInfo is only set late in OnStartup; an exception thrown before that point is not
+            // tracked.
             var app = (App)Current;
+            if (app.AppInfo == null)
+                return;
 
             IMeasurement detailsMeasurement = new EventMeasurement(
                 Uri.EscapeDataString(app.AppInfo.ProductName),
