@@ -60,7 +60,7 @@ namespace ColorConversion
         /// </summary>
         public override int RunFirstInstance(List<string> argsList)
         {
-            var app = new App();
+            var app = new FolderColorPicker.App();
             app.InitializeComponent();
             app.DispatcherUnhandledException += OnDispatcherUnhandledException;
             return app.Run();
@@ -156,7 +156,7 @@ namespace ColorConversion
         /// <summary>
         /// Finds the highest log file number and deletes all but the most recent log files.
         /// </summary>
-        private static long GetLastLogNumber(FileSystemInfo logsDirectory)
+        internal static long GetLastLogNumber(FileSystemInfo logsDirectory)
         {
             long lastLogNumber = 0L;
             if (logsDirectory == null)
