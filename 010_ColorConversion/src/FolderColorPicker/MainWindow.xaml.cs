@@ -14,6 +14,10 @@ namespace FolderColorPicker
         {
             InitializeComponent();
 
+            // App.OnStartup has set AppInfo; the framework starts here, on the UI thread: settings, start
+            // tracking, the licence check and the update check.
+            var host = ApplicationHost.Current;
+
             if (App.HasColor)
             {
                 FolderColorizer.ColorizeFolders(App.FolderPaths, App.Color);
