@@ -67,8 +67,8 @@ namespace ElbeTor.TormeBex.API
 
         private UpdateCheckCompletedEventArgs SelectUpdate(XMLRss rss, bool isDevelopmentAvailable)
         {
-            var running = new Version(AllaRoSettings.ApplicationVersion);
-            var versions = rss.Items.ToDictionary(item => item, item => new Version(item.RealVersion));
+            var running = ParseVersion(AllaRoSettings.ApplicationVersion);
+            var versions = rss.Items.ToDictionary(item => item, item => ParseVersion(item.RealVersion));
 
             // Versions compare as versions ("1.10" above "1.9"); on a tie the final release wins.
             XMLItem latest = rss.Items
@@ -86,6 +86,15 @@ namespace ElbeTor.TormeBex.API
             rss.Items.RemoveAll(item => item != latest);
             rss.enclosureList.RemoveAll(enclosure => enclosure.Item != latest);
             return new UpdateCheckCompletedEventArgs(rss);
+        }
+
+        /// <summary>
+        /// Missing parts count as 0, so "2.0" and "2.0.0.0" are the same version.
+        /// </summary>
+        private static Version ParseVersion(string text)
+        {
+            var version = new Version(text);
+            return new Version(version.Major, version.Minor, Math.Max(version.Build, 0), Math.Max(version.Revision, 0));
         }
 
         /// <summary>

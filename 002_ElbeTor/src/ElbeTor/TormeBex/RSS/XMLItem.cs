@@ -105,8 +105,9 @@ namespace ElbeTor.TormeBex.RSS
                 if (item == null)
                 {
                     // Next, any link whose language starts with the culture's first two letters,
-                    // so "de-DE" can fall back to a "de-AT" or "de" entry.
-                    languageCode = languageCode.Substring(0, 2);
+                    // so "de-DE" can fall back to a "de-AT" or "de" entry. The invariant culture
+                    // has no letters, so any link with a language matches.
+                    languageCode = languageCode.Substring(0, Math.Min(2, languageCode.Length));
                     item = items.FirstOrDefault(x =>
                         (x.Attributes.GetNamedItem(attributeName) != null) &&
                         (x.Attributes.GetNamedItem(attributeName).Value.StartsWith(languageCode)));

@@ -32,15 +32,16 @@ namespace ElbeTor.VelvoDor.Cryptography
     }
 
     /// <summary>
-    /// Drops the zero byte that DER puts before a positive integer whose top bit is set.
+    /// Drops the zero byte that DER puts before a positive integer whose top bit is set. A shorter value
+    /// is padded to the 20 bytes of a DSA signature half, so that r and s join into the 40-byte form.
     /// </summary>
     public static byte[] TrimLeadingZero(byte[] value)
     {
       if (value.Length < 2 || value[0] != 0 || (value[1] & 0x80) == 0)
-        return value;
+        return PadTo(value, 20);
       var trimmed = new byte[value.Length - 1];
       Array.Copy(value, 1, trimmed, 0, trimmed.Length);
-      return trimmed;
+      return PadTo(trimmed, 20);
     }
 
     private static byte[] PadTo(byte[] value, int length)
