@@ -168,6 +168,19 @@ namespace Tests.ElbeTor.Update
 
             Assert.False(Download(rss, url, server.Sign(Encoding.ASCII.GetBytes("other")), out progress).IsValid);
             Assert.Null(Download(rss, server.BaseUrl + "files/missing.exe", server.Sign(installer), out progress));
+
+            // Cancelled at the first progress: the partial file is deleted.
+            var large = new byte[4 << 20];
+            rss.enclosureList.Clear();
+            rss.enclosureList.Add(new XMLRssEnclosure(server.AddFile("files/large.exe", large), "large.exe", server.Sign(large)));
+            var updates2 = new UpdatesFramework();
+            updates2.DownloadProgressChanged += (s, e) => updates2.CancelUpdate();
+            Wait<DownloadCanceldEventArgs>(done =>
+            {
+                updates2.DownloadCanceled += (s, e) => done(e);
+                updates2.DownloadUpdate(rss);
+            });
+            Assert.False(File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Tests", AppName, "Updates", "large.exe")));
         }
 
         private static DownloadCompletedEventArgs Download(XMLRss rss, string url, string signature, out double progress)
