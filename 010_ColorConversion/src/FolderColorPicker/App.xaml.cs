@@ -83,6 +83,9 @@ namespace FolderColorPicker
 
             // Keep the colors file in sync with the palette.
             ColorCollection.Collection.CollectionChanged += (sender, args) => ColorCollection.Collection.SaveToFile(colorsFilePath);
+            // The Explorer context menu offers the palette, so it follows it too.
+            ColorCollection.Collection.CollectionChanged += (sender, args) => ExplorerIntegration.CheckIntegration();
+            ExplorerIntegration.CheckIntegration();
 
             foreach (var arg in e.Args)
             {
@@ -124,10 +127,13 @@ namespace FolderColorPicker
                 }
             }
 
-            // Shutdown is only requested here; startup continues and still sets the window and
-            // analytics below.
+            // Shutdown is only requested here, so startup must end here too, or the main window
+            // would still open.
             if (FolderPaths.Count == 0)
+            {
                 Current.Shutdown();
+                return;
+            }
 
             StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);
 
@@ -189,7 +195,8 @@ namespace FolderColorPicker
             // elevation would not help.
             if (!IsUserAdministrator())
             {
-                var startInfo = new ProcessStartInfo(Assembly.GetExecutingAssembly().Location, string.Join(" ", e.Args.Select(QuoteArgument).ToArray()))
+                // "/restart" makes the elevated copy the first instance while this one still runs.
+                var startInfo = new ProcessStartInfo(Assembly.GetExecutingAssembly().Location, "/restart " + string.Join(" ", e.Args.Select(QuoteArgument).ToArray()))
                 {
                     Verb = "runas"
                 };
@@ -290,9 +297,11 @@ namespace FolderColorPicker
         /// </summary>
         private void DispatcherOnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs args)
         {
-            // AppInfo is only set late in OnStartup, so an exception thrown before that point
-            // makes this handler throw.
+            // AppInfo is only set late in OnStartup; an exception thrown before that point is not
+            // tracked.
             var app = (App)Current;
+            if (app.AppInfo == null)
+                return;
 
             IMeasurement detailsMeasurement = new EventMeasurement(
                 Uri.EscapeDataString(app.AppInfo.ProductName),
