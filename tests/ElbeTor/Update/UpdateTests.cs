@@ -16,7 +16,6 @@ using Xunit;
 
 namespace Tests.ElbeTor.Update
 {
-    [Collection("TormeBex")]
     public class UpdateTests : IDisposable
     {
         private const string AppName = "UpdateTests";
