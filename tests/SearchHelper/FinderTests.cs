@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using SearchHelper;
 using SearchHelper.ExtensionModule;
 using SearchHelper.ExtensionModule.Extensions;
 using SearchHelper.ExtensionModule.Finders;
@@ -62,6 +63,66 @@ namespace Tests.SearchHelper
                 Assert.Same(extension, Assert.Single(Clean(finder)));
                 Assert.False(Directory.Exists(extension.Path));
                 Assert.True(Directory.Exists(Path.Combine(userData, "Profile 1", "Extensions", "zzz")));
+            }
+        }
+        [Fact]
+        public void OperaFindsExtensionsOfEveryProfileAndRemovesThemWithTheirTraces()
+        {
+            using (var tree = new ProfileTree())
+            {
+                string extensions = Path.Combine(tree.Roaming, "Opera", "Opera Stable", "Extensions");
+                string version = Path.Combine(extensions, "ext1", "1.0");
+                ProfileTree.Write("{\"name\":\"__MSG_appName__\",\"default_locale\":\"de\",\"icons\":{\"16\":\"a.png\",\"48\":\"b.png\",\"512\":\"c.png\"}}", version, "manifest.json");
+                ProfileTree.Write("{\"appName\":{\"message\":\"Hallo\"}}", version, "_locales", "de", "messages.json");
+                Directory.CreateDirectory(Path.Combine(extensions, "ext1", "2.0"));
+                string metadata = ProfileTree.Write("{\"install_info\":{\"ext1\":{\"v\":1},\"list\":[\"ext1\",\"def\"],\"keep\":\"zzz\"},\"other\":\"ext1\"}", extensions, "ext1", "metadata.json");
+                string localState = ProfileTree.Write("{\"readium-1\":{\"blacklist\":{\"ext1\":true,\"x\":true}}}", tree.Roaming, "Opera", "Opera Stable", "Local State");
+                ProfileTree.Write("{\"name\":\"Plain\"}", tree.Other, "AppData", "Roaming", "Opera", "Opera Stable", "Extensions", "ext2", "3.0", "manifest.json");
+
+                var finder = new OperaExtensionFinder();
+                var found = Scan(finder).OrderBy(e => e.Name).ToList();
+
+                Assert.Equal(new[] { "Hallo", "Plain" }, found.Select(e => e.Name));
+                Assert.Equal(Path.Combine(extensions, "ext1"), found[0].Path);
+                Assert.Equal(Path.Combine(version, "b.png"), found[0].IconPath);
+                Assert.Equal(Helper.GetSize(version), found[0].Size);
+                Assert.Equal(2, finder.Results.Count);
+
+                found[0].Entry = new ExtensionEntry { Delete = true };
+                found[1].Entry = new ExtensionEntry();
+                Assert.Same(found[0], Assert.Single(Clean(finder)));
+                Assert.Empty(Directory.GetDirectories(Path.Combine(extensions, "ext1")));
+                Assert.True(JToken.DeepEquals(JToken.Parse("{\"install_info\":{\"list\":[\"def\"],\"keep\":\"zzz\"},\"other\":\"ext1\"}"), JToken.Parse(File.ReadAllText(metadata))));
+                Assert.True(JToken.DeepEquals(JToken.Parse("{\"readium-1\":{\"blacklist\":{\"x\":true}}}"), JToken.Parse(File.ReadAllText(localState))));
+                Assert.True(Directory.Exists(found[1].Path));
+            }
+        }
+
+        [Fact]
+        public void GadgetsAreFoundInEveryProfileAndRemoved()
+        {
+            using (var tree = new ProfileTree())
+            {
+                string gadgets = ProfileTree.WindowsFolder(tree.Local, "Microsoft\\Windows Sidebar\\Gadgets\\");
+                string clock = Path.Combine(gadgets, "Clock.gadget");
+                ProfileTree.Write("<gadget><Name>Clock</Name><Icons src=\"icon.png\"/><ClassName>clk</ClassName></gadget>", clock, "gadget.xml");
+                string notes = Path.Combine(ProfileTree.WindowsFolder(Path.Combine(tree.Other, "AppData", "Local"), "Microsoft\\Windows Sidebar\\Gadgets\\"), "Notes.gadget");
+                ProfileTree.Write("0123456789", notes, "js", "notes.js");
+                ProfileTree.Write("x", gadgets, "Readme", "readme.txt");
+
+                var finder = new GadgetFinder();
+                var found = Scan(finder).OrderBy(e => e.Name).ToList();
+
+                Assert.Equal(new[] { notes, clock }, found.Select(e => e.Path));
+                Assert.Equal("Clock", found[1].Name);
+                Assert.Equal(clock + "\\icon.png", found[1].IconPath);
+                Assert.Equal(new FileInfo(Path.Combine(clock, "gadget.xml")).Length, found[1].Size);
+                Assert.Equal(10, found[0].Size);
+
+                found[1].Entry = new ExtensionEntry { Delete = true };
+                Assert.Same(found[1], Assert.Single(Clean(finder)));
+                Assert.False(Directory.Exists(clock));
+                Assert.True(Directory.Exists(notes));
             }
         }
     }

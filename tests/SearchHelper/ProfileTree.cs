@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
 
@@ -48,6 +49,22 @@ namespace Tests.SearchHelper
             File.WriteAllText(path, text);
             return path;
         }
+
+        /// <summary>
+        /// Makes the nested folders of a Windows-style relative path, and beside them a link
+        /// named with the path itself (one name on Linux), so both spellings reach one folder.
+        /// </summary>
+        public static string WindowsFolder(string parent, string windowsPath)
+        {
+            string folder = Path.Combine(parent, windowsPath.TrimEnd('\\').Replace('\\', Path.DirectorySeparatorChar));
+            string link = Path.Combine(parent, windowsPath);
+            Directory.CreateDirectory(folder);
+            Assert.Equal(0, symlink(folder, link));
+            return link;
+        }
+
+        [DllImport("libc")]
+        static extern int symlink(string target, string link);
 
         public static void Wait(ManualResetEventSlim signal)
         {

@@ -92,7 +92,7 @@ namespace SearchHelper.ExtensionModule
                 // Lets the finder pause or stop between gadgets.
                 SleepPause();
 
-                if (d.ToLower().IndexOf("gadget") >= 0)
+                if (Path.GetFileName(d).ToLower().IndexOf("gadget") >= 0)
                 {
                     string iconPath, fullName, cleanPath;
                     string gadgetSettingsXML = SearchGadgetXML(d);

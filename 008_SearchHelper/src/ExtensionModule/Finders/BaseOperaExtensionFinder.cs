@@ -270,7 +270,8 @@ namespace SearchHelper.ExtensionModule.Finders
 					// The file is rewritten only when an entry was actually removed.
 					if (jObject2?[fileNameWithoutExtension] != null)
 					{
-						jObject2[fileNameWithoutExtension].Remove();
+						// The property goes as a whole; a property value cannot be removed from it.
+						jObject2.Remove(fileNameWithoutExtension);
 						File.WriteAllText(path, jObject.ToString());
 					}
 				}
