@@ -89,6 +89,32 @@ namespace Tests.SearchHelper
         }
 
         [Fact]
+        public void StopScanEndsTheFindersWithoutSearchComplete()
+        {
+            using (var tree = new ProfileTree())
+            {
+                string gadgets = ProfileTree.WindowsFolder(tree.Local, "Microsoft\\Windows Sidebar\\Gadgets\\");
+                for (int i = 0; i < 500; i++)
+                    ProfileTree.Write("x", gadgets, "G" + i + ".gadget", "g.js");
+
+                var manager = new ExtensionManager();
+                int found = 0, completions = 0;
+                var first = new ManualResetEventSlim();
+                manager.ExtensionFound += e => { Interlocked.Increment(ref found); first.Set(); };
+                manager.SearchComplete += () => Interlocked.Increment(ref completions);
+                manager.StartScan();
+                ProfileTree.Wait(first);
+                manager.StopScan();
+                int atStop = found;
+                Thread.Sleep(300);
+
+                Assert.Equal(atStop, found);
+                Assert.True(found < 500);
+                Assert.Equal(0, completions);
+            }
+        }
+
+        [Fact]
         public void HolderProgramsComeFromTheUninstallList()
         {
             string key = "SearchHelperTest" + Guid.NewGuid().ToString("N");
