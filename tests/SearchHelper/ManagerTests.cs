@@ -53,6 +53,7 @@ namespace Tests.SearchHelper
             {
                 string userData = Path.Combine(tree.Local, "Google\\Chrome\\User Data\\");
                 ProfileTree.Write("{}", userData, "Default", "Preferences");
+                ProfileTree.Write("{\"profile\":{\"info_cache\":{\"Default\":{\"name\":\"Person 1\"}}}}", tree.Local, "Google\\Chrome\\User Data\\Local State");
                 ProfileTree.Write("{\"name\":\"Chrome ext\"}", userData, "Default", "Extensions", "cext", "1.0", "manifest.json");
                 ProfileTree.Write("{\"name\":\"Opera ext\"}", tree.Roaming, "Opera", "Opera Stable", "Extensions", "oext", "1.0", "manifest.json");
                 ProfileTree.Write("{\"name\":\"Developer ext\"}", tree.Other, "AppData", "Roaming", "Opera", "Opera Developer", "Extensions", "dext", "2.0", "manifest.json");
@@ -65,7 +66,7 @@ namespace Tests.SearchHelper
 
                 Assert.Equal(1, completions);
                 Assert.Equal(new[] { "Chrome ext", "Clock", "Developer ext", "Opera ext" }, found.Keys.OrderBy(k => k));
-                Assert.Equal("Default", found["Chrome ext"].UserName);
+                Assert.Equal("Person 1", found["Chrome ext"].UserName);
 
                 // Progress counts the marked extensions of all finders; a second clean starts
                 // afresh and is not undone by a rescan.
