@@ -11,7 +11,6 @@ using Xunit;
 
 namespace Tests.SearchHelper
 {
-    [Collection("Profile folders")]
     public class FinderTests
     {
         static List<Extension> Scan(ExtensionFinder finder)

@@ -11,7 +11,6 @@ using Xunit;
 
 namespace Tests.SearchHelper
 {
-    [Collection("Profile folders")]
     public class ManagerTests
     {
         static Dictionary<string, Extension> Scan(ExtensionManager manager, ref int completions)

@@ -6,13 +6,10 @@ using Xunit;
 
 namespace Tests.SearchHelper
 {
-    [CollectionDefinition("Profile folders", DisableParallelization = true)]
-    public class ProfileFoldersCollection { }
-
     /// <summary>
     /// A temporary Users folder with the current user's profile and one more; the profile
     /// environment (%USERPROFILE% and the XDG folders behind Mono's AppData) points into it
-    /// until disposed.
+    /// until disposed (the test classes run one after another).
     /// </summary>
     public sealed class ProfileTree : IDisposable
     {
