@@ -70,7 +70,8 @@ namespace SearchHelper.ExtensionModule.Finders
 					isShow = true;
 				}
 
-				// A host without WPF only skips this step: the call fails and the catch below takes it.
+				// Kept in its own method: where the WPF assemblies are missing (as under Mono) the call
+				// fails and the catch below takes it, so the search still completes.
 				ShowUserNames(isShow);
 
 			}
