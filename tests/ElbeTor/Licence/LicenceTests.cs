@@ -5,6 +5,8 @@ using ElbeTor.AllaRo;
 using ElbeTor.DalriTor.API;
 using ElbeTor.DalriTor.Localization;
 using ElbeTor.DMTracking.API;
+using ElbeTor.DalriTor.UI.Localization;
+using System.Globalization;
 using Microsoft.Win32;
 using Stubs.Licence;
 using Xunit;
@@ -187,6 +189,28 @@ namespace Tests.ElbeTor.Licence
             TrackingFramework.Current.ApplicationStarted();
             Assert.Equal(first + 1, int.Parse(launches("dm_launch_count").Item2));
             Assert.Contains("\"dm_launch_count\":" + (first + 1) + ",\"dm_activation_status\":0", TrackingFramework.Current.LastTrackInfo);
+        }
+    
+        [Fact]
+        public void DialogTextsAndTrialTimeAreEnglish()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            var uiCulture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-CA");
+            try
+            {
+                Texts.LoadLocalization();
+                Assert.Equal("Start Trial", Texts.Current.ButtonTitle_StartTrial);
+                Assert.DoesNotContain("{0}", Texts.Current.ViewTitle_Welcome);
+                Assert.Equal("1 day left", TrialTimeFormatter.Format(1, true, false));
+                Assert.Equal("29 days left", TrialTimeFormatter.Format(29, true, false));
+                Assert.Equal("13 hours left", TrialTimeFormatter.Format(13, false, true));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentUICulture = uiCulture;
+            }
         }
     }
 }

@@ -10,7 +10,7 @@ using ElbeTor.DalriTor.UI.States;
 
 namespace ElbeTor.DalriTor.UI
 {
-	public class DalriTorWindow : Window, IComponentConnector
+	public partial class DalriTorWindow : Window, IComponentConnector
 	{
 		private bool cb3c7069fc689076940724dd59828ca9b;
 
@@ -44,7 +44,7 @@ namespace ElbeTor.DalriTor.UI
 				DalriTorWindowViewModel dalriTorWindowViewModel = base.DataContext as DalriTorWindowViewModel;
 				if (dalriTorWindowViewModel != null)
 				{
-					dalriTorWindowViewModel.State = ActivationStates.EnterSerialNumber;
+					dalriTorWindowViewModel.CurrentState = ActivationStates.ActivationScreen;
 				}
 			}
 		}
@@ -131,34 +131,6 @@ namespace ElbeTor.DalriTor.UI
 			if (dalriTorWindowViewModel != null && !dalriTorWindowViewModel.NeedToShowActivationPopup() && !dalriTorWindowViewModel.NeedToShowStore() && dalriTorWindowViewModel.NeedToShowBuyScreen())
 			{
 				ElbeTor.DalriTor.API.CoreSettings.BuyFunction?.Invoke();
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!c3d6c7bc955387ca7fcc1b28b09bf28e8)
-			{
-				c3d6c7bc955387ca7fcc1b28b09bf28e8 = true;
-				Uri resourceLocator = new Uri("/ElbeTor;component/dalritorwindow/dalritorwindow.xaml", UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			if (connectionId == 1)
-			{
-				((DalriTorWindow)target).Closed += DalriTorWindow_OnClosed;
-				((DalriTorWindow)target).SizeChanged += DalriTorWindow_OnSizeChanged;
-			}
-			else
-			{
-				c3d6c7bc955387ca7fcc1b28b09bf28e8 = true;
 			}
 		}
 	}

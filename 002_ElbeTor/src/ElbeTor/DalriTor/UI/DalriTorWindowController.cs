@@ -15,6 +15,8 @@ namespace ElbeTor.DalriTor.UI
 
 		static DalriTorWindowController()
 		{
+			// The dialog texts come from the embedded Texts file of the current culture.
+			ElbeTor.DalriTor.UI.Localization.Texts.LoadLocalization();
 			// BigIconSource must be an absolute URI, because new Uri(string) rejects relative
 			// strings.
 			BigIconSource = "pack://application:,,,/ElbeTor;component/DalriTorWindow/axt.ico";
@@ -62,11 +64,16 @@ namespace ElbeTor.DalriTor.UI
 			dalriTorWindow.ShowDialog();
 		}
 
-		public static void ShowTrialWindow()
+		/// <summary>
+		/// Returns true when the application must close: the trial has ended, continuing after
+		/// it is not allowed, and the dialog was left without a licence.
+		/// </summary>
+		public static bool ShowTrialWindow()
 		{
 			DalriTorWindow dalriTorWindow = new DalriTorWindow(allowTrial: true);
 			dalriTorWindow.Icon = BitmapFrame.Create(new Uri(BigIconSource));
 			dalriTorWindow.ShowDialog();
+			return ((DalriTorWindowViewModel)dalriTorWindow.DataContext).CloseAppTrial;
 		}
 	}
 }

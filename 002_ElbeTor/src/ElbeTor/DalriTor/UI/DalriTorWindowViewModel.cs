@@ -9,7 +9,8 @@ using System.Globalization;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using ElbeTor.DalriTor.API;
-using ElbeTor.DalriTor.UI.Validation;
+using ElbeTor.AllaRo.UI.Common.ValidationRules;
+using ElbeTor.DalriTor.UI.Localization;
 using System.Windows.Media;
 using System.Runtime.InteropServices;
 
@@ -25,6 +26,7 @@ namespace ElbeTor.DalriTor.UI
         /// Trial values from the callback are counted in seconds.
         /// </summary>
         const int SecondsPerDay = 86400;
+        const int SecondsPerHour = 3600;
 
         Window dalriTorWindow;
 
@@ -85,10 +87,10 @@ namespace ElbeTor.DalriTor.UI
                 // The code is normalized before it is checked. ShowAdditionalFields is only ever
                 // set to true in this class, so once a legacy code is seen the name and email
                 // fields stay visible.
-                var code = ActivationProcessor.Instance.NormalizeActivationCode(ActivationCode);
-                if (ActivationProcessor.Instance.IsActivationCodeValid(code))
+                var code = ActivationFramework.Current.PrepareKey(ActivationCode);
+                if (ActivationFramework.Current.IsKeyValid(code))
                 {
-                    if (ActivationProcessor.Instance.IsLegacyActivationCode(code))
+                    if (ActivationFramework.Current.IsAdditionalInfoNeeded(code))
                     {
                         ShowAdditionalFields = true;
                     }
@@ -305,7 +307,54 @@ namespace ElbeTor.DalriTor.UI
         }
 
 
+        string activationUrst;
+        /// <summary>
+        /// Activation code handed in by the URL scheme; it is entered as if pasted.
+        /// </summary>
+        public string ActivationUrst
+        {
+            get
+            {
+                return activationUrst;
+            }
+            set
+            {
+                activationUrst = value;
+                if (!string.IsNullOrEmpty(value))
+                {
+                    CurrentState = ActivationStates.ActivationScreen;
+                    ActivationCodePastedCommand.Execute(value);
+                }
+            }
+        }
+
+        bool storeOpened;
+
         #endregion
+
+        /// <summary>
+        /// The dialog was closed while an activation was running.
+        /// </summary>
+        public bool NeedToShowActivationPopup()
+        {
+            return CurrentState == ActivationStates.ActivationInProgress;
+        }
+
+        /// <summary>
+        /// The buy button has already opened the store.
+        /// </summary>
+        public bool NeedToShowStore()
+        {
+            return storeOpened;
+        }
+
+        /// <summary>
+        /// The dialog was left unlicensed at the end of the trial.
+        /// </summary>
+        public bool NeedToShowBuyScreen()
+        {
+            return CloseAppTrial && CurrentState != ActivationStates.SuccessScreen;
+        }
 
         /// <summary>
         /// When trials are supported, the dialog opens on the trial page and its state is computed
@@ -327,16 +376,16 @@ namespace ElbeTor.DalriTor.UI
 
             WelcomeScreenEnterCodeCommand = new DelegateCommand(param =>
             {
-                CurrentState = ActivationStates.ActivationKey;
+                CurrentState = ActivationStates.ActivationScreen;
             });
             WelcomeScreenBuyLicenseCommand = new DelegateCommand(param =>
             {
                 // The URL is fetched off the UI thread. The browser opens only if fetching
                 // completes without an exception, so a missing callback or a throwing getter opens
                 // nothing.
-                var getUpgradeUrl = ActivationProcessor.Instance.GetCallback(CallbackType.UpgradeUrl) as Func<string>;
+                var getUpgradeUrl = ActivationFramework.Current.FindDelegate(DelegateType.GetStoreLink) as Func<string>;
                 var task = Task.Factory.StartNew(() => getUpgradeUrl());
-                var continueTask = task.ContinueWith(t => Process.Start(t.Result), TaskContinuationOptions.OnlyOnRanToCompletion);
+                var continueTask = task.ContinueWith(t => { Process.Start(t.Result); storeOpened = true; }, TaskContinuationOptions.OnlyOnRanToCompletion);
             });
             WelcomeScreenCancelCommand = new DelegateCommand(param =>
             {
@@ -394,10 +443,10 @@ namespace ElbeTor.DalriTor.UI
                 // non-empty name and an email that passes EmailValidationRule.
                 if (!ShowAdditionalFields)
                 {
-                    return ActivationProcessor.Instance.IsActivationCodeValid(ActivationProcessor.Instance.NormalizeActivationCode(ActivationCode));
+                    return ActivationFramework.Current.IsKeyValid(ActivationFramework.Current.PrepareKey(ActivationCode));
                 }
                 var emailResult = new EmailValidationRule().Validate(UserEmail, CultureInfo.CurrentCulture);
-                if (ActivationProcessor.Instance.IsActivationCodeValid(ActivationProcessor.Instance.NormalizeActivationCode(ActivationCode)))
+                if (ActivationFramework.Current.IsKeyValid(ActivationFramework.Current.PrepareKey(ActivationCode)))
                 {
                     if (!string.IsNullOrEmpty(UserName))
                     {
@@ -412,10 +461,10 @@ namespace ElbeTor.DalriTor.UI
                 // Assigning through the property also runs the setter's own checks. A valid
                 // non-legacy code is activated at once, and a legacy code stops so the user can
                 // fill in name and email.
-                ActivationCode = ActivationProcessor.Instance.NormalizeActivationCode(param.ToString());
-                if (ActivationProcessor.Instance.IsActivationCodeValid(ActivationCode))
+                ActivationCode = ActivationFramework.Current.PrepareKey(param.ToString());
+                if (ActivationFramework.Current.IsKeyValid(ActivationCode))
                 {
-                    if (ActivationProcessor.Instance.IsLegacyActivationCode(ActivationCode))
+                    if (ActivationFramework.Current.IsAdditionalInfoNeeded(ActivationCode))
                     {
                         ShowAdditionalFields = true;
                         return;
@@ -444,7 +493,7 @@ namespace ElbeTor.DalriTor.UI
 
             ErrorTryAgainCommand = new DelegateCommand(param =>
             {
-                CurrentState = ActivationStates.ActivationKey;
+                CurrentState = ActivationStates.ActivationScreen;
             });
 
         }
@@ -454,11 +503,11 @@ namespace ElbeTor.DalriTor.UI
         {
             // Perform activation request
             Trace.WriteLine("Performing activation request.");
-            CurrentState = ActivationStates.ActivationProgress;
+            CurrentState = ActivationStates.ActivationInProgress;
             // The callback takes code, name, email and an optional keep-up-to-date flag, and
             // returns the result address as a long. Without a callback the screen stays in the
             // progress state.
-            var activate = ActivationProcessor.Instance.GetCallback(CallbackType.Activation) as Func<string, string, string, bool?, long>;
+            var activate = ActivationFramework.Current.FindDelegate(DelegateType.Activate) as Func<string, string, string, bool?, long>;
             if (activate == null)
             {
                 Trace.WriteLine("Unable to find activation method for this application.");
@@ -485,17 +534,17 @@ namespace ElbeTor.DalriTor.UI
             // long. It is copied into a managed struct here before IsSuccess or ErrorMessage is
             // read.
             var result = (ActivationResult)Marshal.PtrToStructure(new IntPtr(task.Result), typeof(ActivationResult));
-            if (result.IsSuccess)
+            if (result.Success)
             {
-                CurrentState = ActivationStates.ActivationSuccess;
+                CurrentState = ActivationStates.SuccessScreen;
                 // A successful activation ends any trial prompt, so quit is hidden and the close
                 // flag is cleared.
                 ShowQuitTrial = false;
                 CloseAppTrial = false;
                 return;
             }
-            ErrorText = result.ErrorMessage;
-            CurrentState = ActivationStates.ActivationError;
+            ErrorText = result.Error;
+            CurrentState = ActivationStates.ErrorScreen;
         }
 
         /// <summary>
@@ -505,7 +554,7 @@ namespace ElbeTor.DalriTor.UI
         void UpdateTrialPage()
         {
             Trace.WriteLine("Update trial page.");
-            var getTrialContent = ActivationProcessor.Instance.GetCallback(CallbackType.TrialContent) as Func<Tuple<int, int>>;
+            var getTrialContent = ActivationFramework.Current.FindDelegate(DelegateType.GetTrial) as Func<Tuple<int, int>>;
             if (getTrialContent != null)
             {
                 Trace.WriteLine("Found trial content.");
@@ -527,12 +576,12 @@ namespace ElbeTor.DalriTor.UI
                     if (PassedTrial >= TrialPeriod || PassedTrial <= 0)
                     {
                         // Trial period is done
-                        CurrentState = ActivationStates.TrialEndedScreen;
-                        LeftDaysString = string.Concat(ActivationProcessor.Localization.TrialEndedTitle, ActivationProcessor.Localization.TrialEndedText);
+                        CurrentState = ActivationStates.TrialScreen;
+                        LeftDaysString = string.Concat(Texts.Current.ViewTitle_TrialExpired, Texts.Current.ViewDescription_TimeTrialExpired);
                         ProgressColor = (Brush)new BrushConverter().ConvertFrom("#FFFB6A5F");
                         // Either the continue button is hidden and the app is flagged to close, or
                         // only the quit button is hidden.
-                        if (ActivationProcessor.CloseAppAfterTrial)
+                        if (!AllaRoSettings.AllowContinueAtEndOfTrial)
                         {
                             ShowContinueTrial = false;
                             CloseAppTrial = true;
@@ -556,10 +605,9 @@ namespace ElbeTor.DalriTor.UI
                         }
                         else
                         {
-                            // With less than a day left, the raw remaining seconds are passed on
-                            // with the first flag false. For example, 2592000 - 2542000 gives
-                            // 50000.
-                            LeftDaysString = TrialTimeFormatter.Format(TrialPeriod - PassedTrial, false, false);
+                            // With less than a day left, the remaining hours are shown. For
+                            // example, 2592000 - 2542000 gives 50000 seconds, 13 hours.
+                            LeftDaysString = TrialTimeFormatter.Format((TrialPeriod - PassedTrial) / SecondsPerHour, false, true);
                         }
                         ShowContinueTrial = true;
                         CloseAppTrial = false;
@@ -576,21 +624,21 @@ namespace ElbeTor.DalriTor.UI
         bool PerformTrialActivation()
         {
             Trace.WriteLine("Performing trial activation.");
-            var method = ActivationProcessor.Instance.GetCallback(CallbackType.TrialActivation) as Func<long, bool>;
+            var method = ActivationFramework.Current.FindDelegate(DelegateType.StartTrial) as Func<long, bool>;
             if (method != null)
             {
                 Trace.WriteLine("Extract trial activation method.");
                 // At least one trial kind must be set, otherwise this throws out of the
                 // start-trial command handler.
-                if (!ActivationProcessor.TrialSettings.IsTimeTrial &&
-                    !ActivationProcessor.TrialSettings.IsLaunchTrial &&
-                    !ActivationProcessor.TrialSettings.IsUsageTrial &&
-                    !ActivationProcessor.TrialSettings.IsDateTrial &&
-                    !ActivationProcessor.TrialSettings.IsCustomTrial)
+                if (!AllaRoSettings.TrialType.DMTrialDay &&
+                    !AllaRoSettings.TrialType.DMTrialWeek &&
+                    !AllaRoSettings.TrialType.DMTrialTwoWeeks &&
+                    !AllaRoSettings.TrialType.DMTrialMonth &&
+                    !AllaRoSettings.TrialType.DMCustom)
                 {
                     throw new Exception("Failed to recognize trial type, no settings");
                 }
-                TrialType trialType = ActivationProcessor.TrialSettings;
+                TrialType trialType = AllaRoSettings.TrialType;
                 // The trial settings struct is copied into unmanaged memory so the callback can
                 // take its address as a long.
                 IntPtr trialTypePointer = Marshal.AllocHGlobal(Marshal.SizeOf(trialType));
@@ -642,7 +690,7 @@ namespace ElbeTor.DalriTor.UI
 
                 if (columnName == nameof(ActivationCode) && isActivationCodeChanged)
                 {
-                    if (!ActivationProcessor.Instance.IsActivationCodeValid(ActivationProcessor.Instance.NormalizeActivationCode(ActivationCode)))
+                    if (!ActivationFramework.Current.IsKeyValid(ActivationFramework.Current.PrepareKey(ActivationCode)))
                     {
                         return I18.Loc.Get("E000");
                     }

@@ -50,12 +50,11 @@ namespace ElbeTor.AllaRo.UI.Common.Controls
                     // The stream must be rewound after writing, or the reader starts at the end
                     // and sees nothing.
                     stream.Position = 0;
-                    TextBlock containingElement = XamlReader.Load(stream, context) as TextBlock;
+                    // The parsed root is the Span written above; it is added whole.
+                    Span containingElement = XamlReader.Load(stream, context) as Span;
                     if (containingElement != null)
                     {
-                        Inline[] inlineArray = new Inline[containingElement.Inlines.Count];
-                        containingElement.Inlines.CopyTo(inlineArray, 0);
-                        tb.Inlines.AddRange(inlineArray);
+                        tb.Inlines.Add(containingElement);
                     }
                 }
             }
