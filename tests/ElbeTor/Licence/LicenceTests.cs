@@ -7,6 +7,8 @@ using ElbeTor.DalriTor.Localization;
 using ElbeTor.DMTracking.API;
 using ElbeTor.DalriTor.UI.Localization;
 using System.Globalization;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 using Stubs.Licence;
 using Xunit;
@@ -30,6 +32,7 @@ namespace Tests.ElbeTor.Licence
                 AllaRoSettings.CompanyName, AllaRoSettings.ApplicationNameDirectory, "DM");
             if (Directory.Exists(folder))
                 Directory.Delete(folder, true);
+            Folder = folder;
             Registry.CurrentUser.DeleteSubKeyTree("Software\\" + AllaRoSettings.ApplicationNameDirectory + "\\DM", false);
             Server = new LicenceServer();
             AllaRoSettings.ActivationURL = Server.Url;
@@ -37,6 +40,9 @@ namespace Tests.ElbeTor.Licence
         }
 
         public LicenceServer Server { get; private set; }
+
+        /// <summary>Where the ValueStore and licence files are kept.</summary>
+        public string Folder { get; private set; }
 
         public void Dispose()
         {
@@ -113,8 +119,32 @@ namespace Tests.ElbeTor.Licence
             Assert.NotNull(Service<Func<long, bool>>(DelegateType.StartTrial));
             Assert.NotNull(Service<Func<Tuple<int, int>>>(DelegateType.GetTrial));
             Assert.Null(Service<Func<string>>(DelegateType.GetStoreLink)());
+            AllaRoSettings.StoreURL = "http://127.0.0.1/buy?product=tests";
+            try
+            {
+                var link = Service<Func<string>>(DelegateType.GetStoreLink)();
+                Assert.StartsWith("http://127.0.0.1/buy?product=tests&", link);
+                Assert.Contains("version=1.0.0.0", link);
+            }
+            finally
+            {
+                AllaRoSettings.StoreURL = null;
+            }
             Assert.Null(ActivationFramework.Current.FindDelegate(DelegateType.Deactivate));
             Assert.False(ActivationFramework.Current.GetLicenseInformation(LicenseInformationKeys.ExpirationDateKey).Success);
+
+            // A licence file that is not the store's own reads as no licence.
+            Directory.CreateDirectory(fixture.Folder);
+            File.WriteAllText(Path.Combine(fixture.Folder, "license.xml"), "<LicenseStoreData><Version>2</Version><Hash>00</Hash><Data>AAAA</Data></LicenseStoreData>");
+            try
+            {
+                Assert.Equal(0, Service<Func<int>>(DelegateType.IsActivated)());
+                Assert.False(ActivationFramework.Current.GetLicenseInformation(LicenseInformationKeys.UserNameKey).Success);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(fixture.Folder, "license.xml"));
+            }
         }
 
         [Fact]
@@ -156,6 +186,14 @@ namespace Tests.ElbeTor.Licence
             Assert.True(Service<Func<string, string, bool>>(DelegateType.AddToStoreValue)("tests_value", "abc"));
             Assert.Equal(Tuple.Create("tests_value", "abc"), Service<Func<string, Tuple<string, string>>>(DelegateType.GetStoreValue)("tests_value"));
             Assert.Equal(Tuple.Create("Empty", "Empty"), Service<Func<string, Tuple<string, string>>>(DelegateType.GetStoreValue)("tests_missing"));
+
+            // A tampered file copy is restored from the registry copy.
+            string file;
+            using (var md5 = MD5.Create())
+                file = Path.Combine(fixture.Folder, new Guid(md5.ComputeHash(Encoding.Unicode.GetBytes("tests_value"))).ToString());
+            File.WriteAllBytes(file, new byte[512]);
+            Assert.Equal(Tuple.Create("tests_value", "abc"), Service<Func<string, Tuple<string, string>>>(DelegateType.GetStoreValue)("tests_value"));
+            Assert.NotEqual(new byte[512], File.ReadAllBytes(file));
 
             var increment = Service<Func<string, int, Tuple<string, int>>>(DelegateType.AddToStoreOrIncrementValue);
             Assert.Equal(Tuple.Create("tests_counter", 5), increment("tests_counter", 5));
