@@ -22,6 +22,8 @@ namespace ElbeTor.AllaRo
         private static string _ApplicationVersion = "";
         private static string _ApplicationIcon;
         private static string _URLActivationSchema = "";
+        private static string _ActivationURL;
+        private static string _StoreURL;
 
         private static TrialType _TrialType;
 
@@ -151,13 +153,33 @@ namespace ElbeTor.AllaRo
         /// Address the activation request is posted to; the host sets it (runs and tests point it
         /// at the licence-server stand-in on 127.0.0.1).
         /// </summary>
-        public static string ActivationURL { get; set; }
+        public static string ActivationURL
+        {
+            get
+            {
+                return _ActivationURL;
+            }
+            set
+            {
+                _ActivationURL = value;
+            }
+        }
 
         /// <summary>
         /// Store page opened by the buy button; the machine id, version and
         /// StoreAdditionalParameters are added as query parameters.
         /// </summary>
-        public static string StoreURL { get; set; }
+        public static string StoreURL
+        {
+            get
+            {
+                return _StoreURL;
+            }
+            set
+            {
+                _StoreURL = value;
+            }
+        }
 
         static public bool _allowContinueAtEndOfTrial = false;
         public static bool AllowContinueAtEndOfTrial
