@@ -1,17 +1,15 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
 
 namespace Tests.SearchHelper
 {
-    [CollectionDefinition("Profile folders", DisableParallelization = true)]
-    public class ProfileFoldersCollection { }
-
     /// <summary>
     /// A temporary Users folder with the current user's profile and one more; the profile
     /// environment (%USERPROFILE% and the XDG folders behind Mono's AppData) points into it
-    /// until disposed.
+    /// until disposed (the test classes run one after another).
     /// </summary>
     public sealed class ProfileTree : IDisposable
     {
@@ -48,6 +46,22 @@ namespace Tests.SearchHelper
             File.WriteAllText(path, text);
             return path;
         }
+
+        /// <summary>
+        /// Makes the nested folders of a Windows-style relative path, and beside them a link
+        /// named with the path itself (one name on Linux), so both spellings reach one folder.
+        /// </summary>
+        public static string WindowsFolder(string parent, string windowsPath)
+        {
+            string folder = Path.Combine(parent, windowsPath.TrimEnd('\\').Replace('\\', Path.DirectorySeparatorChar));
+            string link = Path.Combine(parent, windowsPath);
+            Directory.CreateDirectory(folder);
+            Assert.Equal(0, symlink(folder, link));
+            return link;
+        }
+
+        [DllImport("libc")]
+        static extern int symlink(string target, string link);
 
         public static void Wait(ManualResetEventSlim signal)
         {
