@@ -81,6 +81,9 @@ namespace ColorConversion
             AllaRoSettings.IsFirstRun = false;
             AllaRoSettings.IsBeta = false;
 
+            // Without a licence the program runs as a month's trial from its first start.
+            AllaRoSettings.TrialType = new TrialType { DMTrialMonth = true };
+
             #endregion
 
             #region Updates
