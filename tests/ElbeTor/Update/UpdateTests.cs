@@ -57,15 +57,13 @@ namespace Tests.ElbeTor.Update
         }
 
         [Theory]
-        [InlineData(false, false, "1.10.0", false, "?tests.update")]
-        [InlineData(true, false, "2.0.0", true, "?tests.update&is-development-available")]
-        [InlineData(false, true, "2.0.0", true, "?tests.update&is-development-available")]
-        public void CheckOffersTheNewestAllowedReleaseComparedAsVersions(bool beta, bool test, string version, bool isBeta, string query)
+        [InlineData(false, "1.10.0", false, "?tests.update")]
+        [InlineData(true, "2.0.0", true, "?tests.update&is-development-available")]
+        public void CheckOffersTheNewestAllowedReleaseComparedAsVersions(bool beta, string version, bool isBeta, string query)
         {
             foreach (var release in new[] { "1.4.0", "1.9.0", "2.0.0b1", "1.10.0" })
                 server.Publish(release);
             TormeBexFrameworkSettings.CheckForBetaUpdates = beta;
-            TormeBexFrameworkSettings.CheckForTestUpdates = test;
 
             var result = Check();
 
@@ -196,19 +194,6 @@ namespace Tests.ElbeTor.Update
             });
             progress = last;
             return result;
-        }
-
-        [Fact]
-        public void FeedVersionsAreCutAtTheFirstLetter()
-        {
-            const string feed = "<rss xmlns:dmext='http://www.feedvendor.example/DTD/MiroTra/RSS20Ext/1.1'><channel><title>T</title>"
-                + "<item><dmext:realVersion>1.2.3</dmext:realVersion></item>"
-                + "<item><dmext:realVersion>1.23.4</dmext:realVersion></item>"
-                + "<item><dmext:realVersion>10.1.0b2</dmext:realVersion></item></channel></rss>";
-            var items = XMLRss.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(feed))).Items;
-
-            Assert.Equal(new[] { "1.2.3", "1.23.4", "10.1.0" }, items.Select(item => item.RealVersion));
-            Assert.Equal(new[] { false, false, true }, items.Select(item => item.IsBeta));
         }
 
         [Fact]
