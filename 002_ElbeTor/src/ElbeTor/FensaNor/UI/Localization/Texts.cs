@@ -5,14 +5,15 @@ namespace ElbeTor.FensaNor.UI.Localization
     using System.Linq;
     using System.Reflection;
     using System.Xml.Serialization;
+    using ElbeTor.VelvoDor.Localization;
 
     /// <summary>
     /// Captions and messages of the feedback dialog; XmlSerializer fills its public properties from
-    /// one embedded Texts_&lt;code&gt;.xml resource, chosen by the UI culture, English otherwise.
+    /// one embedded Texts.&lt;code&gt;.xml resource, chosen by the UI culture, English otherwise.
     /// </summary>
     public class Texts
     {
-        private const string ResourcePrefix = "ElbeTor.Sources.FensaNor.UI.Localization.Texts_";
+        private const string ResourcePrefix = "ElbeTor.Sources.FensaNor.UI.Localization.Texts";
 
         private static Texts _current;
 
@@ -41,13 +42,10 @@ namespace ElbeTor.FensaNor.UI.Localization
 
         public static void LoadLocalization()
         {
-            // "de-AT" takes Texts_de-AT.xml, else Texts_de.xml, else English.
-            var languageName = CultureInfo.CurrentUICulture.Name;
-            var allFiles = typeof(Texts).Assembly.GetManifestResourceNames();
-            var langCode = new[] { languageName, languageName.Length >= 2 ? languageName.Substring(0, 2) : languageName }
-                .FirstOrDefault(code => allFiles.Contains(ResourcePrefix + code + ".xml")) ?? "en";
+            // "de-AT" takes Texts.de-at.xml, else Texts.de.xml, else English.
+            var langCode = LocaleFinder.Find(CultureInfo.CurrentUICulture.Name, ResourcePrefix, typeof(Texts).Assembly);
 
-            using (Stream stream = typeof(Texts).Assembly.GetManifestResourceStream(ResourcePrefix + langCode + ".xml"))
+            using (Stream stream = typeof(Texts).Assembly.GetManifestResourceStream(ResourcePrefix + "." + langCode + ".xml"))
             {
                 _current = (Texts)new XmlSerializer(typeof(Texts)).Deserialize(stream);
             }
