@@ -13,7 +13,6 @@ namespace SearchHelper.ExtensionModule.Finders
         public override void Find()
         {
             base.Find();
-            Results.Clear();
             InvokeSearchComplete();
         }
 
