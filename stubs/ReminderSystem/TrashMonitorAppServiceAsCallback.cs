@@ -8,34 +8,21 @@ namespace CleanMyPC.WCFServices.TrashMonitor
 {
     public class TrashMonitorAppServiceAsCallback : IDisposable
     {
-        private bool disposed;
-
         public ITrashMonitorViewModel AssotiatedWindow { get; set; }
 
         public void SendRegisterWindow()
         {
-            this.ThrowIfDisposed();
         }
 
         public void SendCleanTrash(long size)
         {
-            this.ThrowIfDisposed();
             this.AssotiatedWindow.UpdateTrashCleanProgress(100);
             this.AssotiatedWindow.TrashCleanFinished(size, false, false);
         }
 
         public void Dispose()
         {
-            this.disposed = true;
             this.AssotiatedWindow = null;
-        }
-
-        private void ThrowIfDisposed()
-        {
-            if (this.disposed)
-            {
-                throw new ObjectDisposedException(this.GetType().Name);
-            }
         }
     }
 }

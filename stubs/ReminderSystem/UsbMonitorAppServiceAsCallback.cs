@@ -8,8 +8,6 @@ namespace CleanMyPC.WCFServices.UsbMonitor
 {
     public class UsbMonitorAppServiceAsCallback : IDisposable
     {
-        private bool disposed;
-
         /// <summary>
         /// pnpId names the device the window is about; the service would watch and ignore it.
         /// </summary>
@@ -21,33 +19,21 @@ namespace CleanMyPC.WCFServices.UsbMonitor
 
         public void SendRegisterWindow()
         {
-            this.ThrowIfDisposed();
         }
 
         public void SendCleanTrash(long size)
         {
-            this.ThrowIfDisposed();
             this.AssotiatedWindow.UpdateUsbCleanProgress(100);
             this.AssotiatedWindow.UsbCleanFinished(size, 0, false, false);
         }
 
         public void SendAddToIgnoreList()
         {
-            this.ThrowIfDisposed();
         }
 
         public void Dispose()
         {
-            this.disposed = true;
             this.AssotiatedWindow = null;
-        }
-
-        private void ThrowIfDisposed()
-        {
-            if (this.disposed)
-            {
-                throw new ObjectDisposedException(this.GetType().Name);
-            }
         }
     }
 }

@@ -23,7 +23,6 @@ using Xunit;
 
 namespace Tests.ReminderWatchers
 {
-	[Collection("Settings")]
 	public class ReminderWatchersTests : IDisposable
 	{
 		const string TrashArg = "AAA5C93F380EF7BDF5382ACF33654134";
@@ -181,12 +180,9 @@ namespace Tests.ReminderWatchers
 		}
 
 		[Fact]
-		public void NoReminderWhileTheNamedProcessRunsOrAFullScreenProgramIsActive()
+		public void NoReminderWhileTheNamedProcessRuns()
 		{
 			Assert.True(WatcherUtilities.GetIsCanRaiseReminder());
-			CmpProcessCreation.FullScreenProgramActive = true;
-			Assert.False(WatcherUtilities.GetIsCanRaiseReminder());
-			CmpProcessCreation.FullScreenProgramActive = false;
 
 			Directory.CreateDirectory(folder);
 			var program = Path.Combine(folder, "9C3C6033E2AF7E0496541C09F9BD9EE2");

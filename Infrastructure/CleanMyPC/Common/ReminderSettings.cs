@@ -8,7 +8,7 @@ namespace CleanMyPC.Common
 	/// settings. Current is read from the file on first use; Invalidate drops it, so the next
 	/// Current reads what other processes have saved.
 	/// </summary>
-	public partial class ReminderSettings
+	public class ReminderSettings
 	{
 		private static readonly object currentLock = new object();
 		private static ReminderSettings current;

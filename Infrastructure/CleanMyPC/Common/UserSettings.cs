@@ -6,7 +6,7 @@ namespace CleanMyPC.Common
 	/// The suite's user settings, kept in one XML file. Current is read from the file on first
 	/// use; Invalidate drops it, so the next Current reads what other processes have saved.
 	/// </summary>
-	public partial class UserSettings
+	public class UserSettings
 	{
 		private static readonly object currentLock = new object();
 		private static UserSettings current;
@@ -24,7 +24,27 @@ namespace CleanMyPC.Common
 			}
 		}
 
+		/// <summary>
+		/// A count of actions kept for this process only; it is not saved.
+		/// </summary>
+		public static long CountOfActions { get; set; }
+
 		public bool RegularDiscountNotificationShown { get; set; }
+
+		/// <summary>
+		/// The language of the user interface, by its English name ("English", "German", ...).
+		/// </summary>
+		public string InterfaceLanguage { get; set; } = "English";
+
+		/// <summary>
+		/// Bytes freed by all cleans so far.
+		/// </summary>
+		public long TotalCleaned { get; set; }
+
+		/// <summary>
+		/// Bytes freed by the last clean.
+		/// </summary>
+		public long LastTimeCleaned { get; set; }
 
 		public void Invalidate()
 		{
