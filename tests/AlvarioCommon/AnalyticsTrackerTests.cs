@@ -8,14 +8,6 @@ using Xunit;
 
 namespace Tests.AlvarioCommon
 {
-    /// <summary>
-    /// AnalyticsTracker is one per process, so the classes that use it run one after another.
-    /// </summary>
-    [CollectionDefinition("AnalyticsTracker")]
-    public class AnalyticsTrackerCollection
-    {
-    }
-
     internal class RecordingAnalyticsOperation : IAnalyticsOperation
     {
         public readonly BlockingCollection<IAnalyticsEvent> Sent = new BlockingCollection<IAnalyticsEvent>();
@@ -39,7 +31,6 @@ namespace Tests.AlvarioCommon
         }
     }
 
-    [Collection("AnalyticsTracker")]
     public class AnalyticsTrackerTests
     {
         [Fact]

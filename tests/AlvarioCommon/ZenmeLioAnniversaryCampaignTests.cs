@@ -9,7 +9,6 @@ using Xunit;
 
 namespace Tests.AlvarioCommon
 {
-    [Collection("AnalyticsTracker")]
     public class ZenmeLioAnniversaryCampaignTests
     {
         private class Settings : ISettingsService, IUserSettings

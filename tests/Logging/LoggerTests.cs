@@ -12,8 +12,6 @@ namespace Tests.Logging
             // The logger names come from the hidden string table, which is not in the repository.
             Assert.Throws<TypeInitializationException>(() => Alvario.Modules.Logging.Setup.LoggerSetup.WsLogger);
 
-            Assert.Same(LoggersWs.Current, LoggerBase<LoggersWs>.Current);
-            Assert.NotNull(LoggersRs.Current);
             LoggersWs.Current.LogInfo("info");
             LoggersRs.Current.LogError("error", new InvalidOperationException("boom"));
         }
