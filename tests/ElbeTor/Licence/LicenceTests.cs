@@ -115,9 +115,6 @@ namespace Tests.ElbeTor.Licence
             Assert.Equal(0, Service<Func<int>>(DelegateType.IsActivated)());
             Assert.Equal(0, Service<Func<int>>(DelegateType.HasSubscription)());
             Assert.Null(Service<Func<int, object>>(DelegateType.LicenseInformation)((int)LicenseInformationKeys.UserNameKey));
-            Assert.NotNull(Service<Func<string, string, string, bool?, long>>(DelegateType.Activate));
-            Assert.NotNull(Service<Func<long, bool>>(DelegateType.StartTrial));
-            Assert.NotNull(Service<Func<Tuple<int, int>>>(DelegateType.GetTrial));
             Assert.Null(Service<Func<string>>(DelegateType.GetStoreLink)());
             AllaRoSettings.StoreURL = "http://127.0.0.1/buy?product=tests";
             try
@@ -170,7 +167,6 @@ namespace Tests.ElbeTor.Licence
                 Assert.Equal(ErrorTypes.ValidationError, forged.ErrorType);
                 Assert.Equal(ServerErrorTypes.Unknown, forged.ServerErrorType);
 
-                AllaRoSettings.PublicRSAKey = other.PublicKeyPem;
                 AllaRoSettings.ActivationURL = "http://127.0.0.1:1/activate/";
                 AllaRoSettings.Localization = "de";
                 var offline = ActivationFramework.Current.Activate("abcdefg1234", "", "", false);

@@ -233,7 +233,7 @@ namespace ElbeTor.AllaRo
                     "zh-TW"
                 };
 
-                // Underscores become hyphens only for the five-character check, so "de_AT" is
+                // Underscores become hyphens for the checks, so "de_AT" is
                 // tested as "de-AT". A null value throws NullReferenceException from Trim.
                 string selected = value.Trim().Replace("_", "-");
                 string comment = " ... language not in list";

@@ -31,8 +31,6 @@ namespace ElbeTor.DalriTor.API
 
 		private const long SecondsPerDay = 86400;
 
-		private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
 		internal static Delegate Find(int delegateType)
 		{
 			switch (delegateType)
@@ -187,7 +185,7 @@ namespace ElbeTor.DalriTor.API
 			if (license == null || (license.beta_only == 1 && !AllaRoSettings.IsBeta))
 				return NotActivated;
 			long expiration = license.subscription == 1 ? license.subscription_expiration_date ?? 0 : license.expiration_date;
-			if (expiration != 0 && Epoch.AddSeconds(expiration) < DateTime.UtcNow)
+			if (expiration != 0 && expiration < TimeStampStore.Current.Now())
 				return Expired;
 			return Activated;
 		}

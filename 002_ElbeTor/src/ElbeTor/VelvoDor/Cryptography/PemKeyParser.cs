@@ -73,6 +73,11 @@ namespace ElbeTor.VelvoDor.Cryptography
       ReadHeader(0x30);
     }
 
+    public bool NextIs(byte tag)
+    {
+      return data[position] == tag;
+    }
+
     public byte[] NextInteger()
     {
       return Next(0x02);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Security.Cryptography;
 
 namespace ElbeTor.VelvoDor.Cryptography
@@ -19,44 +18,27 @@ namespace ElbeTor.VelvoDor.Cryptography
                 if (l.Length > 0 && !l.StartsWith("-----"))
                     body.Append(l);
             }
-            var reader = new BinaryReader(new MemoryStream(Convert.FromBase64String(body.ToString())));
-            ReadTag(reader, 0x30);
-            if (reader.PeekChar() == 0x30)
+            var reader = new AsnParser(Convert.FromBase64String(body.ToString()));
+            reader.NextSequence();
+            if (reader.NextIs(0x30))
             {
                 // SubjectPublicKeyInfo: algorithm identifier, then the PKCS#1 key in a bit string
-                reader.ReadBytes(ReadTag(reader, 0x30));
-                ReadTag(reader, 0x03);
-                reader.ReadByte();
-                ReadTag(reader, 0x30);
+                reader.Next(0x30);
+                reader = new AsnParser(reader.Next(0x03), 1);
+                reader.NextSequence();
             }
             var parameters = new RSAParameters
             {
-                Modulus = ReadInteger(reader),
-                Exponent = ReadInteger(reader)
+                Modulus = Unsigned(reader.NextInteger()),
+                Exponent = Unsigned(reader.NextInteger())
             };
             var rsa = new RSACryptoServiceProvider();
             rsa.ImportParameters(parameters);
             return rsa;
         }
 
-        private static int ReadTag(BinaryReader reader, byte tag)
+        private static byte[] Unsigned(byte[] value)
         {
-            if (reader.ReadByte() != tag)
-                throw new CryptographicException("Unexpected DER tag in the public key.");
-            int length = reader.ReadByte();
-            if (length > 0x80)
-            {
-                int count = length & 0x7F;
-                length = 0;
-                for (int i = 0; i < count; i++)
-                    length = (length << 8) | reader.ReadByte();
-            }
-            return length;
-        }
-
-        private static byte[] ReadInteger(BinaryReader reader)
-        {
-            var value = reader.ReadBytes(ReadTag(reader, 0x02));
             int skip = 0;
             while (skip < value.Length - 1 && value[skip] == 0)
                 skip++;

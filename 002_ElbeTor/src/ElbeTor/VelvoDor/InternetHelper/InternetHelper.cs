@@ -14,27 +14,20 @@ namespace ElbeTor.VelvoDor.InternetHelper
     /// </summary>
     internal class InternetHelper
     {
+        private const int TimeoutMilliseconds = 60000;
+
+        private const int BufferSize = 8192;
+
         private volatile bool isCancelled;
 
         public InternetHelper()
         {
             Headers = new Dictionary<string, string>();
-            Timeout = TimeSpan.FromSeconds(60);
-            BufferSize = 8192;
         }
 
         public Dictionary<string, string> Headers { get; private set; }
 
         public string ContentType { get; set; }
-
-        public TimeSpan Timeout { get; set; }
-
-        public int BufferSize { get; set; }
-
-        public bool IsCancelled
-        {
-            get { return isCancelled; }
-        }
 
         public event EventHandler<RequestCompletedEventArgs> RequestCompleted;
 
@@ -77,7 +70,7 @@ namespace ElbeTor.VelvoDor.InternetHelper
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(url);
-                request.Timeout = (int)Timeout.TotalMilliseconds;
+                request.Timeout = TimeoutMilliseconds;
                 foreach (var header in Headers)
                     request.Headers[header.Key] = header.Value;
                 if (data != null)
