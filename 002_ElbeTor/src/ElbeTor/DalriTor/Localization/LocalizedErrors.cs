@@ -28,8 +28,8 @@ namespace ElbeTor.DalriTor.Localization
         /// Normalizes the locale, for example "pt_BR" to "pt-br". Lookup order is an exact match,
         /// then the two-letter prefix of a five-character locale, then for a two-letter locale the
         /// variants es, br, am and cn. For example, "zh" finds "zh-CN" and "pt" finds "pt-br".
-        /// Anything else falls back to "en". Every locale dictionary must contain every ErrorTypes
-        /// value, or the indexer throws.
+        /// Anything else falls back to "en". A text missing in a locale is taken from "en", which
+        /// holds every ErrorTypes value.
         /// </summary>
         public string GetText(ErrorTypes errorType)
         {
@@ -40,7 +40,7 @@ namespace ElbeTor.DalriTor.Localization
                 // dictionary uses the default, case-sensitive comparer. For example, "hy-am"
                 // becomes "hy-AM".
                 locale = this.Texts.First(item => string.Equals(item.Key, locale, StringComparison.InvariantCultureIgnoreCase)).Key;
-                return this.Texts[locale][errorType];
+                return this.Lookup(locale, errorType);
             }
             // A five-character locale such as "de-at" falls back to "de".
             if (locale.Length == 5)
@@ -48,7 +48,7 @@ namespace ElbeTor.DalriTor.Localization
                 string tmpLocale = locale.Substring(0, 2);
                 if(this.Texts.ContainsKey(tmpLocale))
                 {
-                    return this.Texts[tmpLocale][errorType];
+                    return this.Lookup(tmpLocale, errorType);
                 }
             }
             if (locale.Length == 2)
@@ -59,11 +59,20 @@ namespace ElbeTor.DalriTor.Localization
                     if (this.Texts.Any(item => string.Equals(item.Key, tmpLocale, StringComparison.InvariantCultureIgnoreCase)))
                     {
                         tmpLocale = this.Texts.First(item => string.Equals(item.Key, tmpLocale, StringComparison.InvariantCultureIgnoreCase)).Key;
-                        return this.Texts[tmpLocale][errorType];
+                        return this.Lookup(tmpLocale, errorType);
                     }
                 }
             }
-            return this.Texts["en"][errorType];
+            return this.Lookup("en", errorType);
+        }
+
+        /// <summary>
+        /// A text missing in a locale falls back to the English one.
+        /// </summary>
+        private string Lookup(string locale, ErrorTypes errorType)
+        {
+            string text;
+            return this.Texts[locale].TryGetValue(errorType, out text) ? text : this.Texts["en"][errorType];
         }
 
         /// <summary>
@@ -92,6 +101,9 @@ namespace ElbeTor.DalriTor.Localization
             },
             {
                 ErrorTypes.AlreadyDeactivated, @"Already Deactivated"
+            },
+            {
+                ErrorTypes.FailedToDeactivate, "Failed to deactivate the license."
             },
                 }
             },
