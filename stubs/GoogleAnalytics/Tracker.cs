@@ -26,8 +26,7 @@ namespace GoogleAnalytics.MeasurementProtocol
 
         public void AddMeasurement(IMeasurement measurement)
         {
-            lock (measurements)
-                measurements.Add(measurement);
+            measurements.Add(measurement);
         }
 
         /// <summary>
@@ -35,15 +34,8 @@ namespace GoogleAnalytics.MeasurementProtocol
         /// </summary>
         public bool Track()
         {
-            IMeasurement[] queued;
-            lock (measurements)
-            {
-                queued = measurements.ToArray();
-                measurements.Clear();
-            }
-
             var allSent = true;
-            foreach (var measurement in queued)
+            foreach (var measurement in measurements)
             {
                 try
                 {
@@ -59,6 +51,7 @@ namespace GoogleAnalytics.MeasurementProtocol
                 }
             }
 
+            measurements.Clear();
             return allSent;
         }
     }

@@ -10,3 +10,7 @@ namespace Common.Core.Utils
 namespace Common.Core.Windows.Forms
 {
 }
+
+namespace Common.Activation.SpringSoft
+{
+}

@@ -1,7 +1,7 @@
 using System;
-using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
+using ColorConversion;
 using ElbeTor.AllaRo.UI.Common.MVVM;
 using ElbeTor.DalriTor.UI;
 
@@ -11,7 +11,7 @@ namespace Common.Activation
     /// Base of the licence pop-ups: derives the licence state from the framework and asks the subclass for the
     /// matching notice; its two commands are the window's buttons.
     /// </summary>
-    public abstract class PopupViewModelBase : INotifyPropertyChanged
+    public abstract class PopupViewModelBase : NotifyPropertyChangedBase
     {
         private string _header;
         private string _description;
@@ -21,8 +21,6 @@ namespace Common.Activation
             PrimaryCommand = new DelegateCommand(parameter => OnPrimaryAction());
             PurchaseCommand = new DelegateCommand(parameter => OpenPurchasePage());
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public abstract string Title { get; }
 
@@ -44,8 +42,6 @@ namespace Common.Activation
         /// What is left of the licence or the trial.
         /// </summary>
         public TimeSpan ExpirationDate { get; protected set; }
-
-        public LicenseState State { get; private set; }
 
         public ICommand PrimaryCommand { get; private set; }
 
@@ -69,9 +65,9 @@ namespace Common.Activation
         public void SimulateTrial(bool simulate)
         {
             TimeSpan remaining;
-            State = LicenseStateReader.Read(simulate, out remaining);
+            var state = LicenseStateReader.Read(simulate, out remaining);
             ExpirationDate = remaining;
-            switch (State)
+            switch (state)
             {
                 case LicenseState.TrialRunning:
                     ShowThankYouPopup();
@@ -87,26 +83,11 @@ namespace Common.Activation
         }
 
         /// <summary>
-        /// Opens the framework's activation dialog and reads the state again once it is closed.
+        /// Opens the framework's activation dialog.
         /// </summary>
         protected void ShowActivationPopup()
         {
             DalriTorWindowController.ShowActivationWindow();
-            TimeSpan remaining;
-            State = LicenseStateReader.Read(false, out remaining);
-            ExpirationDate = remaining;
-        }
-
-        protected void OnPropertyChanged(string name)
-        {
-            var handler = PropertyChanged;
-            if (handler != null)
-                handler(this, new PropertyChangedEventArgs(name));
         }
     }
-}
-
-// A namespace of the shared library that LicenseViewModel imports but takes no type from.
-namespace Common.Activation.SpringSoft
-{
 }
