@@ -40,11 +40,11 @@ namespace Tests.Logging
             public LogsResult Pick(string path, int maxSize) => GetLogFiles(path, new[] { "Cmpc" }, new[] { "*.log" }, SearchOption.TopDirectoryOnly, maxSize);
         }
 
-        class CollectedLogs : LogsManager
+        class PickedLogs : LogsManager
         {
             readonly LogsResult collected;
 
-            public CollectedLogs(LogsResult collected) : base("", 0) { this.collected = collected; }
+            public PickedLogs(LogsResult collected) : base("", 0) { this.collected = collected; }
 
             public override LogsResult GetLogFilesAndSaveToTempFolder() => collected;
         }
@@ -63,7 +63,7 @@ namespace Tests.Logging
         }
 
         [Fact]
-        public void CollectedLogsArePickedNewestFirstUnderTheCapAndZipped()
+        public void LogFilesArePickedNewestFirstUnderTheCapAndThePickedOnesZipped()
         {
             var logs = Path.Combine(folder, "Cmpc");
             Directory.CreateDirectory(logs);
@@ -79,7 +79,7 @@ namespace Tests.Logging
             var picked = new CmpcPicker().Pick(logs, 1000);
             Assert.Equal(new[] { "Cmpc_c.log", "cmpc_b.log", "Cmpc_a.log", "Cmpc_empty.log" }, picked.OutLogs.Select(f => f.Name));
 
-            var zip = new CollectedLogs(picked).SaveZipLogs("logs", Path.Combine(folder, "out"));
+            var zip = new PickedLogs(picked).SaveZipLogs("logs", Path.Combine(folder, "out"));
             Assert.Equal(Path.Combine(folder, "out", "logs.zip"), zip);
             using (var archive = new ZipFile(zip))
             {

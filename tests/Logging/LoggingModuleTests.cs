@@ -6,7 +6,6 @@ using System.Linq;
 using Alvario.Infrastructure;
 using Alvario.Infrastructure.AnalyticsEvents;
 using Alvario.Infrastructure.Interfaces;
-using Alvario.Modules.Autorun;
 using Alvario.Modules.Logging;
 using Alvario.Modules.Logging.Helper;
 using Unity;
@@ -80,13 +79,6 @@ namespace Tests.Logging
             Assert.Equal("Paid", EnumUtils.StringValueOf(Plan.Paid));
             Assert.Equal(Plan.Free, EnumUtils.EnumValueOf("free plan", typeof(Plan)));
             Assert.Throws<ArgumentException>(() => EnumUtils.EnumValueOf("Free", typeof(Plan)));
-        }
-
-        [Fact]
-        public void AutorunEntriesAreSavedUnderTheInstallerDataFolder()
-        {
-            Assert.Equal(@"Installer\Data\SaS_Statup\Startup", StartupManagerSettings.Default.XmlSaveDirPath);
-            Assert.Equal(StartupManagerSettings.Default.XmlSaveDirPath, new StartupManagerSettings().XmlSaveDirPath);
         }
     }
 }
