@@ -42,12 +42,15 @@ namespace Tests.AlvarioCommon
             try
             {
                 tracker.SendEvent(ScreensAnalytics.MainScreen, CategoryAnalytics.MaintenanceObj, ActionAnalytics.OperationByUser, "launch", null, StartAppType.AppLaunch);
+                tracker.SendScreen(ScreensAnalytics.CleanTrash);
                 tracker.SendEvent(ScreensAnalytics.CleanUsb, CategoryAnalytics.MaintenanceObj, ActionAnalytics.OperationByUser, "Usb", 5);
-                Assert.Equal(2, tracker.AnalyticsEvents.Count);
+                Assert.Equal(3, tracker.AnalyticsEvents.Count);
 
                 var operation = RecordingAnalyticsOperation.Attach(true);
 
                 Assert.True(operation.Sent.TryTake(out var first, 5000));
+                Assert.True(operation.Sent.TryTake(out var screen, 5000));
+                Assert.Equal(new object[] { HitType.Screenview, ScreensAnalytics.CleanTrash }, new object[] { screen.Hit, screen.Screens });
                 Assert.True(operation.Sent.TryTake(out var second, 5000));
                 Assert.Equal(new[] { "launch", "Usb" }, new[] { first.Label, second.Label });
                 Assert.Equal(HitType.Event, second.Hit);

@@ -152,6 +152,25 @@ namespace Alvario.Common.GoogleAnalytics
         public void SendScreen(ScreensAnalytics screensAnalytics = ScreensAnalytics.None, bool saveScreen = true, bool savePreviousScreen = false, bool getPreviousScreen = false,
             bool fakeScreen = false)
         {
+            if (getPreviousScreen)
+            {
+                screensAnalytics = this.PreviousScreens;
+            }
+
+            if (savePreviousScreen)
+            {
+                this.PreviousScreens = this.CurentScreens;
+            }
+
+            if (saveScreen)
+            {
+                this.CurentScreens = screensAnalytics;
+            }
+
+            if (!fakeScreen)
+            {
+                this.SendEvent(new AnalyticsEvent { Hit = HitType.Screenview, Screens = screensAnalytics });
+            }
         }
         /// <summary>
         /// The conditions are checked outside the lock. The send goes to the thread pool, so the
