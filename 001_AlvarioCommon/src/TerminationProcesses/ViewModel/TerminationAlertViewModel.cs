@@ -23,6 +23,8 @@ public class TerminationAlertViewModel : ViewModelBase, ITerminationAlertViewMod
     /// </summary>
     private readonly object guardCollection = new object();
 
+    private TerminationAlertState alertState;
+
     private ObservableCollection<ProcessesBundleViewModel> bundleViewModels;
 
     private bool isTryForceQuitAll;
@@ -39,7 +41,19 @@ public class TerminationAlertViewModel : ViewModelBase, ITerminationAlertViewMod
         AlertState = TerminationAlertState.Start;
     }
 
-    public TerminationAlertState AlertState { get; set; }
+    public TerminationAlertState AlertState
+    {
+        get
+        {
+            return alertState;
+        }
+
+        set
+        {
+            alertState = value;
+            RaisePropertyChanged(nameof(AlertState));
+        }
+    }
 
     public ObservableCollection<ProcessesBundleViewModel> BundleViewModels
     {
