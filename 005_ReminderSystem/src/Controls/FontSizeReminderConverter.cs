@@ -10,13 +10,12 @@ namespace ReminderSystem.Controls
     public class FontSizeReminderConverter : IValueConverter
     {
         /// <summary>
-        /// parameter is the base font size. If it cannot be parsed, TryParse sets size to 0 and the
-        /// 34.0 is lost.
+        /// parameter is the base font size; if it cannot be parsed, 34.0 is used.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var size = 34.0;
-            var isParsingSuccessful = double.TryParse((string)parameter, out size);
+            var isParsingSuccessful = double.TryParse((string)parameter, out var size);
+            size = isParsingSuccessful ? size : 34.0;
 
             try
             {
