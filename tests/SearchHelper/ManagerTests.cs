@@ -96,12 +96,23 @@ namespace Tests.SearchHelper
                 string gadgets = ProfileTree.WindowsFolder(tree.Local, "Microsoft\\Windows Sidebar\\Gadgets\\");
                 for (int i = 0; i < 500; i++)
                     ProfileTree.Write("x", gadgets, "G" + i + ".gadget", "g.js");
+                // A running "opera" keeps the scan waiting for the browsers; a stop then ends it.
+                string opera = Path.Combine(tree.Root, "opera");
+                File.Copy("/bin/sleep", opera);
+                Process.Start("chmod", "+x " + opera).WaitForExit();
+                Process.Start(opera, "5");
+                Thread.Sleep(200);
 
                 var manager = new ExtensionManager();
                 int found = 0, completions = 0;
                 var first = new ManualResetEventSlim();
                 manager.ExtensionFound += e => { Interlocked.Increment(ref found); first.Set(); };
                 manager.SearchComplete += () => Interlocked.Increment(ref completions);
+                manager.StartScan();
+                manager.StopScan();
+                Thread.Sleep(1500);
+                Assert.Equal(0, found + completions);
+
                 manager.StartScan();
                 ProfileTree.Wait(first);
                 manager.StopScan();

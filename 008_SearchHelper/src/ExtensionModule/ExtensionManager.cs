@@ -255,6 +255,7 @@ namespace SearchHelper.ExtensionModule
         /// </summary>
         public void StopScan()
         {
+            Monitor.Stop();
             foreach (ExtensionFinder finder in _finders)
             {
                 try { finder.Stop(); }

@@ -35,6 +35,19 @@ namespace SearchHelper.ExtensionModule
             }
         }
 
+        /// <summary>
+        /// Stops the checks; MonitoringEnded is not raised for the current Start.
+        /// </summary>
+        public void Stop()
+        {
+            lock (_sync)
+            {
+                _timer?.Dispose();
+                _timer = null;
+                MonitoringEnded = null;
+            }
+        }
+
         private void Check(object run)
         {
             ThreadStart ended;
