@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 
 namespace SearchHelper.ExtensionModule
@@ -6,8 +7,12 @@ namespace SearchHelper.ExtensionModule
     /// <summary>
     /// One browser extension, plug-in or gadget found by a finder.
     /// </summary>
-    public class Extension
+    public class Extension : INotifyPropertyChanged
     {
+        private bool _isShowUserName;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public string Name { get; set; }
         /// <summary>
         /// The extension's folder; its code lies in the version folders below it.
@@ -16,7 +21,15 @@ namespace SearchHelper.ExtensionModule
         public long Size { get; set; }
         public string IconPath { get; set; }
         public string UserName { get; set; }
-        public bool IsShowUserName { get; set; }
+        public bool IsShowUserName
+        {
+            get { return _isShowUserName; }
+            set
+            {
+                _isShowUserName = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsShowUserName)));
+            }
+        }
         /// <summary>
         /// The user's choice for this extension; null until the host shows it.
         /// </summary>
