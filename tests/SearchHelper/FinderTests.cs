@@ -69,14 +69,15 @@ namespace Tests.SearchHelper
         {
             using (var tree = new ProfileTree())
             {
-                string extensions = Path.Combine(tree.Roaming, "Opera", "Opera Stable", "Extensions");
+                string opera = Path.Combine(tree.Other, "AppData", "Roaming", "Opera", "Opera Stable");
+                string extensions = Path.Combine(opera, "Extensions");
                 string version = Path.Combine(extensions, "ext1", "1.0");
                 ProfileTree.Write("{\"name\":\"__MSG_appName__\",\"default_locale\":\"de\",\"icons\":{\"16\":\"a.png\",\"48\":\"b.png\",\"512\":\"c.png\"}}", version, "manifest.json");
                 ProfileTree.Write("{\"appName\":{\"message\":\"Hallo\"}}", version, "_locales", "de", "messages.json");
                 Directory.CreateDirectory(Path.Combine(extensions, "ext1", "2.0"));
-                string metadata = ProfileTree.Write("{\"install_info\":{\"ext1\":{\"v\":1},\"list\":[\"ext1\",\"def\"],\"keep\":\"zzz\"},\"other\":\"ext1\"}", extensions, "ext1", "metadata.json");
-                string localState = ProfileTree.Write("{\"readium-1\":{\"blacklist\":{\"ext1\":true,\"x\":true}}}", tree.Roaming, "Opera", "Opera Stable", "Local State");
-                ProfileTree.Write("{\"name\":\"Plain\"}", tree.Other, "AppData", "Roaming", "Opera", "Opera Stable", "Extensions", "ext2", "3.0", "manifest.json");
+                string metadata = ProfileTree.Write("{\"install_info\":{\"ext1\":{\"v\":1},\"list\":[\"ext1\",\"def\"],\"keep\":\"Caf\u00e9\"},\"other\":\"ext1\"}", extensions, "ext1", "metadata.json");
+                string localState = ProfileTree.Write("{\"readium-1\":{\"blacklist\":{\"ext1\":true,\"x\":true}}}", opera, "Local State");
+                ProfileTree.Write("{\"name\":\"Plain\"}", tree.Roaming, "Opera", "Opera Stable", "Extensions", "ext2", "3.0", "manifest.json");
 
                 var finder = new OperaExtensionFinder();
                 var found = Scan(finder).OrderBy(e => e.Name).ToList();
@@ -91,7 +92,7 @@ namespace Tests.SearchHelper
                 found[1].Entry = new ExtensionEntry();
                 Assert.Same(found[0], Assert.Single(Clean(finder)));
                 Assert.Empty(Directory.GetDirectories(Path.Combine(extensions, "ext1")));
-                Assert.True(JToken.DeepEquals(JToken.Parse("{\"install_info\":{\"list\":[\"def\"],\"keep\":\"zzz\"},\"other\":\"ext1\"}"), JToken.Parse(File.ReadAllText(metadata))));
+                Assert.True(JToken.DeepEquals(JToken.Parse("{\"install_info\":{\"list\":[\"def\"],\"keep\":\"Caf\u00e9\"},\"other\":\"ext1\"}"), JToken.Parse(File.ReadAllText(metadata))));
                 Assert.True(JToken.DeepEquals(JToken.Parse("{\"readium-1\":{\"blacklist\":{\"x\":true}}}"), JToken.Parse(File.ReadAllText(localState))));
                 Assert.True(Directory.Exists(found[1].Path));
             }

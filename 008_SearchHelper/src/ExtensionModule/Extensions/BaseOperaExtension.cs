@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -29,7 +28,7 @@ namespace SearchHelper.ExtensionModule.Extensions
             }
 
             // Query metafile
-            string metafile = File.ReadAllText(metafilePath, Encoding.ASCII).Trim();
+            string metafile = File.ReadAllText(metafilePath).Trim();
 
             // Remove entries containing clsid of extension
             JToken metafileContent = JToken.Parse(metafile);

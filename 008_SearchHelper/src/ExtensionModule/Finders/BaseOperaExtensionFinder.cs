@@ -256,9 +256,8 @@ namespace SearchHelper.ExtensionModule.Finders
 
 		private void DeleteFromSettings(Extension extension)
 		{
-			// Only the current user's Local State is edited, even for extensions found under other
-			// profiles.
-			string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Opera", fullBrowserName, "Local State");
+			// The Local State of the extension's own profile lies beside its Extensions folder.
+			string path = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(extension.Path)), "Local State");
 			string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(extension.Path);
 			try
 			{
