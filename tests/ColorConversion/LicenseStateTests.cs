@@ -42,7 +42,9 @@ namespace Tests.ColorConversion
                 AllaRoSettings.TrialType = new TrialType { DMCustom = true, DMTrialPeriod = 3 };
                 var started = Stopwatch.StartNew();
                 TimeSpan remaining;
-                Assert.Equal(LicenseState.TrialRunning, LicenseStateReader.Read(false, out remaining));
+                var state = LicenseStateReader.Read(false, out remaining);
+                Assert.Equal(LicenseState.TrialRunning, state);
+                Assert.False(LicenseStateReader.HasEnded(state));
                 Assert.InRange(remaining, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(3));
 
                 // A refused activation leaves the program in its trial.
@@ -52,8 +54,12 @@ namespace Tests.ColorConversion
                 var wait = TimeSpan.FromSeconds(3.5) - started.Elapsed;
                 if (wait > TimeSpan.Zero)
                     Thread.Sleep(wait);
-                Assert.Equal(LicenseState.TrialEnded, LicenseStateReader.Read(false, out remaining));
+                state = LicenseStateReader.Read(false, out remaining);
+                Assert.Equal(LicenseState.TrialEnded, state);
                 Assert.Equal(TimeSpan.Zero, remaining);
+                // Then, as with an expired licence, the program colours nothing.
+                Assert.True(LicenseStateReader.HasEnded(state));
+                Assert.True(LicenseStateReader.HasEnded(LicenseState.LicenseExpired));
 
                 // Another trial type, or a simulated trial, does not start the trial again.
                 AllaRoSettings.TrialType = new TrialType { DMTrialMonth = true };

@@ -1,12 +1,13 @@
 using System.Windows;
 using ColorConversion;
+using Common.Activation;
 
 namespace FolderColorPicker
 {
     /// <summary>
     /// With a colour on the command line it colours the folders and closes; without one it shows
     /// the palette and the colour picker, and applying a palette colour colours the folders and
-    /// closes.
+    /// closes. Once the trial or the licence has ended it colours nothing and closes.
     /// </summary>
     public partial class MainWindow : Window
     {
@@ -17,6 +18,13 @@ namespace FolderColorPicker
             // App.OnStartup has set AppInfo; the framework starts here, on the UI thread: settings, start
             // tracking, the licence check and the update check.
             var host = ApplicationHost.Current;
+
+            // After the trial or the licence has ended nothing is coloured; the expired notice stays open.
+            if (LicenseStateReader.HasEnded(host.ActivationVm.State))
+            {
+                Loaded += (sender, e) => Close();
+                return;
+            }
 
             if (App.HasColor)
             {

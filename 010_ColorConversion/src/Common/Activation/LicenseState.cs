@@ -68,5 +68,13 @@ namespace Common.Activation
             remaining = TimeSpan.FromSeconds(Math.Max(0, trial.Item1 - trial.Item2));
             return remaining > TimeSpan.Zero ? LicenseState.TrialRunning : LicenseState.TrialEnded;
         }
+
+        /// <summary>
+        /// True once the trial or the licence has ended: the program then does no work.
+        /// </summary>
+        public static bool HasEnded(LicenseState state)
+        {
+            return state == LicenseState.TrialEnded || state == LicenseState.LicenseExpired;
+        }
     }
 }

@@ -43,6 +43,11 @@ namespace Common.Activation
         /// </summary>
         public TimeSpan ExpirationDate { get; protected set; }
 
+        /// <summary>
+        /// The licence state SimulateTrial read; MainWindow colours nothing once it has ended.
+        /// </summary>
+        public LicenseState State { get; private set; }
+
         public ICommand PrimaryCommand { get; private set; }
 
         public ICommand PurchaseCommand { get; private set; }
@@ -65,9 +70,9 @@ namespace Common.Activation
         public void SimulateTrial(bool simulate)
         {
             TimeSpan remaining;
-            var state = LicenseStateReader.Read(simulate, out remaining);
+            State = LicenseStateReader.Read(simulate, out remaining);
             ExpirationDate = remaining;
-            switch (state)
+            switch (State)
             {
                 case LicenseState.TrialRunning:
                     ShowThankYouPopup();
