@@ -1,6 +1,7 @@
 using Common.Core.Utils;
 using Common.Core.Windows.Forms;
 using Common.WinInterop.Helpers;
+using Common.Windows;
 using ElbeTor.AllaRo;
 using ElbeTor.FensaNor.API;
 using ElbeTor.DMTracking.API;
@@ -45,6 +46,11 @@ namespace ColorConversion
 
             // Passing false keeps the normal licence flow instead of a simulated trial.
             ActivationVm.SimulateTrial(false);
+
+            // With no notice due the pop-up window is never shown; closed, it does not keep the process alive
+            // after MainWindow.
+            if (SubscriptionWindow.Current.Visibility != Visibility.Visible)
+                SubscriptionWindow.Current.Close();
 
             // The callback runs on the UI dispatcher, which the update window needs because it is
             // a WPF window.
