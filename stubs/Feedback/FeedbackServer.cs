@@ -48,6 +48,9 @@ namespace Stubs.Feedback
 
         public string Url { get; private set; }
 
+        /// <summary>How long the server waits after reading a request before it answers.</summary>
+        public TimeSpan AnswerDelay { get; set; }
+
         /// <summary>Waits up to timeout for the n-th report (counting from 1); null if it does not come.</summary>
         public ReceivedReport WaitForReport(int n, TimeSpan timeout)
         {
@@ -79,9 +82,19 @@ namespace Stubs.Feedback
                     return;
                 }
 
-                var report = context.Request.HttpMethod == "POST" ? Parse(context.Request) : null;
-                context.Response.StatusCode = report == null ? 400 : 200;
-                context.Response.Close();
+                ReceivedReport report;
+                try
+                {
+                    report = context.Request.HttpMethod == "POST" ? Parse(context.Request) : null;
+                    Thread.Sleep(AnswerDelay);
+                    context.Response.StatusCode = report == null ? 400 : 200;
+                    context.Response.Close();
+                }
+                catch (Exception ex) when (ex is IOException || ex is HttpListenerException || ex is ObjectDisposedException)
+                {
+                    // The client dropped the connection; the report is not kept.
+                    continue;
+                }
                 if (report == null)
                     continue;
                 lock (_reports)

@@ -105,6 +105,20 @@ namespace Tests.ElbeTor.Feedback
         }
 
         [Fact]
+        public void SendCancelledBeforeTheAnswerIsNotSuccessful()
+        {
+            server.AnswerDelay = TimeSpan.FromSeconds(1);
+            var framework = new FeedbackFramework();
+
+            Assert.False(Send(framework, () =>
+            {
+                framework.SendReport("Eve", "eve@example.org", "text", "", (int)FeedbackTypes.Feedback, 0, new List<string>(), false);
+                Thread.Sleep(300);
+                framework.CancelSendingFeedback();
+            }));
+        }
+
+        [Fact]
         public void SavedFormIsLoadedBack()
         {
             var framework = new FeedbackFramework();

@@ -20,6 +20,8 @@ namespace ElbeTor.VelvoDor.InternetHelper
 
         private volatile bool isCancelled;
 
+        private volatile HttpWebRequest request;
+
         public InternetHelper()
         {
             Headers = new Dictionary<string, string>();
@@ -38,6 +40,7 @@ namespace ElbeTor.VelvoDor.InternetHelper
         public void CancelDownload()
         {
             isCancelled = true;
+            request?.Abort();
         }
 
         public void GetToStream(string url, Stream destination, bool runInBackground = true)
@@ -65,11 +68,12 @@ namespace ElbeTor.VelvoDor.InternetHelper
 
         private void Transfer(string url, byte[] data, Stream destination)
         {
-            isCancelled = false;
             Exception error = null;
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create(url);
+                request = (HttpWebRequest)WebRequest.Create(url);
+                if (isCancelled)
+                    request.Abort();
                 request.Timeout = TimeoutMilliseconds;
                 foreach (var header in Headers)
                     request.Headers[header.Key] = header.Value;
@@ -107,7 +111,10 @@ namespace ElbeTor.VelvoDor.InternetHelper
             {
                 error = ex;
             }
-            RequestCompleted?.Invoke(this, new RequestCompletedEventArgs(destination, error));
+            if (isCancelled)
+                DownloadCanceled?.Invoke(this, new DownloadCanceledEventArgs());
+            else
+                RequestCompleted?.Invoke(this, new RequestCompletedEventArgs(destination, error));
         }
     }
 }
