@@ -3,6 +3,7 @@
 // (DSA-SHA1 over the SHA1 of the file, DER SEQUENCE { r, s }, as the update check verifies it).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -148,12 +149,19 @@ namespace Stubs.Update
                         status = 404;
                 }
                 context.Response.StatusCode = status;
-                if (status == 200)
+                try
                 {
-                    context.Response.ContentLength64 = body.Length;
-                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    if (status == 200)
+                    {
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    context.Response.Close();
                 }
-                context.Response.Close();
+                catch (Exception ex) when (ex is IOException || ex is HttpListenerException || ex is ObjectDisposedException)
+                {
+                    // The client dropped the connection, e.g. a cancelled download.
+                }
             }
         }
 
