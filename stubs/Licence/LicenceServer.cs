@@ -1,8 +1,8 @@
 // Stand-in for the vendor's licence (activation) server, which is not in the repository.
-// A small HttpListener on 127.0.0.1 that reads the activation request the way DataHelper builds
-// it and refuses every activation, in the signed and encrypted reply format that DataHelper
-// parses. It signs with its own RSA key pair: point AllaRoSettings.PublicRSAKey at PublicKeyPem
-// and AllaRoSettings.ActivationURL at Url.
+// A small HttpListener on 127.0.0.1 that reads the request the way DataHelper builds it and
+// refuses every activation, validation and deactivation, in the signed and encrypted reply format
+// that DataHelper parses. It signs with its own RSA key pair: point AllaRoSettings.PublicRSAKey
+// at PublicKeyPem and AllaRoSettings.ActivationURL at Url.
 using System;
 using System.Collections.Specialized;
 using System.IO;
@@ -84,7 +84,8 @@ namespace Stubs.Licence
         /// <summary>
         /// Decodes the request (keyword: RSA-OAEP, data: AES-256-CBC keyed by the keyword) and
         /// answers with a refusal: a wrong activation number for an activation, a deactivated
-        /// licence for a validation, a server validation error when it cannot read the request.
+        /// licence for a validation or deactivation (it holds no active licence), a server
+        /// validation error when it cannot read the request.
         /// </summary>
         private string Refuse(NameValueCollection form)
         {

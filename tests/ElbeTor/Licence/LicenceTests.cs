@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using ElbeTor.AllaRo;
 using ElbeTor.DalriTor.API;
@@ -127,7 +128,6 @@ namespace Tests.ElbeTor.Licence
             {
                 AllaRoSettings.StoreURL = null;
             }
-            Assert.Null(ActivationFramework.Current.FindDelegate(DelegateType.Deactivate));
             Assert.False(ActivationFramework.Current.GetLicenseInformation(LicenseInformationKeys.ExpirationDateKey).Success);
 
             // A licence file that is not the store's own reads as no licence.
@@ -154,6 +154,17 @@ namespace Tests.ElbeTor.Licence
             Assert.Equal("Activation refused: WrongActivationNumber", result.Error);
             Assert.Equal("abcdefg1234", fixture.Server.LastKey);
             Assert.Equal(0, Service<Func<int>>(DelegateType.IsActivated)());
+        }
+
+        [Fact]
+        public void DeactivationWithoutLicenceIsRefusedByTheServer()
+        {
+            var address = Service<Func<long>>(DelegateType.Deactivate)();
+            var result = (ActivationResult)Marshal.PtrToStructure(new IntPtr(address), typeof(ActivationResult));
+
+            Assert.False(result.Success);
+            Assert.Equal(ErrorTypes.FailedToDeactivate, result.ErrorType);
+            Assert.Equal(ServerErrorTypes.LicenseWasDeactivated, result.ServerErrorType);
         }
 
         [Fact]
@@ -198,20 +209,31 @@ namespace Tests.ElbeTor.Licence
         }
 
         [Fact]
+        public void StoreValueIsRemoved()
+        {
+            Assert.True(Service<Func<string, string, bool>>(DelegateType.AddToStoreValue)("tests_removed", "abc"));
+            Assert.True(Service<Func<string, bool>>(DelegateType.RemoveStoreValue)("tests_removed"));
+            Assert.Equal(Tuple.Create("Empty", "Empty"), Service<Func<string, Tuple<string, string>>>(DelegateType.GetStoreValue)("tests_removed"));
+        }
+
+        [Fact]
         public void TrialRunsOutAndCannotBeRestarted()
         {
             var getTrial = Service<Func<Tuple<int, int>>>(DelegateType.GetTrial);
             Assert.Equal(Tuple.Create(0, 0), getTrial());
             Assert.False(ActivationFramework.Current.Trial(new TrialType()).Success);
 
-            Assert.True(ActivationFramework.Current.Trial(new TrialType { DMCustom = true, DMTrialPeriod = 1 }).Success);
-            Assert.Equal(1, getTrial().Item1);
-            Thread.Sleep(1100);
+            var remained = Service<Func<long>>(DelegateType.GetTrialTimeRemained);
+            Assert.True(ActivationFramework.Current.Trial(new TrialType { DMCustom = true, DMTrialPeriod = 2 }).Success);
+            Assert.Equal(2, getTrial().Item1);
+            Assert.InRange(remained(), 1, 2);
+            Thread.Sleep(2100);
             var ended = getTrial();
             Assert.True(ended.Item2 >= ended.Item1);
+            Assert.Equal(0, remained());
 
             Assert.True(ActivationFramework.Current.Trial(new TrialType { DMTrialMonth = true }).Success);
-            Assert.Equal(1, getTrial().Item1);
+            Assert.Equal(2, getTrial().Item1);
         }
 
         [Fact]

@@ -37,6 +37,10 @@ namespace ElbeTor.DalriTor.API
 			{
 				case DelegateType.Activate:
 					return new Func<string, string, string, bool?, long>(Activate);
+				case DelegateType.Validate:
+					return new Func<long>(() => Post(new DataHelper(null, null, null, DataHelperActions.Validate)));
+				case DelegateType.Deactivate:
+					return new Func<long>(() => Post(new DataHelper(null, null, null, DataHelperActions.Deativate)));
 				case DelegateType.IsActivated:
 					return new Func<int>(IsActivated);
 				case DelegateType.LicenseInformation:
@@ -45,6 +49,10 @@ namespace ElbeTor.DalriTor.API
 					return new Func<long, bool>(StartTrial);
 				case DelegateType.GetTrial:
 					return new Func<Tuple<int, int>>(GetTrial);
+				case DelegateType.GetRawTrialValue:
+					return new Func<Tuple<long, long>>(() => TimeStampStore.Current.LoadData());
+				case DelegateType.GetTrialTimeRemained:
+					return new Func<long>(() => TimeStampStore.Current.GetTrialTimeRemained());
 				case DelegateType.GetStoreLink:
 					return new Func<string>(GetStoreLink);
 				case DelegateType.HasSubscription:
@@ -53,21 +61,29 @@ namespace ElbeTor.DalriTor.API
 					return new Func<string, string, bool>((key, value) => ValueStore.Current.SaveData(key, value, true));
 				case DelegateType.GetStoreValue:
 					return new Func<string, Tuple<string, string>>(key => ValueStore.Current.LoadData(key));
+				case DelegateType.RemoveStoreValue:
+					return new Func<string, bool>(key => ValueStore.Current.RemoveData(key));
 				case DelegateType.AddToStoreOrIncrementValue:
 					return new Func<string, int, Tuple<string, int>>((key, value) => ValueStore.Current.IncrementValue(key, value));
 			}
 			return null;
 		}
 
-		/// <summary>
-		/// Posts the encrypted activation request to AllaRoSettings.ActivationURL and checks the
-		/// signed reply. Only a reply with error code 0, a valid signature and a licence bound to
-		/// this machine is stored. Returns the address of an ActivationResult (UTF-8 error text).
-		/// </summary>
 		private static long Activate(string key, string name, string email, bool? keepUpToDate)
 		{
+			return Post(new DataHelper(key, name, email) { KeepUpToDate = keepUpToDate });
+		}
+
+		/// <summary>
+		/// Posts the encrypted request (activation, validation or deactivation) to
+		/// AllaRoSettings.ActivationURL and checks the signed reply. Only a reply with error code 0,
+		/// a valid signature and a licence bound to this machine is stored; a deactivation with error
+		/// code 0 removes the stored licence (AlreadyDeactivated without one), a refused one fails
+		/// with FailedToDeactivate. Returns the address of an ActivationResult (UTF-8 error text).
+		/// </summary>
+		private static long Post(DataHelper helper)
+		{
 			var result = new ActivationResultPrivate { Error = string.Empty };
-			var helper = new DataHelper(key, name, email) { KeepUpToDate = keepUpToDate };
 			try
 			{
 				var payload = helper.Value;
@@ -136,13 +152,25 @@ namespace ElbeTor.DalriTor.API
 			catch (Exception)
 			{
 			}
+			bool deactivate = helper.Action == DataHelperActions.Deativate;
 			if (response != null && response.errorCode != 0)
 			{
-				Fail(ref result, ErrorTypes.ErrorServerFailedToProcessRequest);
+				Fail(ref result, deactivate ? ErrorTypes.FailedToDeactivate : ErrorTypes.ErrorServerFailedToProcessRequest);
 				result.ServerErrorType = Enum.IsDefined(typeof(ServerErrorTypes), response.errorCode) ? (ServerErrorTypes)response.errorCode : ServerErrorTypes.Unknown;
 				var info = response.errorInfo;
 				if (info != null && !string.IsNullOrEmpty(info.localized_message ?? info.message))
 					result.Error = info.localized_message ?? info.message;
+				return;
+			}
+			if (deactivate && response != null)
+			{
+				if (LicenseStore.Current.LoadLicense() == null)
+				{
+					Fail(ref result, ErrorTypes.AlreadyDeactivated);
+					return;
+				}
+				LicenseStore.Current.Remove();
+				result.Success = true;
 				return;
 			}
 			if (response == null || response.license == null)

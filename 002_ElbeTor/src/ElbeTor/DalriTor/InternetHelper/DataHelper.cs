@@ -39,6 +39,11 @@ namespace ElbeTor.DalriTor.InternetHelper
             set { _keepUpToDate = value; }
 		}
 
+        internal DataHelperActions Action
+        {
+            get { return _action; }
+        }
+
         internal DataHelper(string activationKey, string userName, string userEmail, DataHelperActions action = DataHelperActions.Activate)
         {
             _activationKey = activationKey;

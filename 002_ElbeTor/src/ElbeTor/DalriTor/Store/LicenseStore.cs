@@ -95,6 +95,11 @@ namespace ElbeTor.DalriTor.Store
             }
         }
 
+        public void Remove()
+        {
+            File.Delete(FilePath);
+        }
+
         /// <summary>
         /// A licence is bound to this machine: hash2 must be the SHA-256 (hex) of the machine id,
         /// the SID and the bundle id, the identifiers sent in the activation request.

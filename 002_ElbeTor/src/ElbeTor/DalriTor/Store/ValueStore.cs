@@ -308,6 +308,27 @@ namespace ElbeTor.DalriTor.Store
 
         }
 
+        /// <summary>
+        /// Removes both copies of key; false on any exception.
+        /// </summary>
+        public bool RemoveData(string key)
+        {
+            try
+            {
+                File.Delete(this.GetFilePath(this.GenerateKeyForFile(key)));
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(string.Format("Software\\{0}\\DM", AppName), true))
+                {
+                    if (rk != null)
+                        rk.DeleteValue(this.GenerateKey(key), false);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         #endregion
 
         #region Save , Load
