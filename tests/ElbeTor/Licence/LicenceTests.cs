@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using ElbeTor.AllaRo;
@@ -237,14 +239,34 @@ namespace Tests.ElbeTor.Licence
         }
 
         [Fact]
-        public void ApplicationStartCountsLaunches()
+        public void ApplicationStartIsCountedAndReported()
         {
             var launches = Service<Func<string, Tuple<string, string>>>(DelegateType.GetStoreValue);
             TrackingFramework.Current.ApplicationStarted();
             int first = int.Parse(launches("dm_launch_count").Item2);
-            TrackingFramework.Current.ApplicationStarted();
-            Assert.Equal(first + 1, int.Parse(launches("dm_launch_count").Item2));
-            Assert.Contains("\"dm_launch_count\":" + (first + 1) + ",\"dm_activation_status\":0", TrackingFramework.Current.LastTrackInfo);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            AllaRoSettings.TrackingURL = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/track/";
+            probe.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(AllaRoSettings.TrackingURL);
+                listener.Start();
+                try
+                {
+                    TrackingFramework.Current.ApplicationStarted();
+                    var pending = listener.BeginGetContext(null, null);
+                    Assert.True(pending.AsyncWaitHandle.WaitOne(10000));
+                    var context = listener.EndGetContext(pending);
+                    var report = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    context.Response.Close();
+                    Assert.Contains("\"dm_launch_count\":" + (first + 1) + ",\"dm_activation_status\":0", report);
+                }
+                finally
+                {
+                    AllaRoSettings.TrackingURL = "";
+                }
+            }
         }
     
         [Fact]

@@ -24,6 +24,7 @@ namespace ElbeTor.AllaRo
         private static string _URLActivationSchema = "";
         private static string _ActivationURL;
         private static string _StoreURL;
+        private static string _TrackingURL = "";
 
         private static TrialType _TrialType;
 
@@ -178,6 +179,22 @@ namespace ElbeTor.AllaRo
             set
             {
                 _StoreURL = value;
+            }
+        }
+
+        /// <summary>
+        /// Address the start report (TrackInfo JSON) is posted to; while it is empty (the default)
+        /// nothing is sent.
+        /// </summary>
+        public static string TrackingURL
+        {
+            get
+            {
+                return _TrackingURL;
+            }
+            set
+            {
+                _TrackingURL = value;
             }
         }
 

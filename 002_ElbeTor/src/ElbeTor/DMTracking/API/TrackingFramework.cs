@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Text;
 using ElbeTor.AllaRo;
 using ElbeTor.DalriTor.API;
 using ElbeTor.DalriTor.Store;
@@ -7,10 +9,12 @@ using Newtonsoft.Json;
 
 namespace ElbeTor.DMTracking.API
 {
+    using InternetHelper = ElbeTor.VelvoDor.InternetHelper.InternetHelper;
+
     /// <summary>
     /// Launch tracking: each start is counted in the protected store and described by a TrackInfo
-    /// (launches, activation status, trial window, first install). No tracking server is known,
-    /// so nothing is sent.
+    /// (launches, activation status, trial window, first install) and posted, in the background, to
+    /// AllaRoSettings.TrackingURL when it is set; a failure is ignored.
     /// </summary>
     public class TrackingFramework
     {
@@ -32,11 +36,6 @@ namespace ElbeTor.DMTracking.API
             }
         }
 
-        /// <summary>
-        /// JSON of the TrackInfo built at the last start; null before.
-        /// </summary>
-        public string LastTrackInfo { get; private set; }
-
         public void ApplicationStarted()
         {
             var launches = ValueStore.Current.IncrementValue(LaunchCountKey, 1);
@@ -57,7 +56,9 @@ namespace ElbeTor.DMTracking.API
                     dm_trial_current = TimeStampStore.Current.Now()
                 };
             }
-            LastTrackInfo = JsonConvert.SerializeObject(info);
+            if (!string.IsNullOrEmpty(AllaRoSettings.TrackingURL))
+                new InternetHelper { ContentType = "application/json" }.PostToStream(AllaRoSettings.TrackingURL,
+                    Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(info)), new MemoryStream());
         }
     }
 }
