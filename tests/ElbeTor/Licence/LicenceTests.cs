@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 using ElbeTor.AllaRo;
 using ElbeTor.DalriTor.API;
@@ -127,7 +130,6 @@ namespace Tests.ElbeTor.Licence
             {
                 AllaRoSettings.StoreURL = null;
             }
-            Assert.Null(ActivationFramework.Current.FindDelegate(DelegateType.Deactivate));
             Assert.False(ActivationFramework.Current.GetLicenseInformation(LicenseInformationKeys.ExpirationDateKey).Success);
 
             // A licence file that is not the store's own reads as no licence.
@@ -154,6 +156,17 @@ namespace Tests.ElbeTor.Licence
             Assert.Equal("Activation refused: WrongActivationNumber", result.Error);
             Assert.Equal("abcdefg1234", fixture.Server.LastKey);
             Assert.Equal(0, Service<Func<int>>(DelegateType.IsActivated)());
+        }
+
+        [Fact]
+        public void DeactivationWithoutLicenceIsRefusedByTheServer()
+        {
+            var address = Service<Func<long>>(DelegateType.Deactivate)();
+            var result = (ActivationResult)Marshal.PtrToStructure(new IntPtr(address), typeof(ActivationResult));
+
+            Assert.False(result.Success);
+            Assert.Equal(ErrorTypes.FailedToDeactivate, result.ErrorType);
+            Assert.Equal(ServerErrorTypes.LicenseWasDeactivated, result.ServerErrorType);
         }
 
         [Fact]
@@ -198,31 +211,62 @@ namespace Tests.ElbeTor.Licence
         }
 
         [Fact]
+        public void StoreValueIsRemoved()
+        {
+            Assert.True(Service<Func<string, string, bool>>(DelegateType.AddToStoreValue)("tests_removed", "abc"));
+            Assert.True(Service<Func<string, bool>>(DelegateType.RemoveStoreValue)("tests_removed"));
+            Assert.Equal(Tuple.Create("Empty", "Empty"), Service<Func<string, Tuple<string, string>>>(DelegateType.GetStoreValue)("tests_removed"));
+        }
+
+        [Fact]
         public void TrialRunsOutAndCannotBeRestarted()
         {
             var getTrial = Service<Func<Tuple<int, int>>>(DelegateType.GetTrial);
             Assert.Equal(Tuple.Create(0, 0), getTrial());
             Assert.False(ActivationFramework.Current.Trial(new TrialType()).Success);
 
-            Assert.True(ActivationFramework.Current.Trial(new TrialType { DMCustom = true, DMTrialPeriod = 1 }).Success);
-            Assert.Equal(1, getTrial().Item1);
-            Thread.Sleep(1100);
+            var remained = Service<Func<long>>(DelegateType.GetTrialTimeRemained);
+            Assert.True(ActivationFramework.Current.Trial(new TrialType { DMCustom = true, DMTrialPeriod = 2 }).Success);
+            Assert.Equal(2, getTrial().Item1);
+            Assert.InRange(remained(), 1, 2);
+            Thread.Sleep(2100);
             var ended = getTrial();
             Assert.True(ended.Item2 >= ended.Item1);
+            Assert.Equal(0, remained());
 
             Assert.True(ActivationFramework.Current.Trial(new TrialType { DMTrialMonth = true }).Success);
-            Assert.Equal(1, getTrial().Item1);
+            Assert.Equal(2, getTrial().Item1);
         }
 
         [Fact]
-        public void ApplicationStartCountsLaunches()
+        public void ApplicationStartIsCountedAndReported()
         {
             var launches = Service<Func<string, Tuple<string, string>>>(DelegateType.GetStoreValue);
             TrackingFramework.Current.ApplicationStarted();
             int first = int.Parse(launches("dm_launch_count").Item2);
-            TrackingFramework.Current.ApplicationStarted();
-            Assert.Equal(first + 1, int.Parse(launches("dm_launch_count").Item2));
-            Assert.Contains("\"dm_launch_count\":" + (first + 1) + ",\"dm_activation_status\":0", TrackingFramework.Current.LastTrackInfo);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            AllaRoSettings.TrackingURL = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/track/";
+            probe.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(AllaRoSettings.TrackingURL);
+                listener.Start();
+                try
+                {
+                    TrackingFramework.Current.ApplicationStarted();
+                    var pending = listener.BeginGetContext(null, null);
+                    Assert.True(pending.AsyncWaitHandle.WaitOne(10000));
+                    var context = listener.EndGetContext(pending);
+                    var report = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    context.Response.Close();
+                    Assert.Contains("\"dm_launch_count\":" + (first + 1) + ",\"dm_activation_status\":0", report);
+                }
+                finally
+                {
+                    AllaRoSettings.TrackingURL = "";
+                }
+            }
         }
     
         [Fact]
