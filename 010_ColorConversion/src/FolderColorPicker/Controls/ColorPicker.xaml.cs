@@ -109,19 +109,19 @@ namespace FolderColorPicker.Controls
       }
       set
       {
-        // Only exactly six characters get through here. IsValidColor accepts three-digit codes and
-        // colour names, but they stop at the length check.
-        if (value == null || value.Length != 6 || !IsValidColor(value))
+        // Only six hex digits get through here. IsValidColor would also pass six-letter colour
+        // names, which cannot be parsed after a "#".
+        if (value == null || !System.Text.RegularExpressions.Regex.IsMatch(value, @"^[0-9a-fA-F]{6}$"))
           return;
 
-        hexColor = value;
-        System.Drawing.Color c = System.Drawing.ColorTranslator.FromHtml("#" + hexColor);
+        System.Drawing.Color c = System.Drawing.ColorTranslator.FromHtml("#" + value);
 
         // A colour whose R, G and B are all 50 or less is not applied and raises no change
-        // notification. hexColor has already been assigned by this point.
+        // notification; hexColor keeps the last applied colour.
         if (c.R <= 50 && c.G <= 50 && c.B <= 50)
           return;
         
+        hexColor = value;
         
         SelectedColor = c;
         // This recomputes HSV from the rounded RGB, so the stored HSV can differ slightly from the
