@@ -126,6 +126,38 @@ namespace Tests.SearchHelper
         }
 
         [Fact]
+        public void CleanWhileAScanWaitsForTheBrowsersCleansWithoutScanning()
+        {
+            using (var tree = new ProfileTree())
+            {
+                string gadgets = ProfileTree.WindowsFolder(tree.Local, "Microsoft\\Windows Sidebar\\Gadgets\\");
+                ProfileTree.Write("<gadget><Name>Clock</Name><Icons src=\"i.png\"/><ClassName>c</ClassName></gadget>", gadgets, "Clock.gadget", "gadget.xml");
+                var manager = new ExtensionManager();
+                int completions = 0;
+                var found = Scan(manager, ref completions);
+                found["Clock"].Entry = new ExtensionEntry { Delete = true };
+
+                // A running "opera" keeps the new scan waiting for the browsers; the clean asked
+                // for meanwhile takes its place.
+                string opera = Path.Combine(tree.Root, "opera");
+                File.Copy("/bin/sleep", opera);
+                Process.Start("chmod", "+x " + opera).WaitForExit();
+                Process.Start(opera, "5");
+                Thread.Sleep(200);
+                int rescans = 0;
+                manager.SearchComplete += () => Interlocked.Increment(ref rescans);
+                manager.StartScan();
+                var removed = new List<Extension>();
+                Clean(manager, removed);
+                Thread.Sleep(300);
+
+                Assert.Equal("Clock", Assert.Single(removed).Name);
+                Assert.False(Directory.Exists(found["Clock"].Path));
+                Assert.Equal(0, rescans);
+            }
+        }
+
+        [Fact]
         public void HolderProgramsComeFromTheUninstallList()
         {
             string key = "SearchHelperTest" + Guid.NewGuid().ToString("N");

@@ -139,9 +139,11 @@ namespace SearchHelper.ExtensionModule
         public void StartScan()
         {
             // Holder programs are collected and closed through Monitor first. The finders start
-            // only once monitoring has ended.
+            // only once monitoring has ended; a scan or clean still waiting for it is replaced.
             Monitor.Holders.Clear();
             Monitor.Holders.AddRange(GetHolderPrograms());
+            Monitor.MonitoringEnded -= DoStartScan;
+            Monitor.MonitoringEnded -= Monitor_MonitoringEndedBeforeClean;
             Monitor.MonitoringEnded += DoStartScan;
             Monitor.Start(1000);
         }
@@ -217,6 +219,9 @@ namespace SearchHelper.ExtensionModule
                 GetTotalCount();
                 Monitor.Holders.Clear();
                 Monitor.Holders.AddRange(GetHolderPrograms());
+                // A scan or clean still waiting for the monitor is replaced by this clean.
+                Monitor.MonitoringEnded -= DoStartScan;
+                Monitor.MonitoringEnded -= Monitor_MonitoringEndedBeforeClean;
                 Monitor.MonitoringEnded += Monitor_MonitoringEndedBeforeClean;
                 Monitor.Start(1000);
             }
@@ -236,12 +241,16 @@ namespace SearchHelper.ExtensionModule
         /// <param name="o"></param>
         private void DoClean(object o)
         {
-            // Finders clean one after another. CleanComplete is raised only if no finder throws.
+            // Finders clean one after another; a failure in one does not keep the others from
+            // cleaning, and CleanComplete is raised after them all.
             try
             {
                 // main task, removing ext from pc
                 foreach (ExtensionFinder finder in _finders)
-                    finder.Clean();
+                {
+                    try { finder.Clean(); }
+                    catch { }
+                }
 
                 // notify that all operation complete
                 if (CleanComplete != null)
