@@ -125,5 +125,21 @@ namespace Tests.SearchHelper
                 Assert.True(Directory.Exists(notes));
             }
         }
+
+        [Fact]
+        public void GadgetsWhoseSettingsLackAnElementAreFound()
+        {
+            using (var tree = new ProfileTree())
+            {
+                string gadgets = ProfileTree.WindowsFolder(tree.Local, "Microsoft\\Windows Sidebar\\Gadgets\\");
+                ProfileTree.Write("<gadget><Name>Clock</Name></gadget>", gadgets, "Clock.gadget", "gadget.xml");
+                ProfileTree.Write("<gadget><Icons src=\"i.png\"/><ClassName>n</ClassName></gadget>", gadgets, "Notes.gadget", "gadget.xml");
+
+                var found = Scan(new GadgetFinder());
+
+                Assert.Equal(2, found.Count);
+                Assert.Contains(found, e => e.Name == "Clock");
+            }
+        }
     }
 }

@@ -105,9 +105,10 @@ namespace SearchHelper.ExtensionModule
                         // Null resolver keeps the loader from fetching external entities or DTDs.
                         xmlDocument.XmlResolver = null;
                         xmlDocument.Load(gadgetSettingsXML);
-                        iconPath = d + "\\" + xmlDocument.GetElementsByTagName("Icons")[0].Attributes["src"].Value;
-                        fullName = xmlDocument.GetElementsByTagName("Name")[0].InnerText;
-                        cleanPath = xmlDocument.GetElementsByTagName("ClassName")[0].InnerText;
+                        // A missing element leaves its value empty; the gadget is still reported.
+                        iconPath = d + "\\" + xmlDocument.GetElementsByTagName("Icons")[0]?.Attributes["src"]?.Value;
+                        fullName = xmlDocument.GetElementsByTagName("Name")[0]?.InnerText;
+                        cleanPath = xmlDocument.GetElementsByTagName("ClassName")[0]?.InnerText;
                     }
                     else
                     {
