@@ -331,11 +331,10 @@ namespace SearchHelper.PrivacyFinder.Finders
             // The base scan runs after the records are prepared, so it sees the attached actions.
             base.FindPrivacyInfo(cancellationToken, types);
 
-            // Both records get the History delete flag, which replaces the Authorization flag
-            // saved earlier.
+            // Each record gets back the delete flag saved for it earlier.
             if (authInfo != null)
             {
-                authInfo.Delete = deleteHistoryInfo;
+                authInfo.Delete = deleteAuthInfo;
             }
 
             if (historyInfo != null)
