@@ -163,9 +163,17 @@ namespace SearchHelper.ExtensionModule.Finders
         {
             name = string.Empty;
             
-            // Reads the whole file up front as ASCII, so a read failure here is thrown before any
-            // of the catches below can handle it.
-            string sync = File.ReadAllText(infoPath.Pattern, Encoding.ASCII).Trim();
+            // Reads the whole file up front as ASCII. A file that cannot be read is passed over
+            // like a missing one, so the other profiles are still scanned.
+            string sync;
+            try
+            {
+                sync = File.ReadAllText(infoPath.Pattern, Encoding.ASCII).Trim();
+            }
+            catch (Exception)
+            {
+                return true;
+            }
             
             FileInfo fileInfo = new FileInfo(infoPath.Pattern);
             
