@@ -59,7 +59,9 @@ namespace Alvario.Common.GZip
 				ms.Position = 0;
 				using (var decompress = new GZipStream(ms, CompressionMode.Decompress))
 				{
-					decompress.Read(buffer, 0, buffer.Length);
+					int offset = 0, read;
+					while ((read = decompress.Read(buffer, offset, buffer.Length - offset)) > 0)
+						offset += read;
 				}
 
 				return Encoding.UTF8.GetString(buffer);

@@ -65,7 +65,9 @@ namespace Alvario.Common.GZip
                 memoryStream.Position = 0;
                 using (var decompress = new GZipStream(memoryStream, CompressionMode.Decompress))
                 {
-                    var result = decompress.Read(buffer, 0, buffer.Length);
+                    int offset = 0, result;
+                    while ((result = decompress.Read(buffer, offset, buffer.Length - offset)) > 0)
+                        offset += result;
                 }
 
                 // This undoes the inner Base64 step applied before compression.

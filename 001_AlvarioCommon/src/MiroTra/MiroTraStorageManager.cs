@@ -64,7 +64,10 @@ namespace Alvario.Common.MiroTra
                 // Writes the pending sum now. After the reset, the next increment starts a new
                 // delay.
                 var result = this.SaveStorageValue(this.deltaValue);
-                this.deltaValue = 0;
+                if (result.IsSuccessful)
+                {
+                    this.deltaValue = 0;
+                }
                 this.isStartTimer = false;
             }
         }
@@ -164,7 +167,10 @@ namespace Alvario.Common.MiroTra
             lock (GuardStore)
             {
                 var result = this.SaveStorageValue(this.deltaValue);
-                this.deltaValue = 0;
+                if (result.IsSuccessful)
+                {
+                    this.deltaValue = 0;
+                }
                 this.isStartTimer = false;
             }
         }

@@ -212,6 +212,7 @@ namespace Alvario.Common.Uninstall.Parser
                 }
                 catch
                 {
+                    key.Dispose();
                     continue;
                 }
 
@@ -221,6 +222,7 @@ namespace Alvario.Common.Uninstall.Parser
                     // same way as the start key.
                     backup.Enqueue(key + "\\" + subkeyName);
                 }
+                key.Dispose();
                 key = null;
             } while (backup.Count > 0);
         }
