@@ -84,9 +84,9 @@ namespace Alvario.Modules.Autorun
             {
                 RegistryKey headKey = GetBaseKey();
                 string subKey = GetSubKey();
-                // The path is always quoted so that paths containing spaces survive, for example
-                // "C:\A B\x.exe" "-min".
-                string valueString = string.IsNullOrEmpty(Arguments) ? string.Format("\"{0}\"", FilePath) : string.Format("\"{0}\" \"{1}\"", FilePath, Arguments);
+                // The path is always quoted so that paths containing spaces survive; the arguments
+                // follow as they are, for example "C:\A B\x.exe" -min -tray.
+                string valueString = string.IsNullOrEmpty(Arguments) ? string.Format("\"{0}\"", FilePath) : string.Format("\"{0}\" {1}", FilePath, Arguments);
                 RegistryKey key = headKey.OpenSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
                 if (key == null)
                 { return; }
@@ -320,22 +320,20 @@ namespace Alvario.Modules.Autorun
                 string need4 = @"\Software\Microsoft\Windows\CurrentVersion\Policies\Explorer\Run".ToUpper();
                 byte num = 0;
 
-                if (!value.Contains("HKEY_LOCAL_MACHINE"))
+                // In each hive the Run key (need0) is the first section: 4 under HKCU, 0 under HKLM.
+                if (value.Contains("HKEY_CURRENT_USER"))
                 {
                     num = (byte)(num + 4);
 
-                    if (value.EndsWith(need0)) num++;
-                    else if (value.EndsWith(need1)) num += 2;
-                    else if (value.EndsWith(need2)) num += 3;
-                    else if (value.EndsWith(need3)) num += 4;
+                    if (value.EndsWith(need1)) num++;
+                    else if (value.EndsWith(need2)) num += 2;
+                    else if (value.EndsWith(need3)) num += 3;
                 }
-                else if (!value.Contains("HKEY_CURRENT_USER"))
+                else if (value.Contains("HKEY_LOCAL_MACHINE"))
                 {
-                    num = (byte)(num + 8);
-
-                    if (value.EndsWith(need0)) num++;
-                    else if (value.EndsWith(need1)) num += 2;
-                    else if (value.EndsWith(need4)) num += 3;
+                    if (value.EndsWith(need1)) num++;
+                    else if (value.EndsWith(need2)) num += 2;
+                    else if (value.EndsWith(need3)) num += 3;
                 }
                 else
                 {

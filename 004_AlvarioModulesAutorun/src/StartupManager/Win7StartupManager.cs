@@ -40,19 +40,17 @@ namespace Alvario.Modules.Autorun.StartupManager
         {
             if (Application.Current != null)
             {
-                // The clear is only queued on the UI dispatcher, not waited for. It has Send
+                // The clear runs on the UI dispatcher and is waited for (at once when Load runs on
+                // the UI thread), so it cannot remove elements this load adds. It has Send
                 // priority so it runs ahead of other queued work. Any exception it throws is
-                // swallowed, so the list may stay as it was.
-                DispatcherOperation dispatcherOperation = Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() => 
+                // swallowed, so the list may stay as it was. With no Application, nothing is
+                // cleared.
+                Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() => 
                 {
                     try { Elements.ClearCollection(); }
                     catch { }
                 }));
             }
-            // Gives the queued clear time to run before new elements are added. If it ran later,
-            // it would remove elements this load had already added. With no Application, nothing
-            // is cleared and the pause still happens.
-            Thread.Sleep(500);
             LoadRegistryAutoRun();            
             LoadStartupFolderAutorun();
             // The true flag differs from LoadForService, which passes false.
