@@ -86,5 +86,23 @@ namespace Tests.Logging
                 Assert.Equal(new[] { "Cmpc/Cmpc_a.log", "Cmpc/Cmpc_c.log", "Cmpc/cmpc_b.log" }, archive.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
             }
         }
+
+        [Fact]
+        public void ALogLockedByItsWriterIsLeftOutAndTheFilesAfterItAreZipped()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Cmpc"));
+            var locked = Write("Cmpc/Cmpc_a.log", 100);
+            var picked = new LogsResult(true, new[] { locked, Write("Cmpc/Cmpc_b.log", 200) }.Select(p => new FileInfo(p)).ToList());
+
+            using (new FileStream(locked, FileMode.Append, FileAccess.Write, FileShare.None))
+            {
+                var zip = new PickedLogs(picked).SaveZipLogs("logs", Path.Combine(folder, "out"));
+                using (var archive = new ZipFile(zip))
+                {
+                    Assert.True(archive.TestArchive(true));
+                    Assert.Equal(new[] { "Cmpc/Cmpc_b.log" }, archive.Cast<ZipEntry>().Select(e => e.Name));
+                }
+            }
+        }
     }
 }

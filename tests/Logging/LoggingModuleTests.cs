@@ -73,6 +73,26 @@ namespace Tests.Logging
         }
 
         [Fact]
+        public void InDebugModeAnEventLogThatCannotTakeTheSourcesLeavesTheModuleRunningWithoutLogging()
+        {
+            // The store sits below a plain file, so no event source can be created there, as for
+            // a user without administrator rights.
+            var file = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(file, "store"));
+            try
+            {
+                var operation = Start(true);
+                operation.LoggingInfo("info");
+                operation.LoggingException(new Exception("outer"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void EnumValuesGoToTheirDescriptionTextAndBack()
         {
             Assert.Equal("free plan", EnumUtils.StringValueOf(Plan.Free));

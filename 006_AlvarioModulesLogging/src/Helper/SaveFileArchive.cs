@@ -78,11 +78,13 @@ namespace Alvario.Modules.Logging.Helper
 
             entry.DateTime = fileInfo.LastWriteTime;
             entry.Size = fileInfo.Length;
-            zipStream.PutNextEntry(entry);
 
             var buffer = new byte[4096];
+            // The file is opened before its entry is begun, so a locked or unreadable file is left
+            // out whole instead of leaving an open entry that fails every later one.
             using (var streamReader = File.OpenRead(filename))
             {
+                zipStream.PutNextEntry(entry);
                 StreamUtils.Copy(streamReader, zipStream, buffer);
             }
 

@@ -16,7 +16,7 @@ namespace Alvario.Modules.Logging.Log
         {
             this.entryType = entryType;
             // The source has to be registered before an EventLog can write under it. Creating it
-            // usually needs administrator rights.
+            // usually needs administrator rights; a source that cannot be registered logs nothing.
             RegisterLog(source, logName);
             eventLog = new EventLog(logName) { Source = source };
         }
@@ -35,9 +35,15 @@ namespace Alvario.Modules.Logging.Log
 
         private void RegisterLog(string source, string logName)
         {
-            if (!EventLog.SourceExists(source))
+            try
             {
-                EventLog.CreateEventSource(source, logName);
+                if (!EventLog.SourceExists(source))
+                {
+                    EventLog.CreateEventSource(source, logName);
+                }
+            }
+            catch (Exception)
+            {
             }
         }
     }
