@@ -330,14 +330,16 @@ namespace ReminderSystem.Monitors.ViewModel
             LoggerBase<LoggersRs>.Current.LogInfo("take it after 4 hours or next time zone change");
             try
             {
-                // If this service call fails in any way, the failure is ignored, so the window
+                // If this service call fails in any way, the failure is only logged, so the window
                 // still closes.
-                var control = new ServiceController("Schedule");
-                control.ExecuteCommand(130 + Convert.ToInt32(((MenuItem)sender).Tag));
+                using (var control = new ServiceController("Schedule"))
+                {
+                    control.ExecuteCommand(130 + Convert.ToInt32(((MenuItem)sender).Tag));
+                }
             }
-            catch
+            catch (Exception ex)
             {
-                // ignore
+                LoggerBase<LoggersRs>.Current.LogError("MiClick ServiceController.ExecuteCommand", ex);
             }
 
             this.Close();
