@@ -111,10 +111,14 @@ namespace App
                 byte[] bytes = new byte[checked((int)file.Value.Length)];
                 //add the file body  
                 long position = file.Value.Seek(0, SeekOrigin.Begin);
-                // A single Read may return fewer bytes than requested, yet the full buffer is
-                // written, so any unread tail goes out as zeros.
-                int bytesRead = file.Value.Read(bytes, 0, bytes.Length);
-                MultipartContentHelper.Write(bytes, 0, bytes.Length);
+                // A single Read may return fewer bytes than requested, so reading goes on until
+                // the buffer is full or the stream ends, and only the bytes read are written.
+                int bytesRead = 0, count;
+                while (bytesRead < bytes.Length && (count = file.Value.Read(bytes, bytesRead, bytes.Length - bytesRead)) > 0)
+                {
+                    bytesRead += count;
+                }
+                MultipartContentHelper.Write(bytes, 0, bytesRead);
             }
         }
 

@@ -106,9 +106,14 @@ namespace ElbeTor.VelvoDor.InternetHelper
 
         var buffer = new byte[fileUp.Value.Length];
         fileUp.Value.Seek(0, SeekOrigin.Begin);
-        fileUp.Value.Read(buffer, 0, buffer.Length);
+        // One Read may return less than asked, so read until the buffer is full or the stream ends.
+        int read = 0, count;
+        while (read < buffer.Length && (count = fileUp.Value.Read(buffer, read, buffer.Length - read)) > 0)
+        {
+          read += count;
+        }
 
-                htmlBody.Write(buffer, 0, buffer.Length);
+                htmlBody.Write(buffer, 0, read);
       }
     }
     #endregion
