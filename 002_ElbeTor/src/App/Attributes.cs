@@ -74,7 +74,9 @@ namespace App
             }
             try {
                 VideoCards = new List<VideoCard> ();
-                var performanceObject = new ManagementObjectSearcher("select * from Win32_VideoController").Get().GetEnumerator();
+                var searcher = new ManagementObjectSearcher("select * from Win32_VideoController");
+                var videoControllers = searcher.Get();
+                var performanceObject = videoControllers.GetEnumerator();
                 try {
                     while (performanceObject.MoveNext()) {
                         var temp = performanceObject.Current;
@@ -94,6 +96,8 @@ namespace App
                     if (performanceObject != null) {
                         performanceObject.Dispose ();
                     }
+                    videoControllers.Dispose ();
+                    searcher.Dispose ();
                 }
             } catch {
             }

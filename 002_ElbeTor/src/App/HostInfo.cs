@@ -361,17 +361,19 @@ namespace App
         /// </summary>
         public static string GetProcessorId()
         {
-            ManagementClass mc = new ManagementClass("Win32_Processor");
-            ManagementObjectCollection moc = mc.GetInstances();
-            // This returns the first instance whose ProcessorId can be read. If the value is null,
-            // ToString throws, and the catch moves on to the next instance.
-            foreach (ManagementObject mo in moc)
+            using (ManagementClass mc = new ManagementClass("Win32_Processor"))
+            using (ManagementObjectCollection moc = mc.GetInstances())
             {
-                try
+                // This returns the first instance whose ProcessorId can be read. If the value is
+                // null, ToString throws, and the catch moves on to the next instance.
+                foreach (ManagementObject mo in moc)
                 {
-                    return mo.Properties["ProcessorId"].Value.ToString();
+                    try
+                    {
+                        return mo.Properties["ProcessorId"].Value.ToString();
+                    }
+                    catch { }
                 }
-                catch { }
             }
             // Returns null when no instance yields a value. An exception from the WMI query itself
             // is not caught here.

@@ -244,13 +244,13 @@ namespace App
 				else
 				{
 					object value = register.GetValue(this._updateCacheKey);
+					register.Dispose();
 					if (value == null)
 					{
 						rememberedVersionString = string.Empty;
 					}
 					else
 					{
-						register.Dispose();
 						rememberedVersionString = value.ToString();
 					}
 				}

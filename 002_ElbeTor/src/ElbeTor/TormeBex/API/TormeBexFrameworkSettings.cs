@@ -109,13 +109,12 @@ namespace ElbeTor.TormeBex.API
                 }
 
                 Object lValue = lKey.GetValue( "AutomaticCheckForUpdates" );
+                lKey.Close();
                 if ( lValue == null )
                 {
                     return null;
                 }
 
-                // The key is closed only on this path; the early returns above leave it open.
-                lKey.Close();
                 return Convert.ToBoolean( lValue );
             }
             catch ( Exception lException )

@@ -57,11 +57,14 @@ namespace ElbeTor.VelvoDor.SystemInfo
             {
                 // Only the Caption of the first Win32_OperatingSystem instance is read; a null
                 // Caption throws and is caught.
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
-                foreach (ManagementObject managementObject in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    retVal = managementObject["Caption"].ToString();
-                    break;
+                    foreach (ManagementObject managementObject in results)
+                    {
+                        retVal = managementObject["Caption"].ToString();
+                        break;
+                    }
                 }
 
                 // Strips "Microsoft" and "Windows", so a caption such as "Microsoft Windows 7
@@ -90,8 +93,10 @@ namespace ElbeTor.VelvoDor.SystemInfo
                 {
                     // Picks the registry view that matches the OS bitness, so a 32-bit process
                     // still reads the native key.
-                    rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-                    rk = rk.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", false);
+                    using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
+                    {
+                        rk = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", false);
+                    }
 
                     if (rk != null)
                     {

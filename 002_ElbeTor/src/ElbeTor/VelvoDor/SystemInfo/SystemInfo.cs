@@ -416,14 +416,17 @@ namespace ElbeTor.VelvoDor.SystemInfo
         {
             // Returns the first instance's Manufacturer. A failing WMI query is not caught here,
             // and null means no readable instance.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_BIOS");
-            foreach (ManagementObject obj in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_BIOS"))
+            using (ManagementObjectCollection results = searcher.Get())
             {
-                try
+                foreach (ManagementObject obj in results)
                 {
-                    return obj.GetPropertyValue("Manufacturer").ToString();
+                    try
+                    {
+                        return obj.GetPropertyValue("Manufacturer").ToString();
+                    }
+                    catch { }
                 }
-                catch { }
             }
             return null;
         }
@@ -455,14 +458,17 @@ namespace ElbeTor.VelvoDor.SystemInfo
             ulong installedMem = 0;
             try
             {
-                ManagementObjectSearcher moSys = new ManagementObjectSearcher("SELECT Capacity FROM Win32_PhysicalMemory");
-                foreach (ManagementObject moItem in moSys.Get())
+                using (ManagementObjectSearcher moSys = new ManagementObjectSearcher("SELECT Capacity FROM Win32_PhysicalMemory"))
+                using (ManagementObjectCollection moItems = moSys.Get())
                 {
-                    try
+                    foreach (ManagementObject moItem in moItems)
                     {
-                        installedMem += Convert.ToUInt64(moItem.Properties["Capacity"].Value);
+                        try
+                        {
+                            installedMem += Convert.ToUInt64(moItem.Properties["Capacity"].Value);
+                        }
+                        catch { }
                     }
-                    catch { }
                 }
             }
             catch { }

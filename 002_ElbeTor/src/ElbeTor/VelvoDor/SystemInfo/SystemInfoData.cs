@@ -139,20 +139,23 @@ namespace ElbeTor.VelvoDor.SystemInfo
                 this.VideoCards = new List<VideoCard>();
                 // One row per display adapter; adapters reporting zero or missing AdapterRAM are
                 // dropped below.
-                var mos = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
-                foreach (var item in mos.Get())
+                using (var mos = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController"))
+                using (var items = mos.Get())
                 {
-                    VideoCard video = new VideoCard();
-                    video.VideoCardName = item["Caption"].ToString();
-
-                    // AdapterRAM converted to megabytes; Convert.ToUInt32 of null gives 0, which
-                    // excludes that card.
-                    Double memory = (Convert.ToUInt32(item["AdapterRAM"]) / 1024.0 / 1024.0);
-                    video.VideoMemorySize = (int)Math.Ceiling(memory);
-
-                    if (memory > 0)
+                    foreach (var item in items)
                     {
-                        VideoCards.Add(video);
+                        VideoCard video = new VideoCard();
+                        video.VideoCardName = item["Caption"].ToString();
+
+                        // AdapterRAM converted to megabytes; Convert.ToUInt32 of null gives 0, which
+                        // excludes that card.
+                        Double memory = (Convert.ToUInt32(item["AdapterRAM"]) / 1024.0 / 1024.0);
+                        video.VideoMemorySize = (int)Math.Ceiling(memory);
+
+                        if (memory > 0)
+                        {
+                            VideoCards.Add(video);
+                        }
                     }
                 }
             }

@@ -232,6 +232,7 @@ namespace ElbeTor.DalriTor.UI.Localization {
 
 			// Replaces the whole singleton, so values set on Current before this call are lost.
 			_current = serializer.Deserialize(fileStream) as Texts;
+			fileStream.Close();
 
 			// Fill the product name into the texts.
 

@@ -96,6 +96,7 @@ namespace ElbeTor.TormeBex.UI.Localization
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(Texts));
             // This replaces any instance that Current handed out earlier.
             _current = (Texts)xmlSerializer.Deserialize(stream);
+            stream.Close();
 
             // The XML stores line breaks as the two characters \n. Every public instance property
             // except those marked Ignore gets them turned into real newlines, and each such
