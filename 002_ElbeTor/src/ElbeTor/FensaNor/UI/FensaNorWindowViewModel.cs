@@ -47,8 +47,12 @@ namespace ElbeTor.FensaNor.UI
             if (Application.Current != null && Application.Current.MainWindow != null)
             {
                 // Closing the application's main window cancels any send in progress. This covers
-                // a dialog that was hidden by sending in the background.
-                Application.Current.MainWindow.Closing += (sender, args) => feedbackFrameworkGlobal.CancelSendingFeedback();
+                // a dialog that was hidden by sending in the background. The hook is removed when
+                // this dialog closes, so the main window does not keep every closed dialog's model.
+                Window mainWindow = Application.Current.MainWindow;
+                CancelEventHandler cancelSending = (sender, args) => feedbackFrameworkGlobal.CancelSendingFeedback();
+                mainWindow.Closing += cancelSending;
+                _parentTormeBexWindow.Closed += (sender, args) => mainWindow.Closing -= cancelSending;
             }
 
             // The timer fires once: it stops itself and then offers the send-in-background option.
@@ -79,9 +83,9 @@ namespace ElbeTor.FensaNor.UI
                     }
 
                     // More than four files means the fifth has just been added, so the attach
-                    // command is disabled at five. Removing a file reopens it. IsSending applies
-                    // the same limit as Count < 5.
-                    if (_attachedFiles.Count > 4)
+                    // command is disabled at five. Removing a file reopens it unless a send is
+                    // running. IsSending applies the same limit as Count < 5.
+                    if (_attachedFiles.Count > 4 || _isSending)
                     {
                         CanAttachFile = false;
                     }

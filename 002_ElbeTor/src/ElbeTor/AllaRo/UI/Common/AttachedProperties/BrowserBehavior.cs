@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Navigation;
 
 namespace ElbeTor.AllaRo.UI.Common.AttachedProperties
 {
@@ -33,12 +34,17 @@ namespace ElbeTor.AllaRo.UI.Common.AttachedProperties
                 d.NavigateToString(e.NewValue as string ?? "");
                 // The styles are applied in Navigated because document.body exists only after the
                 // string has loaded; calling InvokeScript earlier has no document to act on.
-                d.Navigated += delegate
+                // The handler removes itself after the one navigation it waits for, so handlers do
+                // not pile up when the value changes again.
+                NavigatedEventHandler styleBody = null;
+                styleBody = delegate
                 {
+                    d.Navigated -= styleBody;
                     d.InvokeScript("eval", new object[] { "document.body.style.fontSize='13px'; document.body.style.fontFamily='微软雅黑'; document.body.style.color='#0c2234';", "" });
                     string script = "";
                     d.InvokeScript("eval", new object[] { script, "" });
                 };
+                d.Navigated += styleBody;
             }
         }
 
@@ -65,12 +71,17 @@ namespace ElbeTor.AllaRo.UI.Common.AttachedProperties
             {
                 // A null value becomes an empty page, as with Html.
                 d.NavigateToString(e.NewValue as string ?? "");
-                d.Navigated += delegate
+                // The handler removes itself after the one navigation it waits for, so handlers do
+                // not pile up when the value changes again.
+                NavigatedEventHandler styleBody = null;
+                styleBody = delegate
                 {
+                    d.Navigated -= styleBody;
                     d.InvokeScript("eval", new object[] { "document.body.style.fontSize='0.9em'; document.body.style.fontFamily='微软雅黑'; document.body.style.color='#8c959e';", "" });
                     string script = "";
                     d.InvokeScript("eval", new object[] { script, "" });
                 };
+                d.Navigated += styleBody;
             }
         }
     }
