@@ -147,8 +147,8 @@ namespace ElbeTor.VelvoDor.SystemInfo
                         VideoCard video = new VideoCard();
                         video.VideoCardName = item["Caption"].ToString();
 
-                        // AdapterRAM converted to megabytes; Convert.ToUInt32 of null gives 0, which
-                        // excludes that card.
+                        // AdapterRAM converted to megabytes; Convert.ToUInt32 of null gives 0,
+                        // which excludes that card.
                         Double memory = (Convert.ToUInt32(item["AdapterRAM"]) / 1024.0 / 1024.0);
                         video.VideoMemorySize = (int)Math.Ceiling(memory);
 
