@@ -182,9 +182,9 @@ namespace App
 
 		private void CleanUpItems(XMLRss rss)
 		{
-			// Versions are ordered as text here, and a tie goes to the non-beta item because false
-			// sorts before true.
-			var latestItem = rss.Items.OrderByDescending(item => item.ShortVersionString).ThenBy(item => item.IsBeta).First();
+			// Versions are ordered as numbers, so 1.10 comes after 1.9, and a tie goes to the
+			// non-beta item because false sorts before true.
+			var latestItem = rss.Items.OrderByDescending(item => new Version(item.ShortVersionString)).ThenBy(item => item.IsBeta).First();
 			rss.Items.RemoveAll(item => item != latestItem);
 		}
 

@@ -49,6 +49,7 @@ namespace App
 				// With a feed supplied, no check is needed to show notes; ShowReleaseNotes below
 				// sets the final state anyway, so this value is only transient.
 				StateHolder.Call(this, (OptionKind)ConstantTable.Get(476));
+				updateFeed = feed;
 				ShowReleaseNotes(feed);
 			}
 			else
@@ -289,13 +290,16 @@ namespace App
 			else
 			{
 				// Download handlers are attached before the download starts so no early progress
-				// or completion event is lost.
+				// or completion event is lost, and once only, so a retry does not install twice.
+				updatesFramework.DownloadCompleted -= OnDownloadCompleted;
+				updatesFramework.DownloadCanceled -= OnDownloadCanceled;
+				updatesFramework.DownloadProgressChanged -= OnDownloadProgress;
 				Holder1142.Invoke(updatesFramework, OnDownloadCompleted);
 				Holder150.Invoke(updatesFramework, OnDownloadCanceled);
 				SingletonHolder024.Invoke(updatesFramework, OnDownloadProgress);
 				SingletonHolder101.Call(this, ConstantTable.Get(392) != 0);
-				// Uses the feed stored by OnUpdateCheckCompleted; when the dialog was opened with
-				// a feed argument, this field is never assigned in the code shown.
+				// Uses the feed passed to the constructor, or the one stored by
+				// OnUpdateCheckCompleted.
 				ProtectedHolder01.Invoke(updatesFramework, updateFeed);
 			}
 		}
@@ -423,7 +427,8 @@ namespace App
 			}
 		}
 		/// <summary>
-		/// Passes the stored feed, so skipping records the version from the last completed check.
+		/// Passes the stored feed, so skipping records the version passed in or from the last
+		/// completed check.
 		/// </summary>
 		private void SkipCurrentVersion()
 		{
