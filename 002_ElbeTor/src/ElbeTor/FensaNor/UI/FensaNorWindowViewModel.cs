@@ -1031,9 +1031,10 @@ namespace ElbeTor.FensaNor.UI
 
                     RatingLevel = feedbackFormData.Rating;
 
-                    // Crash and exception types are not restored. The restored draft keeps the
-                    // type this dialog was opened with.
-                    if (feedbackFormData.FeedbackType != (int)FeedbackTypes.CrashReport && feedbackFormData.FeedbackType != (int)FeedbackTypes.Exception)
+                    // Crash and exception types are neither restored nor replaced: a crash or
+                    // exception dialog keeps the type it was opened with.
+                    if (FeedbackType != FeedbackTypes.CrashReport && FeedbackType != FeedbackTypes.Exception
+                        && feedbackFormData.FeedbackType != (int)FeedbackTypes.CrashReport && feedbackFormData.FeedbackType != (int)FeedbackTypes.Exception)
                     {
                         FeedbackType = (FeedbackTypes)feedbackFormData.FeedbackType;
                     }
