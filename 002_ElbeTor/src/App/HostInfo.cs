@@ -78,16 +78,18 @@ namespace App
                             {
                                 // For 5.2 the last two space-separated words of ProductName are
                                 // read as the new major and minor numbers. If either word is not
-                                // an integer, int.Parse throws. The outer catch then leaves the
-                                // version Unknown.
+                                // an integer, as in "Microsoft Windows Server 2003", or the name
+                                // has a single word, the 5.2 from Environment.OSVersion is kept.
                                 string productManme = GetRegeditValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", "");
                                 if (!string.IsNullOrEmpty(productManme))
                                 {
-                                    // With a single-word name, ss.Length - 2 is negative and
-                                    // indexing throws. This is caught the same way.
                                     string[] ss = productManme.Split(new char[] { ' ' });
-                                    majorVersion = int.Parse(ss[ss.Length - 2]);
-                                    minorVersion = int.Parse(ss[ss.Length - 1]);
+                                    int productMajor, productMinor;
+                                    if (ss.Length >= 2 && int.TryParse(ss[ss.Length - 2], out productMajor) && int.TryParse(ss[ss.Length - 1], out productMinor))
+                                    {
+                                        majorVersion = productMajor;
+                                        minorVersion = productMinor;
+                                    }
                                 }
                                 // This runs after the ProductName override, so a Datacenter
                                 // edition always ends at -1.
@@ -400,19 +402,19 @@ namespace App
 
         public static ulong GetTotalPhysicalMemory()
         {
-            ulong mhz = 0;
+            ulong installedMem = 0;
             try
             {
-                // Every instance adds its MaxClockSpeed to the total. Entries that are missing or
-                // cannot be converted are skipped.
-                ManagementObjectCollection moc = new ManagementObjectSearcher("SELECT * FROM Win32_Processor").Get();
+                // Every memory module adds its Capacity, in bytes, to the total. Entries that are
+                // missing or cannot be converted are skipped.
+                ManagementObjectCollection moc = new ManagementObjectSearcher("SELECT Capacity FROM Win32_PhysicalMemory").Get();
                 try
                 {
                     foreach (ManagementObject mo in moc)
                     {
                         try
                         {
-                            mhz += Convert.ToUInt64(mo.Properties["MaxClockSpeed"].Value);
+                            installedMem += Convert.ToUInt64(mo.Properties["Capacity"].Value);
                         }
                         catch { }
                     }
@@ -430,7 +432,7 @@ namespace App
             catch { }
             // The native figure is used only when the WMI total is zero, whether WMI failed or
             // returned no usable entries.
-            if (mhz == 0)
+            if (installedMem == 0)
             {
                 NativeMethods.MemoryStatusEx memoryStatus = new NativeMethods.MemoryStatusEx();
                 // The length must be set before the call, or GlobalMemoryStatusEx fails and 0 is
@@ -442,7 +444,7 @@ namespace App
                 }
                 return 0;
             }
-            return mhz;
+            return installedMem;
         }
     }
 }
