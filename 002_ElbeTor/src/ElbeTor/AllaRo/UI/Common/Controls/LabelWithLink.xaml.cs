@@ -87,7 +87,8 @@ namespace ElbeTor.AllaRo.UI.Common.Controls
             if (lwl != null)
             {
                 lwl.ContentPanel.Children.Clear();
-                string s = (string)dependencyPropertyChangedEventArgs.NewValue;
+                // A null Text shows nothing, as an empty one does.
+                string s = (string)dependencyPropertyChangedEventArgs.NewValue ?? string.Empty;
                 List<string> links = new List<string>();
                 List<string> fragments = new List<string>();
                 LabelWithLink.ProcessLinks(s, links, fragments);

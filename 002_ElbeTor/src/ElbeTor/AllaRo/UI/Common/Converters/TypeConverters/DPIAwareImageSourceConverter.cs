@@ -82,7 +82,9 @@ namespace ElbeTor.AllaRo.UI.Common.Converters.TypeConverters
                 {
                     UriPair uriPair = FindUri(context, value);
                     // A relative URI is resolved against the base found in the context; without a
-                    // base it is used as given.
+                    // base it is used as given, by the standard conversion.
+                    if (uriPair.BaseUri == null && !uriPair.OriginalUri.IsAbsoluteUri)
+                        return base.ConvertFrom(context, culture, value);
                     var uriBuilder = new UriBuilder(uriPair.BaseUri == null ? uriPair.OriginalUri : new Uri(uriPair.BaseUri, uriPair.OriginalUri));
                     var path = uriBuilder.Path;
                     var fileName = Path.GetFileName(path);
