@@ -23,9 +23,9 @@ namespace CleanMyPCService.ReminderWatchers
 
 		public RecycledFilesWatcher()
 		{
-			// Created disarmed (due time and period both -1), so nothing fires until a deletion
+			// Created disarmed (due time and period both infinite), so nothing fires until a deletion
 			// arms it.
-			notifyTimer = new Timer(NotifyFilesDeleted, null, -1, -1);
+			notifyTimer = new Timer(NotifyFilesDeleted, null, Timeout.Infinite, Timeout.Infinite);
 			// Subscribes once for the object's lifetime, so the cleanup-window flag keeps tracking
 			// the service across instance changes even while stopped.
 			WCFServices.TrashMonitor.TrashMonitorNTService.InstanceChanged += TrashMonitorNtServiceInstanceChanged;
@@ -60,7 +60,7 @@ namespace CleanMyPCService.ReminderWatchers
 				recycledFilesAndFolders.Add(path);
 				// Each new path pushes the due time back two seconds with no period, so a burst of
 				// deletions yields one callback after the burst ends.
-				bool success = notifyTimer.Change(TimeSpan.FromSeconds(2), TimeSpan.FromMilliseconds(-1));
+				notifyTimer.Change(TimeSpan.FromSeconds(2), Timeout.InfiniteTimeSpan);
 			}
 		}
 

@@ -35,7 +35,7 @@ namespace CleanMyPCService.ReminderWatchers
 			this.remindersSynchronizationResolver = remindersSynchronizationResolver;
 
 			// Created disarmed; Start arms it.
-			updateTimer = new Timer(RegistryWatcherTimerCallback, null, -1, -1);
+			updateTimer = new Timer(RegistryWatcherTimerCallback, null, Timeout.Infinite, Timeout.Infinite);
 			registryScanner = new RegistryScannerSpecialMasterClass();
 			registryScanner.ScaningCompited += OnRegistryScanCompleted;
 		}
@@ -59,7 +59,7 @@ namespace CleanMyPCService.ReminderWatchers
 				stopped = true;
 				// Disarms the timer and stops a running scan under the same lock the callback
 				// checks, so a callback already queued sees the stop flag and returns.
-				bool success = updateTimer.Change(-1, -1);
+				updateTimer.Change(Timeout.Infinite, Timeout.Infinite);
 				registryScanner.StopScaning();
 			}
 		}
@@ -68,11 +68,10 @@ namespace CleanMyPCService.ReminderWatchers
 		/// Runs when a scan ends and rearms the timer in finally unless stopped, because the timer
 		/// callback skipped rearming once it started the scan.
 		/// </summary>
-		void OnRegistryScanCompleted(int count)
+		void OnRegistryScanCompleted(int errorsFound)
 		{
 		    try
 		    {
-		        int errorsFound = count;
                 CleanMyPCService.Log(string.Format("BE60CD04B00237B8BBAEBEAD7CE6B34BD7E8E30766730567308FE5A9D2253977", errorsFound));
 		        Alvario.Modules.Logging.Loggers.LoggerBase<Alvario.Modules.Logging.Loggers.LoggersWs>
 		            .Current.LogInfo("C8E8231391B181F21A43067BDBA225F291360560DF76D08E7D003C1DFB853CF1" +
@@ -156,7 +155,7 @@ namespace CleanMyPCService.ReminderWatchers
 					    // overwrite newer values.
 					    ReminderSettings.Current.Invalidate();
                         ReminderSettings.Current.BackgroundRegistryLastScannedDate = DateTime.Now;
-                        bool success = ReminderSettings.Current.Save();
+                        ReminderSettings.Current.Save();
 
 					    Alvario.Modules.Logging.Loggers.LoggerBase<Alvario.Modules.Logging.Loggers.LoggersWs>.Current.LogInfo("BE1F4A50B99916FD483F33C410973E1AC0F29BDAD478BA2BCF0888861B08EC09");
 						registryScanner.BeginScaningAll();
@@ -185,7 +184,7 @@ namespace CleanMyPCService.ReminderWatchers
 			{
 				if (!stopped)
 				{
-					bool success = updateTimer.Change(TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
+					updateTimer.Change(TimeSpan.FromMinutes(2), Timeout.InfiniteTimeSpan);
 				}
 			}
 		}

@@ -25,7 +25,7 @@ namespace CleanMyPCService.ReminderWatchers
 
 		public RegularDiscountWatcher()
 		{
-			updateTimer = new Timer(TimerCallback, null, -1, -1);
+			updateTimer = new Timer(TimerCallback, null, Timeout.Infinite, Timeout.Infinite);
 		}
 
 		public void Start()
@@ -34,7 +34,7 @@ namespace CleanMyPCService.ReminderWatchers
 			{
 				stopped = false;
 				// First check runs at once on start.
-				bool success = updateTimer.Change(TimeSpan.Zero, TimeSpan.FromMilliseconds(-1));
+				updateTimer.Change(TimeSpan.Zero, Timeout.InfiniteTimeSpan);
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace CleanMyPCService.ReminderWatchers
 		{
 			lock (stoppingLockObj)
 			{
-				bool success = updateTimer.Change(-1, -1);
+				updateTimer.Change(Timeout.Infinite, Timeout.Infinite);
 				stopped = true;
 			}
 		}
@@ -118,8 +118,7 @@ namespace CleanMyPCService.ReminderWatchers
 
 		void ShowRegularDiscountReminder()
 		{
-			string reminderArguments = WatchersReminder.Data.ReminderType.KRegularDiscount;
-			CmpProcessCreation.StartReminderSystem(reminderArguments);
+			CmpProcessCreation.StartReminderSystem(WatchersReminder.Data.ReminderType.KRegularDiscount);
 		}
 
 		/// <summary>
@@ -131,7 +130,7 @@ namespace CleanMyPCService.ReminderWatchers
 			{
 				if (!stopped)
 				{
-					bool success = updateTimer.Change(TimeSpan.FromMinutes(5), TimeSpan.FromMilliseconds(-1));
+					updateTimer.Change(TimeSpan.FromMinutes(5), Timeout.InfiniteTimeSpan);
 				}
 			}	
 		}

@@ -41,7 +41,7 @@ namespace CleanMyPCService.ReminderWatchers
 		{
 			this.remindersSynchronizationResolver = remindersSynchronizationResolver;
 
-			updateTimer = new Timer(UninstallerAppsWatcherTimerCallback, null, -1, -1);
+			updateTimer = new Timer(UninstallerAppsWatcherTimerCallback, null, Timeout.Infinite, Timeout.Infinite);
 		}
 
 		public void Start()
@@ -60,7 +60,7 @@ namespace CleanMyPCService.ReminderWatchers
 			Alvario.Modules.Logging.Loggers.LoggerBase<Alvario.Modules.Logging.Loggers.LoggersWs>.Current.LogInfo("0928E1AF877EC917437D57DA8E06C2FFA4F31D44E163AFAA93ADF7032FC0BF28");
 			lock (stoppingLockObj)
 			{
-				bool success = updateTimer.Change(-1, -1);
+				updateTimer.Change(Timeout.Infinite, Timeout.Infinite);
 				stopped = true;
 			}
 		}
@@ -105,7 +105,7 @@ namespace CleanMyPCService.ReminderWatchers
 				uninstallerAppsLastTimeScanned = DateTime.Now;
 				// The continuation runs only on success; after a fault or cancel nothing is
 				// reported and polling goes on.
-				Task task = scanningTask.ContinueWith(OnApplicationsScanned, TaskContinuationOptions.OnlyOnRanToCompletion);
+				scanningTask.ContinueWith(OnApplicationsScanned, TaskContinuationOptions.OnlyOnRanToCompletion);
 			}
 			catch (Exception ex)
 			{
@@ -150,12 +150,12 @@ namespace CleanMyPCService.ReminderWatchers
 			// Reloads before setting the shown flag so other saved values are kept.
 			ReminderSettings.Current.Invalidate();
 			ReminderSettings.Current.UninstallerFirstUseReminderWasShown = true;
-			bool success = ReminderSettings.Current.Save();
+			ReminderSettings.Current.Save();
 			// Stops under the lock after showing, so the reminder appears once per run.
 			lock (stoppingLockObj)
 			{
 				stopped = true;
-				bool success1 = updateTimer.Change(-1, -1);
+				updateTimer.Change(Timeout.Infinite, Timeout.Infinite);
 			}
 		}
 
@@ -165,7 +165,7 @@ namespace CleanMyPCService.ReminderWatchers
 			{
 				if (!stopped)
 				{
-					bool success = updateTimer.Change(TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
+					updateTimer.Change(TimeSpan.FromMinutes(2), Timeout.InfiniteTimeSpan);
 				}
 			}
 		}
