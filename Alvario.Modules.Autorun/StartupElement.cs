@@ -34,7 +34,7 @@ namespace Alvario.Modules.Autorun
         /// folder entry's target file does not exist. Nothing is written; it only builds and checks
         /// the element.
         /// </summary>
-        public static StartupElement CreateNewElement(StartupSection section, string filePath, string value, string argumentes, bool isEnabled)
+        public static StartupElement CreateNewElement(StartupSection section, string filePath, string value, string arguments, bool isEnabled)
         {
             if (((int)section < 0) || string.IsNullOrEmpty(value) || string.IsNullOrEmpty(filePath))
             { return null; }
@@ -43,7 +43,7 @@ namespace Alvario.Modules.Autorun
                 Section = section,
                 FilePath = filePath,
                 Value = value,
-                Arguments = argumentes,
+                Arguments = arguments,
                 IsEnabled = isEnabled
             };
             // Section numbers 0 to 7 are registry Run keys (0 to 3 under HKLM, 4 to 7 under HKCU),
@@ -97,7 +97,7 @@ namespace Alvario.Modules.Autorun
             {
                 if (!Value.EndsWith(".lnk"))
                     Value = Value + ".lnk";
-                bool createShortcutResult = HelpfulClass.CreateShortcut(Path.Combine(SectionString, Value), FilePath, Arguments);
+                HelpfulClass.CreateShortcut(Path.Combine(SectionString, Value), FilePath, Arguments);
             }
         }
         public bool Edit(StartupSection section, string filePath, string value, string arguments)
@@ -193,7 +193,7 @@ namespace Alvario.Modules.Autorun
                     int index = value.IndexOf('/');
                     if (index != -1) value = value.Substring(0, index).TrimEnd();
                     FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(value);
-                    Manufacturer = Convert.ToString(fvi.CompanyName);
+                    Manufacturer = fvi.CompanyName;
                     filePath = new FileInfo(value).FullName;
                 }
                 catch
@@ -228,8 +228,8 @@ namespace Alvario.Modules.Autorun
         {
             get
             {
-                int key = (int)this.Section;
-                return key < 0 || key > 7;
+                int sectionNumber = (int)this.Section;
+                return sectionNumber < 0 || sectionNumber > 7;
             }
         }
 
@@ -238,9 +238,9 @@ namespace Alvario.Modules.Autorun
         { 
             get 
             {
-                int key = (int)this.Section;
-                //if 'key' greater than or equal to '0' and less than or equal to '7'
-                return key >= 0 && key <= 7;
+                int sectionNumber = (int)this.Section;
+                //if 'sectionNumber' greater than or equal to '0' and less than or equal to '7'
+                return sectionNumber >= 0 && sectionNumber <= 7;
             } 
         }
 
@@ -258,27 +258,27 @@ namespace Alvario.Modules.Autorun
                 section = value;
                 if (IsRegistryElement)
                 {                    
-                    string str = null;
+                    string subKey = null;
                     if (value == StartupSection.HKLM_All_User || value == StartupSection.HKCU_Current_User)
                     {
-                        str = @"Software\Microsoft\Windows\CurrentVersion\Run";
+                        subKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
                     }
                     else if (value == StartupSection.HKLM_All_User_On_Retail || value == StartupSection.HKCU_Current_User_On_Retail)
                     {
-                        str = @"Software\Microsoft\Windows\CurrentVersion\RunOnce";
+                        subKey = @"Software\Microsoft\Windows\CurrentVersion\RunOnce";
                     }
                     else if (value == StartupSection.HKLM_Windows_NT || value == StartupSection.HKCU_Current_User_By_Policy)
                     {
-                        str = @"Software\Microsoft\Windows NT\CurrentVersion\Run";
+                        subKey = @"Software\Microsoft\Windows NT\CurrentVersion\Run";
                     }
                     else if (value == StartupSection.HKLM_Windows_NT_On_Retail || value == StartupSection.HKCU_Current_User_By_Policy_On_Retail)
                     {
-                        str = @"Software\Microsoft\Windows NT\CurrentVersion\RunOnce";
+                        subKey = @"Software\Microsoft\Windows NT\CurrentVersion\RunOnce";
                     }
                     RegistryKey headKey = GetBaseKey();
                     // The stored text keeps the hive name, for example
                     // "HKEY_LOCAL_MACHINE\Software\Microsoft\Windows\CurrentVersion\Run".
-                    sectionString = headKey.Name + @"\" + str;
+                    sectionString = headKey.Name + @"\" + subKey;
                 }
                 else if (IsNotRegistryElement)
                 {
@@ -313,36 +313,36 @@ namespace Alvario.Modules.Autorun
                 // Upper-casing makes the match case-insensitive; the stored string keeps the
                 // upper-cased form.
                 value = value.ToUpper();
-                string need0 = @"\Software\Microsoft\Windows\CurrentVersion\Run".ToUpper();
-                string need1 = @"\Software\Microsoft\Windows\CurrentVersion\RunOnce".ToUpper();
-                string need2 = @"\Software\Microsoft\Windows NT\CurrentVersion\Run".ToUpper();
-                string need3 = @"\Software\Microsoft\Windows NT\CurrentVersion\RunOnce".ToUpper();
-                string need4 = @"\Software\Microsoft\Windows\CurrentVersion\Policies\Explorer\Run".ToUpper();
-                byte num = 0;
+                string runKey = @"\Software\Microsoft\Windows\CurrentVersion\Run".ToUpper();
+                string runOnceKey = @"\Software\Microsoft\Windows\CurrentVersion\RunOnce".ToUpper();
+                string ntRunKey = @"\Software\Microsoft\Windows NT\CurrentVersion\Run".ToUpper();
+                string ntRunOnceKey = @"\Software\Microsoft\Windows NT\CurrentVersion\RunOnce".ToUpper();
+                string policiesRunKey = @"\Software\Microsoft\Windows\CurrentVersion\Policies\Explorer\Run".ToUpper();
+                byte sectionNumber = 0;
 
-                // In each hive the Run key (need0) is the first section: 4 under HKCU, 0 under HKLM.
+                // In each hive the Run key (runKey) is the first section: 4 under HKCU, 0 under HKLM.
                 if (value.Contains("HKEY_CURRENT_USER"))
                 {
-                    num = (byte)(num + 4);
+                    sectionNumber += 4;
 
-                    if (value.EndsWith(need1)) num++;
-                    else if (value.EndsWith(need2)) num += 2;
-                    else if (value.EndsWith(need3)) num += 3;
+                    if (value.EndsWith(runOnceKey)) sectionNumber++;
+                    else if (value.EndsWith(ntRunKey)) sectionNumber += 2;
+                    else if (value.EndsWith(ntRunOnceKey)) sectionNumber += 3;
                 }
                 else if (value.Contains("HKEY_LOCAL_MACHINE"))
                 {
-                    if (value.EndsWith(need1)) num++;
-                    else if (value.EndsWith(need2)) num += 2;
-                    else if (value.EndsWith(need3)) num += 3;
+                    if (value.EndsWith(runOnceKey)) sectionNumber++;
+                    else if (value.EndsWith(ntRunKey)) sectionNumber += 2;
+                    else if (value.EndsWith(ntRunOnceKey)) sectionNumber += 3;
                 }
                 else
                 {
-                    if (value == Common.HelpfulClass.GetSpecialFolderPath(Environment.SpecialFolder.CommonStartup).ToUpper()) { num = 8; }
-                    else if (value == Common.HelpfulClass.GetSpecialFolderPath(Environment.SpecialFolder.Startup).ToUpper()) { num = 9; }
+                    if (value == Common.HelpfulClass.GetSpecialFolderPath(Environment.SpecialFolder.CommonStartup).ToUpper()) { sectionNumber = 8; }
+                    else if (value == Common.HelpfulClass.GetSpecialFolderPath(Environment.SpecialFolder.Startup).ToUpper()) { sectionNumber = 9; }
                     else { Section = StartupSection.Unknow; return; }
                 } 
 
-                Section = (StartupSection)num;
+                Section = (StartupSection)sectionNumber;
                 sectionString = value;
             }
         }

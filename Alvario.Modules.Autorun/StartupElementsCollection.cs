@@ -31,11 +31,11 @@ namespace Alvario.Modules.Autorun
                 this.isSelectedForDelete = value;
                 this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsSelectedForDelete)));
 
-                var flag = value.HasValue && value.Value;
+                var isSelected = value.HasValue && value.Value;
 
                 foreach(var item in this.Items)
                 {
-                    item.SetIsSelectedforDelete(flag);
+                    item.SetIsSelectedforDelete(isSelected);
                 }
 
                 this.InvalidateIsSelectedForDelete();
@@ -74,7 +74,7 @@ namespace Alvario.Modules.Autorun
 
         public void RemoveElement(StartupGroupedElement element)
         {
-            var removResult = this.Remove(element);
+            this.Remove(element);
             this.InvalidateIsSelectedForDelete();
         }
 

@@ -117,7 +117,7 @@ namespace Alvario.Modules.Autorun.StartupManager
         /// </summary>
         private void GetProfileList(string profileKey)
         {
-            RegistryKey RunKey;
+            RegistryKey runKey;
             RegistryKey profKey = Registry.LocalMachine.OpenSubKey(profileKey, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.ExecuteKey);
 
             // A missing profile root means no other users are read.
@@ -143,18 +143,17 @@ namespace Alvario.Modules.Autorun.StartupManager
 
             foreach (string user in userlist)
             {
-                foreach (string keyv in KeyList)
+                foreach (string keyPath in KeyList)
                 {
-                    string tmpStr = keyv;
                     // The path is the profile name, a separator, then the KeyList entry. Only keys
                     // that open are read.
-                    string runKey = user + StringTable.ReadString(432) + tmpStr;
+                    string runKeyPath = user + StringTable.ReadString(432) + keyPath;
 
-                    RunKey = Registry.Users.OpenSubKey(runKey, RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.FullControl);
+                    runKey = Registry.Users.OpenSubKey(runKeyPath, RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.FullControl);
 
-                    if (RunKey != null)
+                    if (runKey != null)
                     {
-                        LoadRegistryEnabledAutorun(RunKey);
+                        LoadRegistryEnabledAutorun(runKey);
                     }
                 }
             }
@@ -207,9 +206,9 @@ namespace Alvario.Modules.Autorun.StartupManager
 
                     // The false flag marks the element as disabled. The location is the rebuilt
                     // hive-plus-path string, not the key being read.
-                    var itemToday2 = new Win7RegistryStartupElement(filePath, args, registryKeyName, location, false);
+                    var item = new Win7RegistryStartupElement(filePath, args, registryKeyName, location, false);
 
-                    AddElement(itemToday2);
+                    AddElement(item);
                 }
             }
             catch
@@ -435,9 +434,9 @@ namespace Alvario.Modules.Autorun.StartupManager
             }
 
             string[] registrySubKeyList = registryKey.GetSubKeyNames();
-            foreach (var tmp in registrySubKeyList)
+            foreach (var subKey in registrySubKeyList)
             {
-                using (RegistryKey rKey = registryKey.OpenSubKey(tmp, true))
+                using (RegistryKey rKey = registryKey.OpenSubKey(subKey, true))
                 {
                     GetStartupFolderAutorunItem(rKey);
                 }
@@ -476,23 +475,23 @@ namespace Alvario.Modules.Autorun.StartupManager
 
                 string[] files = Directory.GetFiles(folderPath);
 
-                foreach (string fileTmp in files)
+                foreach (string file in files)
                 {
                     string filePath = string.Empty;
                     string args = string.Empty;
 
-                    string registryName = Path.GetFileName(fileTmp);
+                    string registryName = Path.GetFileName(file);
 
                     // The extension must match exactly, with case sensitivity, so a shortcut whose
                     // extension has different casing is skipped.
-                    if (Path.GetExtension(fileTmp) != StringTable.ReadString(536))
+                    if (Path.GetExtension(file) != StringTable.ReadString(536))
                     {
                         continue;
                     }
 
                     // Shortcuts whose target cannot be read are skipped. Any exception ends the
                     // whole folder scan silently.
-                    if (!HelpfulClass.ReadShortcut(fileTmp, out filePath, out args))
+                    if (!HelpfulClass.ReadShortcut(file, out filePath, out args))
                     {
                         continue;
                     }
