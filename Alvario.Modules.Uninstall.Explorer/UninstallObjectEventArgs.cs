@@ -11,46 +11,46 @@ namespace Alvario.Modules.Uninstall.Explorer
     /// </summary>
     public class UninstallObjectEventArgs : EventArgs
     {
-        public UninstallObjectEventArgs(int sesionId, UninstallProcessState processState, IInstalledProgramModel installedProgramModel, UninstallObjectState objectState)
+        public UninstallObjectEventArgs(int sessionId, UninstallProcessState processState, IInstalledProgramModel installedProgramModel, UninstallObjectState objectState)
         {
             ProcessState = processState;
             InstalledProgramModel = installedProgramModel;
             ObjectState = objectState;
-            SesionId = sesionId;
+            SessionId = sessionId;
         }
 
-        public UninstallObjectEventArgs(int sesionId, UninstallProcessState processState, IInstalledProgramModel installedProgramModel, UninstallObjectState objectState, string messageInfo)
+        public UninstallObjectEventArgs(int sessionId, UninstallProcessState processState, IInstalledProgramModel installedProgramModel, UninstallObjectState objectState, string messageInfo)
         {
             ProcessState = processState;
             InstalledProgramModel = installedProgramModel;
             ObjectState = objectState;
             MessageInfo = messageInfo;
-            SesionId = sesionId;
+            SessionId = sessionId;
         }
 
         /// <summary>
         /// Carries a single leftover node, whereas the list constructor below carries the whole
         /// set.
         /// </summary>
-        public UninstallObjectEventArgs(int sesionId, UninstallProcessState processState, IInstalledProgramModel installedProgramModel, ILeftoverItemHierarchicalModel programLeftoverHierarchical, LeftoverObjectState leftoverObjectState)
+        public UninstallObjectEventArgs(int sessionId, UninstallProcessState processState, IInstalledProgramModel installedProgramModel, ILeftoverItemHierarchicalModel programLeftoverHierarchical, LeftoverObjectState leftoverObjectState)
         {
             ProcessState = processState;
             LeftoverObjectState = leftoverObjectState;
             InstalledProgramModel = installedProgramModel;
             ProgramLeftoverHierarchical = programLeftoverHierarchical;
-            SesionId = sesionId;
+            SessionId = sessionId;
         }
 
         /// <summary>
         /// removeAfterReboot defaults to false, so leftovers are treated as removed immediately
         /// unless the caller asks for a restart.
         /// </summary>
-        public UninstallObjectEventArgs(int sesionId, UninstallProcessState processState, IInstalledProgramModel installedProgramModel, LeftoverObjectState leftoverObjectState, List<ILeftoverItemHierarchicalModel> programLeftovers, bool removeAfterReboot = false)
+        public UninstallObjectEventArgs(int sessionId, UninstallProcessState processState, IInstalledProgramModel installedProgramModel, LeftoverObjectState leftoverObjectState, List<ILeftoverItemHierarchicalModel> programLeftovers, bool removeAfterReboot = false)
         {
             ProcessState = processState;
             LeftoverObjectState = leftoverObjectState;
             InstalledProgramModel = installedProgramModel;
-            SesionId = sesionId;
+            SessionId = sessionId;
             ProgramLeftovers = programLeftovers;
             RemoveAfterReboot = removeAfterReboot;
         }
@@ -72,6 +72,6 @@ namespace Alvario.Modules.Uninstall.Explorer
         /// </summary>
         public List<ILeftoverItemHierarchicalModel> ProgramLeftovers { get; }
         public bool RemoveAfterReboot { get; set; }
-        public int SesionId { get; set; }
+        public int SessionId { get; set; }
     }
 }
