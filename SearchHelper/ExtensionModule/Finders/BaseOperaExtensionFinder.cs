@@ -99,31 +99,31 @@ namespace SearchHelper.ExtensionModule.Finders
 
 		private void SearchInAppData()
 		{
-			string text = string.Empty;
-			string text2 = string.Empty;
+			string pathBeforeUser = string.Empty;
+			string pathAfterUser = string.Empty;
 			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 			string userName = Environment.UserName;
-			string[] array = folderPath.Split(Path.DirectorySeparatorChar);
-			int num = 0;
+			string[] pathParts = folderPath.Split(Path.DirectorySeparatorChar);
+			int i = 0;
 			// Splits the current user's roaming AppData path around the user-name segment so other
-			// profiles can be substituted. For C:\Users\bob\AppData\Roaming, text becomes
-			// "C:\Users\" and text2 becomes "AppData\Roaming\". If no segment contains the name,
-			// text holds the whole path and text2 stays empty.
-			while (num < array.Length && !array[num].Contains(userName))
+			// profiles can be substituted. For C:\Users\bob\AppData\Roaming, pathBeforeUser becomes
+			// "C:\Users\" and pathAfterUser becomes "AppData\Roaming\". If no segment contains the name,
+			// pathBeforeUser holds the whole path and pathAfterUser stays empty.
+			while (i < pathParts.Length && !pathParts[i].Contains(userName))
 			{
-				text = text + array[num] + Path.DirectorySeparatorChar;
-				num++;
+				pathBeforeUser = pathBeforeUser + pathParts[i] + Path.DirectorySeparatorChar;
+				i++;
 			}
-			num++;
-			for (; num < array.Length; num++)
+			i++;
+			for (; i < pathParts.Length; i++)
 			{
-				text2 = text2 + array[num] + Path.DirectorySeparatorChar;
+				pathAfterUser = pathAfterUser + pathParts[i] + Path.DirectorySeparatorChar;
 			}
-			foreach (string allUser in SpecificPaths.AllUsers)
+			foreach (string user in SpecificPaths.AllUsers)
 			{
 				try
 				{
-					string path = Path.Combine(text, allUser, text2, "Opera", fullBrowserName, "Extensions");
+					string path = Path.Combine(pathBeforeUser, user, pathAfterUser, "Opera", fullBrowserName, "Extensions");
 					string[] directories = Directory.GetDirectories(path);
 					foreach (string extensionFolder in directories)
 					{
@@ -164,49 +164,47 @@ namespace SearchHelper.ExtensionModule.Finders
 
 		private bool ProcessExtensionVersionFolder(string extensionVersionFolder, string extensionClsid)
 		{
-			string path = Path.Combine(extensionVersionFolder, "manifest.json");
-			if (!File.Exists(path))
+			string manifestPath = Path.Combine(extensionVersionFolder, "manifest.json");
+			if (!File.Exists(manifestPath))
 			{
 				return false;
 			}
 			try
 			{
-				string text = File.ReadAllText(path);
-				JObject jObject = JsonConvert.DeserializeObject<JObject>(text);
-				string text2 = jObject?.Value<string>("name");
-				if (string.IsNullOrEmpty(text2))
+				JObject manifest = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(manifestPath));
+				string name = manifest?.Value<string>("name");
+				if (string.IsNullOrEmpty(name))
 				{
 					return false;
 				}
-				if (text2.IndexOf("__MSG_", StringComparison.InvariantCultureIgnoreCase) >= 0)
+				if (name.IndexOf("__MSG_", StringComparison.InvariantCultureIgnoreCase) >= 0)
 				{
-					string text3 = "en";
-					if (jObject["default_locale"] != null)
+					string locale = "en";
+					if (manifest["default_locale"] != null)
 					{
-						text3 = jObject.Value<string>("default_locale");
+						locale = manifest.Value<string>("default_locale");
 					}
-					string path2 = Path.Combine(extensionVersionFolder, "_locales");
-					string text4 = Path.Combine(path2, text3);
+					string localesFolder = Path.Combine(extensionVersionFolder, "_locales");
+					string localeFolder = Path.Combine(localesFolder, locale);
 					try
 					{
-						List<string> list = new List<string>(Directory.GetDirectories(path2));
-						if (!list.Contains(text4))
+						List<string> localeFolders = new List<string>(Directory.GetDirectories(localesFolder));
+						if (!localeFolders.Contains(localeFolder))
 						{
 							// Falls back to the first locale folder when the default locale has no
 							// folder. An empty _locales list throws here, and the catch keeps the
 							// raw __MSG_ name.
-							text4 = list[0];
+							localeFolder = localeFolders[0];
 						}
-						string json = File.ReadAllText(Path.Combine(text4, "messages.json"));
-						JObject jObject2 = JsonConvert.DeserializeObject<JObject>(json);
+						JObject messages = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(Path.Combine(localeFolder, "messages.json")));
 						// Turns "__MSG_appName__" into the messages.json key "appName".
-						string text5 = text2.Replace("__MSG_", string.Empty).Replace("\"", string.Empty).TrimEnd('_');
-						if (jObject2?[text5] != null)
+						string messageKey = name.Replace("__MSG_", string.Empty).Replace("\"", string.Empty).TrimEnd('_');
+						if (messages?[messageKey] != null)
 						{
-							JToken value = jObject2.GetValue(text5);
+							JToken value = messages.GetValue(messageKey);
 							if (value?["message"] != null)
 							{
-								text2 = value.Value<string>("message");
+								name = value.Value<string>("message");
 							}
 						}
 					}
@@ -216,32 +214,31 @@ namespace SearchHelper.ExtensionModule.Finders
 				}
 				TExtensionType extension = new TExtensionType
 				{
-					Name = text2,
+					Name = name,
 					Path = Directory.GetParent(extensionVersionFolder).FullName,
 					Size = Helper.GetSize(extensionVersionFolder),
 					Clsid = extensionClsid
 				};
-				JObject jObject3 = jObject.Value<JObject>("icons");
-				if (jObject3 != null)
+				JObject icons = manifest.Value<JObject>("icons");
+				if (icons != null)
 				{
-					IEnumerable<JProperty> source = jObject3.Properties();
-					List<JProperty> list2 = source.ToList();
-					int num = 256;
-					if (list2.Count > 0)
+					List<JProperty> iconProperties = icons.Properties().ToList();
+					int iconSize = 256;
+					if (iconProperties.Count > 0)
 					{
 						// Picks the largest declared icon size not above 256. Sizes 16, 48 and 512
 						// give 48. If every size is above 256, FirstOrDefault yields 0. A
 						// non-numeric key throws, and the outer catch then drops this version
 						// folder.
-						num = new List<int>(from property in list2
+						iconSize = new List<int>(from property in iconProperties
 							select Convert.ToInt32(property.Name) into size
 							orderby size descending
 							select size).FirstOrDefault((int size) => size <= 256);
 					}
-					string text6 = jObject3.Value<string>(num.ToString());
-					if (text6 != null)
+					string iconFile = icons.Value<string>(iconSize.ToString());
+					if (iconFile != null)
 					{
-						extension.IconPath = Path.Combine(extensionVersionFolder, text6);
+						extension.IconPath = Path.Combine(extensionVersionFolder, iconFile);
 					}
 				}
 				base.Results.Add(extension);
@@ -261,17 +258,16 @@ namespace SearchHelper.ExtensionModule.Finders
 			string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(extension.Path);
 			try
 			{
-				string text = File.ReadAllText(path);
-				JObject jObject = JsonConvert.DeserializeObject<JObject>(text);
-				if (jObject?["readium-1"] != null)
+				JObject localState = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(path));
+				if (localState?["readium-1"] != null)
 				{
-					JObject jObject2 = jObject["readium-1"].Value<JObject>("blacklist");
+					JObject blacklist = localState["readium-1"].Value<JObject>("blacklist");
 					// The file is rewritten only when an entry was actually removed.
-					if (jObject2?[fileNameWithoutExtension] != null)
+					if (blacklist?[fileNameWithoutExtension] != null)
 					{
 						// The property goes as a whole; a property value cannot be removed from it.
-						jObject2.Remove(fileNameWithoutExtension);
-						File.WriteAllText(path, jObject.ToString());
+						blacklist.Remove(fileNameWithoutExtension);
+						File.WriteAllText(path, localState.ToString());
 					}
 				}
 			}
