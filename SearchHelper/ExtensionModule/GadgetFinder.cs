@@ -40,35 +40,35 @@ namespace SearchHelper.ExtensionModule
 
         void Search()
         {
-            string rest = "";
-            string aux = "";
+            string pathBeforeUser = "";
+            string pathAfterUser = "";
             string pathLocalAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             string userName = Environment.UserName;
             // Splits LocalApplicationData around the first segment containing the user name. For
-            // example, C:\Users\name\AppData\Local gives rest "C:\Users\" and aux
+            // example, C:\Users\name\AppData\Local gives pathBeforeUser "C:\Users\" and pathAfterUser
             // "AppData\Local\". Each entry in AllUsers is then put in place of the user name. If
-            // no segment matches, rest becomes the whole path and aux stays empty.
+            // no segment matches, pathBeforeUser becomes the whole path and pathAfterUser stays empty.
             string[] pathParts = pathLocalAppData.Split(Path.DirectorySeparatorChar);
 
             int i = 0;
             while (i < pathParts.Length && !pathParts[i].Contains(userName))
             {
-                rest += pathParts[i] + Path.DirectorySeparatorChar;
+                pathBeforeUser += pathParts[i] + Path.DirectorySeparatorChar;
                 i++;
             }
             // Skips the user-name segment itself.
             i++;
 
             for (; i < pathParts.Length; i++)
-                aux += pathParts[i] + Path.DirectorySeparatorChar;
+                pathAfterUser += pathParts[i] + Path.DirectorySeparatorChar;
 
-            foreach (string s in SpecificPaths.AllUsers)
+            foreach (string user in SpecificPaths.AllUsers)
             {
                 try
                 {
                     // A failure for one profile is ignored so the remaining profiles are still
                     // scanned.
-                    FindGadgets(rest + s + Path.DirectorySeparatorChar + aux + "Microsoft\\Windows Sidebar\\Gadgets\\");
+                    FindGadgets(pathBeforeUser + user + Path.DirectorySeparatorChar + pathAfterUser + "Microsoft\\Windows Sidebar\\Gadgets\\");
                 }
                 catch { }
             }
@@ -94,7 +94,7 @@ namespace SearchHelper.ExtensionModule
 
                 if (Path.GetFileName(d).ToLower().IndexOf("gadget") >= 0)
                 {
-                    string iconPath, fullName, cleanPath;
+                    string iconPath, fullName;
                     string gadgetSettingsXML = SearchGadgetXML(d);
                     
                     // Uses the settings file only when its path contains ".gadget". Otherwise the
@@ -108,7 +108,6 @@ namespace SearchHelper.ExtensionModule
                         // A missing element leaves its value empty; the gadget is still reported.
                         iconPath = d + "\\" + xmlDocument.GetElementsByTagName("Icons")[0]?.Attributes["src"]?.Value;
                         fullName = xmlDocument.GetElementsByTagName("Name")[0]?.InnerText;
-                        cleanPath = xmlDocument.GetElementsByTagName("ClassName")[0]?.InnerText;
                     }
                     else
                     {
@@ -227,11 +226,9 @@ namespace SearchHelper.ExtensionModule
                 // Results shrinks during the loop, so the index is adjusted after each removal.
                 for (int i = 0; i < Results.Count; i++)
                 {
-                    Extension gadget = null;
-
                     // create new gadget variable every time to work with it
                     // can't use results directly because it be modified
-                    gadget = Results[i];
+                    Extension gadget = Results[i];
 
                     if (gadget.Entry != null)
                     {
@@ -292,7 +289,7 @@ namespace SearchHelper.ExtensionModule
         {
             var sidebarProcesses = Process.GetProcessesByName("sidebar");
             // Reports whether any sidebar process existed, even if killing it failed.
-            bool status = sidebarProcesses.Length != 0 ? true : false;
+            bool status = sidebarProcesses.Length != 0;
 
             foreach (var p in sidebarProcesses)
             {
