@@ -103,16 +103,16 @@ namespace SearchHelper.ExtensionModule
         {
             lock (_finders)
             {
-            bool isComplete = false;
+            bool anyActive = false;
 
             foreach (ExtensionFinder finder in _finders)
             {
                 if (finder.State != FinderState.NotStarted)
-                    isComplete = true;
+                    anyActive = true;
             }
 
             // Raised once per scan, even when the last finders finish together.
-            if (!isComplete && _scanning)
+            if (!anyActive && _scanning)
             {
                 _scanning = false;
                 if (SearchComplete != null)
@@ -196,10 +196,10 @@ namespace SearchHelper.ExtensionModule
             {
                 foreach (ExtensionFinder finder in _finders)
                 {
-                    var temp = finder.GetHolderProgram();
+                    var holder = finder.GetHolderProgram();
 
-                    if (temp != null)
-                        hp.Add(temp);
+                    if (holder != null)
+                        hp.Add(holder);
                 }
             }
             catch { }
@@ -232,7 +232,7 @@ namespace SearchHelper.ExtensionModule
         {
             // Cleaning runs on a pool thread, so ExtensionRemoved, Progress and CleanComplete are
             // raised off the caller's thread.
-            bool ok = ThreadPool.QueueUserWorkItem(DoClean);
+            ThreadPool.QueueUserWorkItem(DoClean);
         }
 
         /// <summary>
