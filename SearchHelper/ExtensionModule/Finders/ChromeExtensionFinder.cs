@@ -57,7 +57,7 @@ namespace SearchHelper.ExtensionModule.Finders
         {
             try
             {
-                SearchInAppDataCurentUser();
+                SearchInAppDataCurrentUser();
 
 
 				bool isShow = false;
@@ -105,24 +105,24 @@ namespace SearchHelper.ExtensionModule.Finders
 				}
         }
 
-        private void SearchInAppDataCurentUser()
+        private void SearchInAppDataCurrentUser()
         {
             string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
             // Each profile folder's Preferences file names its account and tells whether it syncs.
-            var syncDataFilePaths = Path.Combine(appDataPath, "Google\\Chrome\\User Data\\*\\Preferences");
-            var syncPaths = ParsePathPattern(new InfoPath(InfoPathType.FileRecursive, syncDataFilePaths, null));
+            var preferencesPattern = Path.Combine(appDataPath, "Google\\Chrome\\User Data\\*\\Preferences");
+            var preferencesPaths = ParsePathPattern(new InfoPath(InfoPathType.FileRecursive, preferencesPattern, null));
 
-            foreach (var syncPath in syncPaths)
+            foreach (var preferencesPath in preferencesPaths)
             {
-                FileInfo fileInfo = new FileInfo(syncPath.Pattern);
+                FileInfo fileInfo = new FileInfo(preferencesPath.Pattern);
                 if (fileInfo.Exists)
                 {
                     string chromeUserName = string.Empty;
 
                     // Profile folders are scanned only when the sync check returns false. Every
                     // extension found takes the account name worked out for this file.
-                    if (!IsSyncExtensions(syncPath, out chromeUserName))
+                    if (!IsSyncExtensions(preferencesPath, out chromeUserName))
                     {
                         try
                         {
@@ -165,10 +165,10 @@ namespace SearchHelper.ExtensionModule.Finders
             
             // Reads the whole file up front as ASCII. A file that cannot be read is passed over
             // like a missing one, so the other profiles are still scanned.
-            string sync;
+            string preferences;
             try
             {
-                sync = File.ReadAllText(infoPath.Pattern, Encoding.ASCII).Trim();
+                preferences = File.ReadAllText(infoPath.Pattern, Encoding.ASCII).Trim();
             }
             catch (Exception)
             {
@@ -255,7 +255,7 @@ namespace SearchHelper.ExtensionModule.Finders
                                                 // The profile key is the name of the folder that
                                                 // holds the file, for example "Default" or "Profile
                                                 // 1".
-                                                var result = chromeLocalState.InfoCaches.Profiles.TryGetValue(chromeProfileFolderName, out chromeLocalStateProfile);
+                                                chromeLocalState.InfoCaches.Profiles.TryGetValue(chromeProfileFolderName, out chromeLocalStateProfile);
 
                                                 if (chromeLocalStateProfile != null)
                                                 {
@@ -295,7 +295,7 @@ namespace SearchHelper.ExtensionModule.Finders
             // object with only a non-boolean "extensions" value still counts as true.
             try
             {
-                JToken jToken = JToken.Parse(sync);
+                JToken jToken = JToken.Parse(preferences);
 
                 if (jToken?["sync"] != null)
                 {
@@ -418,13 +418,13 @@ namespace SearchHelper.ExtensionModule.Finders
                         directoryPath = parameter.Substring(0, indexOfBackSlash + 1);
                     }
 
-                    var regexPattern = "";
+                    var remainingPattern = "";
 
                     int indexOfNextBackSlash = parameter.IndexOf('\\', indexOfAsterisk);
 
                     if (indexOfNextBackSlash != -1)
                     {
-                        regexPattern = parameter.Substring(indexOfNextBackSlash + 1);
+                        remainingPattern = parameter.Substring(indexOfNextBackSlash + 1);
                     }
 
                     string pattern = indexOfNextBackSlash != -1
@@ -448,7 +448,7 @@ namespace SearchHelper.ExtensionModule.Finders
 
                         foreach (var directory in directories)
                         {
-                            var extPath = Path.Combine(directory, regexPattern);
+                            var extPath = Path.Combine(directory, remainingPattern);
                             // The check is case-sensitive, so a path spelled "User Data" is
                             // yielded at once rather than expanded again.
                             if (!extPath.Contains("user data"))
@@ -462,7 +462,7 @@ namespace SearchHelper.ExtensionModule.Finders
 
                         // Files matched by the wildcard are returned only when it was the last
                         // segment. Otherwise only directories can continue the path.
-                        if (regexPattern == "")
+                        if (remainingPattern == "")
                         {
                             foreach (var file in files)
                             {

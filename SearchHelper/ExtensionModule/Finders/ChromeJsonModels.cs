@@ -79,9 +79,9 @@ namespace SearchHelper.ExtensionModule.Finders
         {
             var icons = new List<ManifestIcon>();
 
-            if (JToken.Load(reader) is JObject jObject)
+            if (JToken.Load(reader) is JObject iconsObject)
             {
-                foreach (JProperty property in jObject.Properties())
+                foreach (JProperty property in iconsObject.Properties())
                 {
                     if (int.TryParse(property.Name, out int resolution) && property.Value.Type == JTokenType.String)
                         icons.Add(new ManifestIcon { Resolution = resolution, Path = property.Value.Value<string>() });
