@@ -62,8 +62,6 @@ namespace SearchHelper.ExtensionModule.Extensions
                     if (child.HasValues) FindTokensToRemove(child, clsid, listToRemove);
                 }
             }
-
-            return;
         }
 
         private bool ValidateTokenToRemove(JToken token, string clsid, ICollection<JToken> listToRemove)
