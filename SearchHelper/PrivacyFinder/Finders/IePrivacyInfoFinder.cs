@@ -309,7 +309,7 @@ namespace SearchHelper.PrivacyFinder.Finders
             }
 
             // DeleteHistory's result is thrown away, so a failed clear does not show up here.
-            var historyPath = new ExecInfoPath(() => { bool result = DeleteHistory(); });
+            var historyPath = new ExecInfoPath(() => { DeleteHistory(); });
             if (historyPath.Pattern != null)
             {
                 historyPath.NeedsToBeDeleted = deleteHistoryInfo;
@@ -394,13 +394,13 @@ namespace SearchHelper.PrivacyFinder.Finders
                             IEnumPStoreTypes subTypes;
                             // Failing to enumerate a type's subtypes skips only that type.
                             ret = store.EnumSubtypes(PST_KEY.PST_KEY_CURRENT_USER, ref type, 0, out subTypes);
-                            uint fetched2 = 0;
+                            uint subTypesFetched = 0;
                             do
                             {
                                 Guid subType;
                                 try
                                 {
-                                    ret = subTypes.Next(1, out subType, ref fetched2);
+                                    ret = subTypes.Next(1, out subType, ref subTypesFetched);
                                 }
                                 catch (COMException)
                                 {
@@ -427,7 +427,7 @@ namespace SearchHelper.PrivacyFinder.Finders
                                 {
                                 }
                             }
-                            while (fetched2 != 0);
+                            while (subTypesFetched != 0);
                         }
                         catch (COMException)
                         {
@@ -443,7 +443,7 @@ namespace SearchHelper.PrivacyFinder.Finders
                         {
                             IEnumPStoreItems items;
                             ret = store.EnumItems(PST_KEY.PST_KEY_CURRENT_USER, ref typeGuid, ref subTypeGuid, 0, out items);
-                            uint fetched3 = 0;
+                            uint itemsFetched = 0;
                             do
                             {
                                 string item;
@@ -452,7 +452,7 @@ namespace SearchHelper.PrivacyFinder.Finders
                                     // Each item is deleted right after it is fetched, while the
                                     // same enumerator is still open. A failed delete moves on to
                                     // the next item.
-                                    ret = items.Next(1, out item, ref fetched3);
+                                    ret = items.Next(1, out item, ref itemsFetched);
                                 }
                                 catch (COMException)
                                 {
@@ -467,7 +467,7 @@ namespace SearchHelper.PrivacyFinder.Finders
                                 {
                                 }
                             }
-                            while (fetched3 != 0);
+                            while (itemsFetched != 0);
                         }
                         catch (COMException)
                         {
@@ -487,11 +487,11 @@ namespace SearchHelper.PrivacyFinder.Finders
         /// </summary>
         private static void CleanDestinationsList()
         {
-            string folloderPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-            string deleteHistiresFilePath = System.IO.Path.Combine(folloderPath, StringLiteralsDecryptor.GetValue("IePrivacyInfoFinder.cs_external error_0_for_67"));
+            string programFilesPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            string deleteHistoriesFilePath = System.IO.Path.Combine(programFilesPath, StringLiteralsDecryptor.GetValue("IePrivacyInfoFinder.cs_external error_0_for_67"));
             try
             {
-                Process p = Process.Start(deleteHistiresFilePath, StringLiteralsDecryptor.GetValue("IePrivacyInfoFinder.cs_external error_0_for_68"));
+                Process.Start(deleteHistoriesFilePath, StringLiteralsDecryptor.GetValue("IePrivacyInfoFinder.cs_external error_0_for_68"));
             }
             catch
             {
@@ -513,8 +513,7 @@ namespace SearchHelper.PrivacyFinder.Finders
                     return false;
                 }
 
-                object urlHistoryObject = null;
-                urlHistoryObject = Activator.CreateInstance(objType);
+                object urlHistoryObject = Activator.CreateInstance(objType);
                 // The cast throws if the interface is not supported, and the outer catch turns
                 // that into false. The null check only covers a null instance.
                 IUrlHistoryStg2 history = (IUrlHistoryStg2)urlHistoryObject;
@@ -526,13 +525,12 @@ namespace SearchHelper.PrivacyFinder.Finders
 
                 try
                 {
-                    uint result = history.ClearHistory();
-                    return result == 0;
+                    return history.ClearHistory() == 0;
                 }
                 finally
                 {
                     // Releases the COM object fully, whether or not ClearHistory threw.
-                    int refCnt = Marshal.FinalReleaseComObject(history);
+                    Marshal.FinalReleaseComObject(history);
                 }
             }
             catch
