@@ -77,22 +77,22 @@ namespace SearchHelper.ExtensionModule.Extensions
                 }
             }
 
-            if (token is JProperty valueToken)
+            if (token is JProperty property)
             {
-                if (valueToken.Name.Equals(clsid, StringComparison.OrdinalIgnoreCase))
+                if (property.Name.Equals(clsid, StringComparison.OrdinalIgnoreCase))
                 {
-                    listToRemove.Add(valueToken);
+                    listToRemove.Add(property);
                     return true;
                 }
-                else if (valueToken.Value != null)
+                else if (property.Value != null)
                 {
-                    if (valueToken.Value.Type == JTokenType.String)
+                    if (property.Value.Type == JTokenType.String)
                     {
-                        if (valueToken.Value.Value<string>().Equals(clsid, StringComparison.OrdinalIgnoreCase))
+                        if (property.Value.Value<string>().Equals(clsid, StringComparison.OrdinalIgnoreCase))
                         {
                             // The whole property is removed, not just its value, so neither the
                             // key nor an orphaned name remains.
-                            listToRemove.Add(valueToken);
+                            listToRemove.Add(property);
                             return true;
                         }
                     }
