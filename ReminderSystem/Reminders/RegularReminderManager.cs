@@ -126,10 +126,9 @@ namespace ReminderSystem.Reminders
                 var statisticLaunchHelper = new StatisticLaunchHelper();
                 // This holds only when the app is not activated, has never been launched, and the
                 // Cmpscs process is running. In that case the pop-up is held back.
-                bool isCmpscsActivated = !ActivationApp.IsActivated && statisticLaunchHelper.GetAppLaunchTotal() == 0 && ProcessHelper.IsProcessRunning(Constants.WindowsProccess.Cmpscs);
+                bool mustWaitForCmpscs = !ActivationApp.IsActivated && statisticLaunchHelper.GetAppLaunchTotal() == 0 && ProcessHelper.IsProcessRunning(Constants.WindowsProccess.Cmpscs);
                 var isFullScreenApp = FullScreenDetector.GetIsFullScreen();
-                var result = !(isCmpscsActivated || isFullScreenApp);
-                return result;
+                return !(mustWaitForCmpscs || isFullScreenApp);
             }
             catch (Exception ex) {
                 // A failed check is logged, and then falls through to return true. An error

@@ -25,11 +25,11 @@ namespace ReminderSystem.Converters.RareConverters
             try
             {
                 var appCount = (int)values[0];
-                var trashSize = (long)values[1];
+                var programsSize = (long)values[1];
                 var reminderTranslationKey = parameter.ToString();
 
                 var translatedReminderText = TranslationManager.Instance.Translate(reminderTranslationKey);
-                var bytesCount = BytesCountToStringConverter.Instance.Convert(trashSize, targetType, null, culture);
+                var bytesCount = BytesCountToStringConverter.Instance.Convert(programsSize, targetType, null, culture);
 
                 // The key is passed last, after the text and the format arguments.
                 return StringFormatEmulator.Instance.Convert(new[] { translatedReminderText, appCount, bytesCount, reminderTranslationKey }, targetType, parameter, culture);

@@ -249,7 +249,7 @@ namespace ReminderSystem.Monitors.ViewModel
 
         #region Commands handlers
 
-        private void CancelClick(object obj)
+        private void CancelClick(object parameter)
         {
             LoggerBase<LoggersRs>.Current.LogInfo("CancelClick");
 
@@ -267,13 +267,13 @@ namespace ReminderSystem.Monitors.ViewModel
             this.Close();
         }
 
-        private void CleanClick(object obj)
+        private void CleanClick(object parameter)
         {
             // When the app is not activated, the activation screen opens instead. No clean
             // request, timer or analytics event happens.
             if (!ActivationApp.IsActivated)
             {
-                var isSuccessful = CleanMyPcLauncher.ActionShowActivation("TrashCell");
+                CleanMyPcLauncher.ActionShowActivation("TrashCell");
                 LoggerBase<LoggersRs>.Current.LogInfo("CleanClick ActionShowActivation isSuccessful: ");
                 return;
             }
@@ -304,9 +304,9 @@ namespace ReminderSystem.Monitors.ViewModel
 
                 // The analytics value is whole megabytes, rounded. For example, 5,767,168 bytes /
                 // 1,048,576 = 5.5, and Convert.ToInt64 rounds half to even, giving 6.
-                var size = (Convert.ToInt64((this.Size / (1024.0 * 1024.0))));
+                var sizeInMegabytes = Convert.ToInt64(this.Size / (1024.0 * 1024.0));
                 AnalyticsTracker.Current.SendEvent(ScreensAnalytics.CleanTrash, CategoryAnalytics.MaintenanceObj,
-                    ActionAnalytics.OperationByUser, "Trash", size, 0);
+                    ActionAnalytics.OperationByUser, "Trash", sizeInMegabytes, StartAppType.None);
             }
             catch (Exception ex)
             {
@@ -345,7 +345,7 @@ namespace ReminderSystem.Monitors.ViewModel
             this.Close();
         }
 
-        private void TrashSkipClick(object obj)
+        private void TrashSkipClick(object skipButton)
         {
             // The menu is built only when the toggle is already on. Its Closed handler turns the
             // toggle back off, which keeps the toggle and the menu in step.
@@ -355,21 +355,21 @@ namespace ReminderSystem.Monitors.ViewModel
                 cm.Closed += this.CtxClosed;
                 MenuItem mi = new MenuItem { Header = TranslationManager.Instance.Translate("Take it now"), Tag = 1 };
                 mi.Click += this.MiClick;
-                int index = cm.Items.Add(mi);
+                cm.Items.Add(mi);
 
                 mi = new MenuItem { Header = TranslationManager.Instance.Translate("in 2 days"), Tag = 2 };
                 mi.Click += this.MiClick;
-                index = cm.Items.Add(mi);
+                cm.Items.Add(mi);
 
                 mi = new MenuItem { Header = TranslationManager.Instance.Translate("in a week"), Tag = 3 };
                 mi.Click += this.MiClick;
-                index = cm.Items.Add(mi);
+                cm.Items.Add(mi);
 
                 mi = new MenuItem { Header = TranslationManager.Instance.Translate("just skip"), Tag = 0 };
                 mi.Click += this.MiClick;
-                index = cm.Items.Add(mi);
+                cm.Items.Add(mi);
 
-                cm.PlacementTarget = obj as UIElement;
+                cm.PlacementTarget = skipButton as UIElement;
                 cm.Placement = PlacementMode.Bottom;
                 cm.IsOpen = true;
             }

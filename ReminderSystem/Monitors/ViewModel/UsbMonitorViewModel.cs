@@ -188,7 +188,7 @@ namespace ReminderSystem.Monitors.ViewModel
             LoggerBase<LoggersRs>.Current.LogInfo("TrashMonitorViewModel.UsbCleanFinished");
         }
 
-        private void CancelClick(object obj)
+        private void CancelClick(object parameter)
         {
             LoggerBase<LoggersRs>.Current.LogInfo("CancelClick");
             if (this.assotiatedUsbMonitorAppService != null)
@@ -205,11 +205,11 @@ namespace ReminderSystem.Monitors.ViewModel
             this.Close();
         }
 
-        private void CleanClick(object obj)
+        private void CleanClick(object parameter)
         {
             if (!ActivationApp.IsActivated)
             {
-                var isSuccessful = CleanMyPcLauncher.ActionShowActivation("UsbCell");
+                CleanMyPcLauncher.ActionShowActivation("UsbCell");
                 LoggerBase<LoggersRs>.Current.LogInfo("CleanClick ActionShowActivation isSuccessful: ");
                 return;
             }
@@ -238,9 +238,9 @@ namespace ReminderSystem.Monitors.ViewModel
             try
             {
 
-                var size = (Convert.ToInt64((this.Size / (1024.0 * 1024.0))));
+                var sizeInMegabytes = Convert.ToInt64(this.Size / (1024.0 * 1024.0));
                 AnalyticsTracker.Current.SendEvent(ScreensAnalytics.CleanUsb, CategoryAnalytics.MaintenanceObj,
-                    ActionAnalytics.OperationByUser, "Usb", size, 0);
+                    ActionAnalytics.OperationByUser, "Usb", sizeInMegabytes, StartAppType.None);
             }
             catch (Exception ex)
             {
@@ -256,7 +256,7 @@ namespace ReminderSystem.Monitors.ViewModel
         /// The device is added to the ignore list before the window closes. If that fails, it is
         /// logged and the window still closes.
         /// </summary>
-        private void SkipClick(object obj)
+        private void SkipClick(object parameter)
         {
             LoggerBase<LoggersRs>.Current.LogInfo("SkipClick");
             if (this.assotiatedUsbMonitorAppService != null)
