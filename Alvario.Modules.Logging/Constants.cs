@@ -10,7 +10,7 @@ namespace Alvario.Modules.Logging
         public const string StrTitleSrdraLogsDataHub = "Alvario DataHub";
         public const string StrTitleSrdraLogsMixPanel = "Alvario MixPanel";
         public const string StrTitleSrdraLogsException = "Alvario Exception";
-        public const string StrTitleSrdraLogaInfo = "Alvario Info";
+        public const string StrTitleSrdraLogsInfo = "Alvario Info";
 
         /// <summary>
         /// The folder of the old logs under the application path.
@@ -23,7 +23,7 @@ namespace Alvario.Modules.Logging
         public const string StrNameProgrammLogsCrash = "Crash";
         public const string StrNameProgrammLogsOld = "Old";
         public const string StrNameProgrammLogsCmpc = "Cmpc";
-        public const string StrNameProgrammLogsSscfm = "Scffm";
+        public const string StrNameProgrammLogsScffm = "Scffm";
         public const string StrNameProgrammLogsUm = "Um";
     }
 }

@@ -202,7 +202,7 @@ namespace Alvario.Modules.Logging
                     dataHubLogging = new LoggerEventLogs(Constants.StrTitleSrdraLogsDataHub, Constants.StrMessageAlvarioLogEvent, EventLogEntryType.Information);
                     mixpanelLogging = new LoggerEventLogs(Constants.StrTitleSrdraLogsMixPanel, Constants.StrMessageAlvarioLogEvent, EventLogEntryType.Information);
                     exceptionLogging = new LoggerEventLogs(Constants.StrTitleSrdraLogsException, Constants.StrMessageAlvarioLogEvent, EventLogEntryType.Error);
-                    infoLogging = new LoggerEventLogs(Constants.StrTitleSrdraLogaInfo, Constants.StrMessageAlvarioLogEvent, EventLogEntryType.Information);
+                    infoLogging = new LoggerEventLogs(Constants.StrTitleSrdraLogsInfo, Constants.StrMessageAlvarioLogEvent, EventLogEntryType.Information);
                 }
             }
         }

@@ -94,7 +94,7 @@ namespace Alvario.Modules.Logging
             // These sources take an empty base path, so their log location does not depend on the
             // application path.
             programmLogsResultList.Add(SaveLogFiles(tempFolderPath, Constants.StrNameProgrammLogsCmpc, this.cmpcProgrammLogs.GetLogFiles(this.cmpcProgrammLogs.GetLogPath(""), this.maxSize)));
-            programmLogsResultList.Add(SaveLogFiles(tempFolderPath, Constants.StrNameProgrammLogsSscfm, this.scffmProgrammLogs.GetLogFiles(this.scffmProgrammLogs.GetLogPath(""), this.maxSize)));
+            programmLogsResultList.Add(SaveLogFiles(tempFolderPath, Constants.StrNameProgrammLogsScffm, this.scffmProgrammLogs.GetLogFiles(this.scffmProgrammLogs.GetLogPath(""), this.maxSize)));
             // The uninstall module's files are looked up under the path returned by the scffm
             // manager, not by the uninstall manager itself.
             programmLogsResultList.Add(SaveLogFiles(tempFolderPath, Constants.StrNameProgrammLogsUm, this.uninstallModuleProgrammLogs.GetLogFiles(this.scffmProgrammLogs.GetLogPath(""), this.maxSize)));
@@ -123,10 +123,10 @@ namespace Alvario.Modules.Logging
         {
             var path = string.Empty;
             
-            var zipWithLogsResult =  this.GetLogFilesAndSaveToTempFolder();
-            if(zipWithLogsResult.Result)
+            var collectedLogs =  this.GetLogFilesAndSaveToTempFolder();
+            if(collectedLogs.Result)
             {
-                var zipResult =  this.saveFileArchive.SaveToGz(pathToSave, name, zipWithLogsResult.OutLogs);
+                var zipResult =  this.saveFileArchive.SaveToZip(pathToSave, name, collectedLogs.OutLogs);
                 if(zipResult.Result)
                 {
                     path = zipResult.Path;

@@ -68,8 +68,7 @@ namespace EmbeddedAssemblies
 
             // The length counts bytes, not characters, because Unicode here is UTF-16 at 2 bytes
             // per character.
-            var str1 = System.Text.Encoding.Unicode.GetString(StringData, offset, length);
-            return string.Intern(str1);
+            return string.Intern(System.Text.Encoding.Unicode.GetString(StringData, offset, length));
         }
     }
 }
@@ -114,20 +113,20 @@ namespace EmbeddedAssemblies
         /// </summary>
         private static byte[] GetPublicKeyToken(Assembly assembly) { try { string fullName = assembly.FullName;
 
-                int num = fullName.IndexOf("PublicKeyToken=");
-                                if (num < 0)
-                    num = fullName.IndexOf("publickeytoken=");
-                if (num < 0) { return null; }
-                num += 15;
-                                if (fullName[num] == 'n' || fullName[num] == 'N')
+                int tokenStart = fullName.IndexOf("PublicKeyToken=");
+                                if (tokenStart < 0)
+                    tokenStart = fullName.IndexOf("publickeytoken=");
+                if (tokenStart < 0) { return null; }
+                tokenStart += 15;
+                                if (fullName[tokenStart] == 'n' || fullName[tokenStart] == 'N')
                     return null;
-                                string hexStr = fullName.Substring(num, 16);
+                                string hexStr = fullName.Substring(tokenStart, 16);
                 long value = Int64.Parse(hexStr, NumberStyles.HexNumber);
-                byte[] b = BitConverter.GetBytes(value);
+                byte[] token = BitConverter.GetBytes(value);
                 // BitConverter gives little-endian bytes on Windows. Reversing restores the byte
                 // order in which the hex was written.
-                Array.Reverse(b);
-                return b; } catch { }
+                Array.Reverse(token);
+                return token; } catch { }
             return null;
         }
 
@@ -136,8 +135,8 @@ namespace EmbeddedAssemblies
         /// threads.
         /// </summary>
         internal static byte[] DecryptStream(Stream stream) { byte[] result;
-            object lockTaken;
-            Monitor.Enter(lockTaken = SyncRoot); try { result = ReadResourceData(0x61,stream); } finally { Monitor.Exit(lockTaken); } return result; }
+            object lockObject;
+            Monitor.Enter(lockObject = SyncRoot); try { result = ReadResourceData(0x61,stream); } finally { Monitor.Exit(lockObject); } return result; }
 
         /// <summary>
         /// If taking the lock throws HostProtectionException, the same read runs without the lock.
@@ -156,7 +155,7 @@ namespace EmbeddedAssemblies
                 // The remaining three header bytes are read only to move past them.
                 for (int i = 1; i < 4; i++)
                 {
-                    int j = stream.ReadByte();
+                    stream.ReadByte();
                 }
 
                 if ((mode & 2) != 0)
@@ -171,9 +170,9 @@ namespace EmbeddedAssemblies
                     byte[] key = new byte[8];
                     stream.Read(key, 0, 8);
                     bool nulls = true;
-                    foreach (byte mate in key)
+                    foreach (byte keyByte in key)
                     {
-                        if (mate != 0)
+                        if (keyByte != 0)
                         {
                             nulls = false;
                             break;
@@ -188,7 +187,7 @@ namespace EmbeddedAssemblies
 
                     if (DecryptBuffer == null)
                     {
-                        if (DecryptCapacity == 0x7fffffff)
+                        if (DecryptCapacity == int.MaxValue)
                         {
                             DecryptBuffer.Capacity = (int)stream.Length;
                         }
@@ -215,7 +214,7 @@ namespace EmbeddedAssemblies
                         pos += blocksize;
                     }
                     // Last block needs to be decrypted
-                    int tempSize = stream.Read(tempIn, 0, (int)(stream.Length - pos));
+                    stream.Read(tempIn, 0, (int)(stream.Length - pos));
                     byte[] last =transform.TransformFinalBlock(tempIn, 0, (int)(stream.Length - pos));
                     DecryptBuffer.Write(last, 0, last.Length);
 
@@ -230,7 +229,7 @@ namespace EmbeddedAssemblies
                 {
                     if (InflateBuffer == null)
                     {
-                        if (InflateCapacity == -2147483648)
+                        if (InflateCapacity == int.MinValue)
                         {
                             InflateBuffer.Capacity = (int)source.Length * 2;
                         }
@@ -240,7 +239,7 @@ namespace EmbeddedAssemblies
                         }
                     }
                     InflateBuffer.Position = 0;
-                    DeflateStream InflaterGZipStream = new DeflateStream(source, CompressionMode.Decompress);
+                    DeflateStream inflater = new DeflateStream(source, CompressionMode.Decompress);
                     
                     int chunk = 1000;
                     int read;
@@ -248,7 +247,7 @@ namespace EmbeddedAssemblies
                     // The loop stops on the first read shorter than the 1000-byte chunk.
                     do
                     {
-                        read = InflaterGZipStream.Read(data, 0, chunk);
+                        read = inflater.Read(data, 0, chunk);
                         if (read > 0)
                         {
                             InflateBuffer.Write(data, 0, read);
@@ -268,7 +267,7 @@ namespace EmbeddedAssemblies
                 // With neither flag set, the bytes after the 4-byte header are returned as they
                 // are.
                 byte[] remaining = new byte[stream.Length - stream.Position];
-                int y = stream.Read(remaining, 0, remaining.Length);
+                stream.Read(remaining, 0, remaining.Length);
 
                 return remaining;
            

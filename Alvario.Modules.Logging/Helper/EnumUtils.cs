@@ -14,8 +14,7 @@ namespace Alvario.Modules.Logging.Helper
         /// </summary>
         public static object EnumValueOf(String value, Type enumType)
         {
-            string[] enumNames = Enum.GetNames(enumType);
-            foreach (string name in enumNames)
+            foreach (string name in Enum.GetNames(enumType))
             {
                 // Enum members are matched by their Description text, or by their name when they
                 // have no Description.

@@ -15,17 +15,15 @@ namespace Alvario.Modules.Logging.Helper
         }
 
         /// <summary>
-        /// Writes a .zip archive in spite of the method name; any existing file with the same name
-        /// is replaced.
+        /// Writes a .zip archive; any existing file with the same name is replaced.
         /// </summary>
-        public ZipWithLogsResult SaveToGz(string strPathToSave, string strFileName, List<FileInfo> logList)
+        public ZipWithLogsResult SaveToZip(string strPathToSave, string strFileName, List<FileInfo> logList)
         {
-            var strPathName = string.Empty;
-            var zipWithLogsResult = new ZipWithLogsResult(false, strPathName);
+            var zipWithLogsResult = new ZipWithLogsResult(false, string.Empty);
 
             if (!Directory.Exists(strPathToSave))
             {
-                var directoryInfo = Directory.CreateDirectory(strPathToSave);
+                Directory.CreateDirectory(strPathToSave);
             }
 
             zipWithLogsResult.Path = Path.Combine(strPathToSave, strFileName + ".zip");
@@ -82,10 +80,10 @@ namespace Alvario.Modules.Logging.Helper
             var buffer = new byte[4096];
             // The file is opened before its entry is begun, so a locked or unreadable file is left
             // out whole instead of leaving an open entry that fails every later one.
-            using (var streamReader = File.OpenRead(filename))
+            using (var fileStream = File.OpenRead(filename))
             {
                 zipStream.PutNextEntry(entry);
-                StreamUtils.Copy(streamReader, zipStream, buffer);
+                StreamUtils.Copy(fileStream, zipStream, buffer);
             }
 
             zipStream.CloseEntry();

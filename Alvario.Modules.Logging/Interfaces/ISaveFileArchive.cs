@@ -6,6 +6,6 @@ namespace Alvario.Modules.Logging.Interfaces
 {
     public interface ISaveFileArchive
     {
-        ZipWithLogsResult SaveToGz(string strPathToSave, string strFileName, List<FileInfo> logList);
+        ZipWithLogsResult SaveToZip(string strPathToSave, string strFileName, List<FileInfo> logList);
     }
 }

@@ -19,19 +19,19 @@ namespace Alvario.Modules.Logging.ProgrammLogs
 			var dirInfo = new DirectoryInfo(strPathToLog);
 			if (dirInfo.Exists)
 			{
-				var tempLogsResult = strArrayExtension.SelectMany(filter => dirInfo.GetFiles(filter, searchOption)).ToList();
+				var logFiles = strArrayExtension.SelectMany(filter => dirInfo.GetFiles(filter, searchOption)).ToList();
 				// A file that matches more than one pattern is listed once for each pattern it
 				// matches.
-				tempLogsResult = strArrayPattern.SelectMany(pattern => tempLogsResult.Where(name => name.Name.StartsWith(pattern, StringComparison.OrdinalIgnoreCase)).OrderByDescending(file => file.CreationTime)).ToList();
+				logFiles = strArrayPattern.SelectMany(pattern => logFiles.Where(file => file.Name.StartsWith(pattern, StringComparison.OrdinalIgnoreCase)).OrderByDescending(file => file.CreationTime)).ToList();
 
-				long tempSize = 0;
+				long totalSize = 0;
 				// The running total includes files that were skipped. Once it passes maxSize,
 				// every later file is left out, but the first file is always kept even if it alone
 				// is larger.
-				tempLogsResult.ForEach(fileInfo =>
+				logFiles.ForEach(fileInfo =>
 				{
-					tempSize += fileInfo.Length;
-					if (tempSize > maxSize && logsResult.OutLogs.Count > 0)
+					totalSize += fileInfo.Length;
+					if (totalSize > maxSize && logsResult.OutLogs.Count > 0)
 					{
 						return;
 					}

@@ -30,12 +30,12 @@ namespace Alvario.Modules.Logging.Setup
 		{
 			var repository = (Hierarchy)LogManager.GetRepository();
 
-			var consoleAppender = new TraceAppender();
+			var traceAppender = new TraceAppender();
 			var layout = new PatternLayout { ConversionPattern = EmbeddedAssemblies.StringDecoder.DecodeString(434) };
 			layout.ActivateOptions();
-			consoleAppender.Layout = layout;
-			consoleAppender.ActivateOptions();
-			repository.Root.AddAppender(consoleAppender);
+			traceAppender.Layout = layout;
+			traceAppender.ActivateOptions();
+			repository.Root.AddAppender(traceAppender);
 
 
 			var commonPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + EmbeddedAssemblies.StringDecoder.DecodeString(369);
@@ -77,14 +77,14 @@ namespace Alvario.Modules.Logging.Setup
 		/// outright, and once the running size passes maxSize every older file is deleted. Errors
 		/// are ignored.
 		/// </summary>
-		private static void CleanupLogs(string logFolderPath, string patern, long maxSize)
+		private static void CleanupLogs(string logFolderPath, string fileNamePrefix, long maxSize)
 		{
 			 var dirInfo = new DirectoryInfo(logFolderPath);
 
 			// The prefix match is case-sensitive, unlike the matching in LogsManagerBase.
-			var toDelete = dirInfo.GetFiles().Where(name => name.Name.StartsWith(patern)).OrderByDescending(@file => @file.CreationTime).ToList();
+			var logFiles = dirInfo.GetFiles().Where(file => file.Name.StartsWith(fileNamePrefix)).OrderByDescending(file => file.CreationTime).ToList();
 			long size = 0;
-			foreach (var fileInfo in toDelete)
+			foreach (var fileInfo in logFiles)
 			{
 				try
 				{
