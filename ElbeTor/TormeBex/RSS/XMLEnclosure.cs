@@ -1,8 +1,5 @@
+using System;
 using System.Xml;
-using System.Windows.Markup;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Animation;
 
 namespace ElbeTor.TormeBex.RSS
 {
@@ -19,42 +16,42 @@ namespace ElbeTor.TormeBex.RSS
 		{
 			// Offsets are found in the node's text but applied to source; callers pass that same
 			// text so the two agree.
-			int num = App.DefaultHolder142.Call(App.Holder016.Call(node), attributeName);
+			int start = node.OuterXml.IndexOf(attributeName, StringComparison.Ordinal);
 			// A missing attribute gives an empty string rather than an error.
-			if (num < App.ConstantTable.Get(56))
+			if (start < App.ConstantTable.Get(56))
 			{
 				return string.Empty;
 			}
-			num += App.Holder047.Call(attributeName);
+			start += attributeName.Length;
 			// The value runs from just after the attribute name up to the next delimiter found
 			// from that point.
-			int num2 = App.SharedHolder064.Call(App.Holder016.Call(node), App.StringTable.Get(85), num);
-			return App.InstanceHolder072.Call(source, num, num2 - num);
+			int end = node.OuterXml.IndexOf(App.StringTable.Get(85), start, StringComparison.Ordinal);
+			return source.Substring(start, end - start);
 		}
 
 		public string EnclosureRealVersion
 		{
 			get
 			{
-				string text = GetAttributeValue(App.StringTable.Get(88), App.Holder016.Call(node));
-				int num = App.ConstantTable.Get(60);
-				int num2 = App.ConstantTable.Get(64);
-				// Scan for the first character that passes the test; the version is the text
-				// before it, or the whole text if none passes.
-				while (num2 < App.Holder047.Call(text))
+				string version = GetAttributeValue(App.StringTable.Get(88), node.OuterXml);
+				int cut = App.ConstantTable.Get(60);
+				int i = App.ConstantTable.Get(64);
+				// Scan for the first letter; the version is the text before it, or the whole
+				// text if there is none.
+				while (i < version.Length)
 				{
-					if (App.InstanceHolder125.Invoke(App.Holder072.Call(text, num2)))
+					if (char.IsLetter(version[i]))
 					{
-						num = num2;
+						cut = i;
 						break;
 					}
-					num2 += App.ConstantTable.Get(68);
+					i += App.ConstantTable.Get(68);
 				}
-				if (num != App.ConstantTable.Get(72))
+				if (cut != App.ConstantTable.Get(72))
 				{
-					return App.InstanceHolder072.Call(text, App.ConstantTable.Get(76), num);
+					return version.Substring(App.ConstantTable.Get(76), cut);
 				}
-				return text;
+				return version;
 			}
 		}
 
@@ -62,7 +59,7 @@ namespace ElbeTor.TormeBex.RSS
 		{
 			get
 			{
-				return GetAttributeValue(App.StringTable.Get(123), App.Holder016.Call(node));
+				return GetAttributeValue(App.StringTable.Get(123), node.OuterXml);
 			}
 		}
 
@@ -70,7 +67,7 @@ namespace ElbeTor.TormeBex.RSS
 		{
 			get
 			{
-				return GetAttributeValue(App.StringTable.Get(168), App.Holder016.Call(node));
+				return GetAttributeValue(App.StringTable.Get(168), node.OuterXml);
 			}
 		}
 
@@ -80,14 +77,13 @@ namespace ElbeTor.TormeBex.RSS
 			{
 				// The file name is taken as the part of the URL after the located marker, trimmed
 				// at both ends.
-				int num = App.Holder079.Call(App.SharedAndInstanceHolder134.Invoke(this), App.StringTable.Get(179));
-				if (num > App.ConstantTable.Get(80))
+				int marker = URL.LastIndexOf(App.StringTable.Get(179), StringComparison.Ordinal);
+				if (marker > App.ConstantTable.Get(80))
 				{
-					return App.InstanceHolder072.Call(App.SharedAndInstanceHolder134.Invoke(this), num + App.ConstantTable.Get(84), App.Holder047.Call(App.SharedAndInstanceHolder134.Invoke(this)) - num - App.ConstantTable.Get(88));
+					return URL.Substring(marker + App.ConstantTable.Get(84), URL.Length - marker - App.ConstantTable.Get(88));
 				}
-				// Without a marker in the URL, a fixed slice of a generated value is used as the
-				// name.
-				return App.InstanceHolder072.Call(App.SingletonHolder043.Invoke().ToString(), App.ConstantTable.Get(92), App.ConstantTable.Get(96));
+				// Without a marker in the URL, a fixed slice of a new GUID is used as the name.
+				return Guid.NewGuid().ToString().Substring(App.ConstantTable.Get(92), App.ConstantTable.Get(96));
 			}
 		}
 
@@ -95,7 +91,7 @@ namespace ElbeTor.TormeBex.RSS
 		{
 			get
 			{
-				return GetAttributeValue(App.StringTable.Get(182), App.Holder016.Call(node));
+				return GetAttributeValue(App.StringTable.Get(182), node.OuterXml);
 			}
 		}
 
@@ -103,7 +99,7 @@ namespace ElbeTor.TormeBex.RSS
 		{
 			get
 			{
-				return GetAttributeValue(App.StringTable.Get(199), App.Holder016.Call(node));
+				return GetAttributeValue(App.StringTable.Get(199), node.OuterXml);
 			}
 		}
 
@@ -111,17 +107,17 @@ namespace ElbeTor.TormeBex.RSS
 		{
 			get
 			{
-				string text = GetAttributeValue(App.StringTable.Get(88), App.Holder016.Call(node));
-				int num = App.ConstantTable.Get(100);
-				// Uses the same character test as EnclosureRealVersion, so any such character
-				// marks the enclosure as a pre-release.
-				while (num < App.Holder047.Call(text))
+				string version = GetAttributeValue(App.StringTable.Get(88), node.OuterXml);
+				int i = App.ConstantTable.Get(100);
+				// Uses the same letter test as EnclosureRealVersion, so any letter marks the
+				// enclosure as a pre-release.
+				while (i < version.Length)
 				{
-					if (App.InstanceHolder125.Invoke(App.Holder072.Call(text, num)))
+					if (char.IsLetter(version[i]))
 					{
 						return App.ConstantTable.Get(104) != 0;
 					}
-					num += App.ConstantTable.Get(108);
+					i += App.ConstantTable.Get(108);
 				}
 				return App.ConstantTable.Get(112) != 0;
 			}
@@ -131,7 +127,7 @@ namespace ElbeTor.TormeBex.RSS
 		{
 			get
 			{
-				return GetAttributeValue(App.StringTable.Get(226), App.Holder016.Call(node));
+				return GetAttributeValue(App.StringTable.Get(226), node.OuterXml);
 			}
 		}
 	}
