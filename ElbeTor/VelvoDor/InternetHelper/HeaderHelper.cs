@@ -83,8 +83,8 @@ namespace ElbeTor.VelvoDor.InternetHelper
                     // Each hex pair becomes one Latin-1 char, then UTF-8 re-encodes it, so bytes
                     // 0x80 and above take two bytes.
                     byte[] bytes = Encoding.GetEncoding("Latin1").GetBytes(HexString2Ascii(text));
-                    byte[] bytes2 = Encoding.Convert(Encoding.GetEncoding("Latin1"), Encoding.UTF8, bytes);
-                    var b64 = Convert.ToBase64String(bytes2);
+                    byte[] utf8Bytes = Encoding.Convert(Encoding.GetEncoding("Latin1"), Encoding.UTF8, bytes);
+                    var b64 = Convert.ToBase64String(utf8Bytes);
                     return InternetHelper.UrlEncode(b64);
                 }
             }
@@ -116,8 +116,7 @@ namespace ElbeTor.VelvoDor.InternetHelper
                 }
                 // Range 0 to 254; a random byte of 255 maps to 0. Always two upper-case hex
                 // digits.
-                int num = randomBytes[0] % 255;
-                return num.ToString("X2");
+                return (randomBytes[0] % 255).ToString("X2");
             }
 
             private string HexString2Ascii(string hexString)
@@ -126,8 +125,8 @@ namespace ElbeTor.VelvoDor.InternetHelper
                 // Walks pairs; an odd trailing character is ignored.
                 for (int i = 0; i <= hexString.Length - 2; i += 2)
                 {
-                    int num = int.Parse(hexString.Substring(i, 2), System.Globalization.NumberStyles.HexNumber);
-                    sb.Append(Convert.ToString(Convert.ToChar(num)));
+                    int code = int.Parse(hexString.Substring(i, 2), System.Globalization.NumberStyles.HexNumber);
+                    sb.Append(Convert.ToString(Convert.ToChar(code)));
                 }
                 return sb.ToString();
             }
@@ -151,23 +150,21 @@ namespace ElbeTor.VelvoDor.InternetHelper
             {
                 // The two salt hex digits give start and length: salt "3A" takes 10 characters
                 // starting at index 3.
-                string text = this.dmIdentifier.MD5RandomSalt[0].ToString();
-                string text2 = this.dmIdentifier.MD5RandomSalt[1].ToString();
-                int num = Convert.ToInt32(text, 16);
-                int num2 = Convert.ToInt32(text2, 16);
-                int num3 = num + num2;
-                string text3 = this.data;
+                int start = Convert.ToInt32(this.dmIdentifier.MD5RandomSalt[0].ToString(), 16);
+                int length = Convert.ToInt32(this.dmIdentifier.MD5RandomSalt[1].ToString(), 16);
+                int end = start + length;
+                string repeated = this.data;
                 // Repeats the data until long enough for the slice; empty data divides by zero
                 // here.
-                if (num3 > this.data.Length)
+                if (end > this.data.Length)
                 {
-                    int num4 = (int)Math.Ceiling((double)num3 / (double)this.data.Length);
-                    for (int i = 0; i < num4; i++)
+                    int repeats = (int)Math.Ceiling((double)end / (double)this.data.Length);
+                    for (int i = 0; i < repeats; i++)
                     {
-                        text3 += this.data;
+                        repeated += this.data;
                     }
                 }
-                return text3.Substring(num, num2);
+                return repeated.Substring(start, length);
             }
 
             public string Value
@@ -177,19 +174,19 @@ namespace ElbeTor.VelvoDor.InternetHelper
                     string saltData = this.GetSaltData();
                     byte[] rawValue = this.dmIdentifier.RawValue;
                     byte[] bytes = Encoding.UTF8.GetBytes(saltData);
-                    byte[] array = new byte[rawValue.Length + bytes.Length];
-                    Array.Copy(rawValue, array, rawValue.Length);
-                    Array.Copy(bytes, 0, array, rawValue.Length, bytes.Length);
+                    byte[] signedBytes = new byte[rawValue.Length + bytes.Length];
+                    Array.Copy(rawValue, signedBytes, rawValue.Length);
+                    Array.Copy(bytes, 0, signedBytes, rawValue.Length, bytes.Length);
                     var md5Provider = MD5.Create();
-                    byte[] value = md5Provider.ComputeHash(array);
+                    byte[] hash = md5Provider.ComputeHash(signedBytes);
                     StringBuilder s = new StringBuilder();
-                    for (int i = 0; i < value.Length; i++)
+                    for (int i = 0; i < hash.Length; i++)
                     {
-                        s.Append(value[i].ToString("x2"));
+                        s.Append(hash[i].ToString("x2"));
                     }
                     // Lower-case hex digest, then base64 of its ASCII and URL encoded.
-                    var utfEncoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(s.ToString()));
-                    return InternetHelper.UrlEncode(utfEncoded);
+                    var b64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(s.ToString()));
+                    return InternetHelper.UrlEncode(b64);
                 }
             }
         }

@@ -318,10 +318,10 @@ namespace ElbeTor.VelvoDor.SystemInfo
                     try
                     {
                         NativeCode.SYSTEM_INFO si = new NativeCode.SYSTEM_INFO();
-                        // Casts the enum to int and compares it with 10, so it depends on the
-                        // enum's numeric values. Below that, GetSystemInfo reports the process's
-                        // own view, which can differ from the native architecture under WOW64.
-                        if ((int)OsVersion >= 10)
+                        // GetNativeSystemInfo from Windows XP on. Below that, GetSystemInfo reports
+                        // the process's own view, which can differ from the native architecture
+                        // under WOW64.
+                        if (OsVersion >= ReadableOSVersionEnum.WindowsXP)
                             NativeCode.GetNativeSystemInfo(ref si);
                         else
                             NativeCode.GetSystemInfo(ref si);
@@ -403,9 +403,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
         {
             get
             {
-                // Relies on None having the numeric value 0 and every detected type being greater
-                // than 0.
-                return (int)SystemVirtualization > 0;
+                return SystemVirtualization != SystemVirtualizationType.None;
             }
         }
 
