@@ -102,7 +102,7 @@ namespace ElbeTor.FensaNor.UI
             if (text != null)
             {
                 e.CancelCommand();
-                _viewModel.ActivationCodePastedCommand.Execute(text);
+                _viewModel.FeedbackTextPastedCommand.Execute(text);
             }
         }
     }

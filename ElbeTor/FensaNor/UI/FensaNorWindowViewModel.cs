@@ -38,8 +38,8 @@ namespace ElbeTor.FensaNor.UI
         /// </summary>
         public FensaNorWindowViewModel(Window fensaNorWindow, FeedbackTypes feedbackType = FeedbackTypes.Feedback, string exception = "")
         {
-            _parentTormeBexWindow = fensaNorWindow;
-            CurrentDispatcherWindow = _parentTormeBexWindow.Dispatcher;
+            _parentWindow = fensaNorWindow;
+            CurrentDispatcherWindow = _parentWindow.Dispatcher;
 
             // The completion handler is hooked once per instance. A retry from the error box goes
             // through the same instance, so it reports back to this handler again.
@@ -52,7 +52,7 @@ namespace ElbeTor.FensaNor.UI
                 Window mainWindow = Application.Current.MainWindow;
                 CancelEventHandler cancelSending = (sender, args) => feedbackFrameworkGlobal.CancelSendingFeedback();
                 mainWindow.Closing += cancelSending;
-                _parentTormeBexWindow.Closed += (sender, args) => mainWindow.Closing -= cancelSending;
+                _parentWindow.Closed += (sender, args) => mainWindow.Closing -= cancelSending;
             }
 
             // The timer fires once: it stops itself and then offers the send-in-background option.
@@ -115,7 +115,7 @@ namespace ElbeTor.FensaNor.UI
             AttachFileCommand = new DelegateCommand(AttachFile);
             DeleteAttachedFileCommand = new DelegateCommand(DeleteAttachedFile);
             CloseInfoPopupCommand = new DelegateCommand(CloseInfoPopup);
-            ActivationCodePastedCommand = new DelegateCommand(ActivationCodePasted);
+            FeedbackTextPastedCommand = new DelegateCommand(FeedbackTextPasted);
             SaveFormCommand = new DelegateCommand(SaveForm);
             SendInBackgroundCommand = new DelegateCommand(SendInBackground);
             ContentRenderedCommand = new DelegateCommand(ContentRendered);
@@ -470,7 +470,7 @@ namespace ElbeTor.FensaNor.UI
         public ICommand AttachFileCommand { get; set; }
         public ICommand DeleteAttachedFileCommand { get; set; }
         public ICommand CloseInfoPopupCommand { get; set; }
-        public ICommand ActivationCodePastedCommand { get; set; }
+        public ICommand FeedbackTextPastedCommand { get; set; }
         public ICommand SaveFormCommand { get; set; }
         public ICommand SendInBackgroundCommand { get; set; }
         public ICommand ContentRenderedCommand { get; set; }
@@ -497,7 +497,7 @@ namespace ElbeTor.FensaNor.UI
         private const long MAX_FILE_SIZE = 5242880; // 5MB
         private const long TIME_TO_SHOW_SEND_IN_BACKGROUND = 5000; // 5s
 
-        private Window _parentTormeBexWindow;
+        private Window _parentWindow;
         private FeedbackFramework feedbackFrameworkGlobal = new FeedbackFramework();
 
         /// <summary>
@@ -554,9 +554,9 @@ namespace ElbeTor.FensaNor.UI
         /// Entry point for the send command. It validates the form, checks the attachments again
         /// and starts the framework send, which reports back through SendReportCompleted.
         /// </summary>
-        private void SendFeedback(object obj)
+        private void SendFeedback(object arg)
         {
-            if (!CanSendFeedback(obj))
+            if (!CanSendFeedback(arg))
             {
                 // Each field is cleared and set back so that PropertyChanged fires and the
                 // validation indexer runs again. The name and text setters also set their changed
@@ -663,14 +663,14 @@ namespace ElbeTor.FensaNor.UI
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                                                                          {
-                                                                             _parentTormeBexWindow.Close();
+                                                                             _parentWindow.Close();
                                                                          }));
                 }
                 else
                 {
                     CurrentDispatcherWindow.Invoke(new Action(() =>
                                                                   {
-                                                                      _parentTormeBexWindow.Close();
+                                                                      _parentWindow.Close();
                                                                   }));
                 }
 
@@ -721,7 +721,7 @@ namespace ElbeTor.FensaNor.UI
                                         // Discard and Close saves as a success without fromClose.
                                         // Only the contact data is kept.
                                         SaveFormDetailed(true);
-                                        _parentTormeBexWindow.Close();
+                                        _parentWindow.Close();
 
                                         break;
                                     case MessageBoxResult.Cancel:
@@ -729,7 +729,7 @@ namespace ElbeTor.FensaNor.UI
                                         // and attachments are kept for next time without the
                                         // restore notice.
                                         SaveFormDetailed(true, true);
-                                        _parentTormeBexWindow.Close();
+                                        _parentWindow.Close();
                                         break;
                                 }
                             }));
@@ -755,12 +755,12 @@ namespace ElbeTor.FensaNor.UI
                                 break;
                             case MessageBoxResult.No:
                                 SaveFormDetailed(true);
-                                _parentTormeBexWindow.Close();
+                                _parentWindow.Close();
 
                                 break;
                             case MessageBoxResult.Cancel:
                                 SaveFormDetailed(true, true);
-                                _parentTormeBexWindow.Close();
+                                _parentWindow.Close();
                                 break;
                         }
                         }));
@@ -776,14 +776,14 @@ namespace ElbeTor.FensaNor.UI
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                                                                          {
-                                                                             _parentTormeBexWindow.Close();
+                                                                             _parentWindow.Close();
                                                                          }));
                 }
                 else
                 {
                     CurrentDispatcherWindow.Invoke(new Action(() =>
                                                                   {
-                                                                      _parentTormeBexWindow.Close();
+                                                                      _parentWindow.Close();
                                                                   }));
                 }
             }
@@ -793,7 +793,7 @@ namespace ElbeTor.FensaNor.UI
         /// Crash and exception reports can always be sent. Other types need a name, a text and an
         /// e-mail that passes EmailValidationRule.
         /// </summary>
-        private bool CanSendFeedback(object obj)
+        private bool CanSendFeedback(object arg)
         {
             if (FeedbackType == FeedbackTypes.CrashReport || FeedbackType == FeedbackTypes.Exception)
             {
@@ -801,22 +801,22 @@ namespace ElbeTor.FensaNor.UI
             }
 
             var emailValidationRule = new EmailValidationRule();
-            var within = emailValidationRule.Validate(UserEmail, null);
+            var emailValidation = emailValidationRule.Validate(UserEmail, null);
 
-            return !string.IsNullOrEmpty(UserName) && !string.IsNullOrEmpty(UserEmail) && !string.IsNullOrEmpty(FeedbackText) && within.IsValid;
+            return !string.IsNullOrEmpty(UserName) && !string.IsNullOrEmpty(UserEmail) && !string.IsNullOrEmpty(FeedbackText) && emailValidation.IsValid;
         }
 
-        private void ShowInfoPopup(object obj)
+        private void ShowInfoPopup(object arg)
         {
             IsPopupOpened = true;
         }
 
-        private void CloseInfoPopup(object obj)
+        private void CloseInfoPopup(object arg)
         {
             IsPopupOpened = false;
         }
 
-        private void AttachFile(object obj)
+        private void AttachFile(object arg)
         {
             var ofd = new OpenFileDialog
                           {
@@ -855,14 +855,14 @@ namespace ElbeTor.FensaNor.UI
         /// The command parameter is the attachment's FileId. A null parameter or an unknown id does
         /// nothing.
         /// </summary>
-        private void DeleteAttachedFile(object obj)
+        private void DeleteAttachedFile(object fileId)
         {
-            if (obj == null)
+            if (fileId == null)
             {
                 return;
             }
 
-            string id = obj.ToString();
+            string id = fileId.ToString();
 
             var toRemove = AttachedFiles.FirstOrDefault(af => af.FileId == id);
             if (toRemove != null)
@@ -875,9 +875,9 @@ namespace ElbeTor.FensaNor.UI
         /// Appends the pasted text to the feedback and caps the result at 10000 characters. For
         /// example, 9990 existing characters plus a 20-character paste keep only the first 10000.
         /// </summary>
-        private void ActivationCodePasted(object obj)
+        private void FeedbackTextPasted(object pastedText)
         {
-            var text = FeedbackText + obj;
+            var text = FeedbackText + pastedText;
             if (text.Length > 10000)
             {
                 text = text.Substring(0, 10000);
@@ -890,7 +890,7 @@ namespace ElbeTor.FensaNor.UI
         /// Saves the form with the text kept. A send in progress is cancelled first, and the
         /// failure it reports then takes the cancelled path without an error box.
         /// </summary>
-        private void SaveForm(object obj)
+        private void SaveForm(object arg)
         {
             if (_isSending)
             {
@@ -937,7 +937,7 @@ namespace ElbeTor.FensaNor.UI
             _isSaved = true;
         }
 
-        private void ContentRendered(object obj)
+        private void ContentRendered(object arg)
         {
             _contentRendered.Set();
         }
@@ -949,7 +949,7 @@ namespace ElbeTor.FensaNor.UI
         private void LoadForm()
         {
             // This ensures that only the first empty field is asked to take focus.
-            bool setFoucs = false;
+            bool focusSet = false;
 
             var feedbackFramework = new FeedbackFramework();
             FeedbackFormData feedbackFormData = feedbackFramework.LoadForm();
@@ -965,20 +965,20 @@ namespace ElbeTor.FensaNor.UI
             {
                 UserName = feedbackFormData.UserName;
             }
-            else if (!setFoucs)
+            else if (!focusSet)
             {
                 ShouldFocusUserName = true;
-                setFoucs = true;
+                focusSet = true;
             }
 
             if (!string.IsNullOrEmpty(feedbackFormData.UserEmail))
             {
                 UserEmail = feedbackFormData.UserEmail;
             }
-            else if (!setFoucs)
+            else if (!focusSet)
             {
                 ShouldFocusUserEmail = true;
-                setFoucs = true;
+                focusSet = true;
             }
 
             SendAnonymousInfo = feedbackFormData.SendAnonymousInfo;
@@ -1028,7 +1028,7 @@ namespace ElbeTor.FensaNor.UI
                 if (!string.IsNullOrEmpty(feedbackFormData.Description))
                 {
                     FeedbackText = feedbackFormData.Description;
-                    if (!setFoucs)
+                    if (!focusSet)
                     {
                         ShouldFocusFeedbackText = true;
                     }
@@ -1066,22 +1066,22 @@ namespace ElbeTor.FensaNor.UI
             {
                 // After a clean earlier send with name and e-mail present, focus goes straight to
                 // the text.
-                if (feedbackFormData.IsSuccessful && !setFoucs)
+                if (feedbackFormData.IsSuccessful && !focusSet)
                 {
                     ShouldFocusFeedbackText = true;
                 }
             }
         }
 
-        private void SendInBackground(object obj)
+        private void SendInBackground(object arg)
         {
             Trace.TraceInformation("Send Feedback send to background");
             // The window is only hidden, not closed. The completion handler closes it when the
             // send ends.
-            _parentTormeBexWindow.Hide();
+            _parentWindow.Hide();
             // The controller keeps the hidden window, which marks a background send as still
             // running.
-            FensaNorWindowController.CurrentWindow = _parentTormeBexWindow;
+            FensaNorWindowController.CurrentWindow = _parentWindow;
 
             _isInBackground = true;
         }
@@ -1135,14 +1135,14 @@ namespace ElbeTor.FensaNor.UI
         /// Clearing and setting the value back raises PropertyChanged twice, so leaving the field
         /// shows its validation state.
         /// </summary>
-        private void UserNameLostFocus(object obj)
+        private void UserNameLostFocus(object arg)
         {
             var tmp = UserName;
             UserName = string.Empty;
             UserName = tmp;
         }
 
-        private void UserEmailLostFocus(object obj)
+        private void UserEmailLostFocus(object arg)
         {
             // The flag is needed here because the e-mail setter never sets it.
             userEmailChanged = true;
@@ -1151,7 +1151,7 @@ namespace ElbeTor.FensaNor.UI
             UserEmail = tmp;
         }
 
-        private void FeedbackTextLostFocus(object obj)
+        private void FeedbackTextLostFocus(object arg)
         {
             var tmp = FeedbackText;
             FeedbackText = string.Empty;
