@@ -52,10 +52,10 @@ namespace ElbeTor.TormeBex.API
         /// </summary>
         static internal void SetCheckForUpdatesAutomatically( bool value )
         {
-            RegistryKey lKey = Registry.CurrentUser.OpenSubKey( @"SOFTWARE\MiroTra\TormeBexFramework\" + AllaRoSettings.ApplicationName, true );
+            RegistryKey lKey = Registry.CurrentUser.OpenSubKey( RegistryPath, true );
             if ( lKey == null )
             {
-                lKey = Registry.CurrentUser.CreateSubKey( @"SOFTWARE\MiroTra\TormeBexFramework\" + AllaRoSettings.ApplicationName );
+                lKey = Registry.CurrentUser.CreateSubKey( RegistryPath );
             }
             if ( lKey != null )
             {
@@ -101,8 +101,7 @@ namespace ElbeTor.TormeBex.API
         {
             try
             {
-                RegistryKey lKey = Registry.CurrentUser.OpenSubKey(
-                    @"SOFTWARE\MiroTra\TormeBexFramework\" + AllaRoSettings.ApplicationName, false );
+                RegistryKey lKey = Registry.CurrentUser.OpenSubKey( RegistryPath, false );
                 if ( lKey == null )
                 {
                     return null;

@@ -59,47 +59,47 @@ namespace ElbeTor.TormeBex.API
         //检查更新
         public void CheckUpdates()
         {
-            UpdateChecker cy = new UpdateChecker();
-            cy.UpdateCheckCompleted += delegate(object ss, UpdateCheckCompletedEventArgs e) {
+            UpdateChecker checker = new UpdateChecker();
+            checker.UpdateCheckCompleted += delegate(object ss, UpdateCheckCompletedEventArgs e) {
                 RaiseCheckUpdateCompleted(e);
             };
-            cy.CheckForUpdates();
+            checker.CheckForUpdates();
         }
 
         //下载RSS说明页
         public void DownloadReleaseNotes(string link)
         {
-            MemoryStream Astream = new MemoryStream();
+            MemoryStream notesStream = new MemoryStream();
 
             // Each call makes a new downloader, so CancelUpdate only reaches the most recent one.
             _Downloader = new InternetHelper();
             _Downloader.RequestCompleted += delegate(object s, RequestCompletedEventArgs e)
             {
-                if (Astream.Length != 0)
-                    RaiseReleaseNotesDownloadCompleted(new ReleaseNotesDownloadCompletedEventArgs(StreamHelpers.ReadToEnd(Astream, null, true)));
+                if (notesStream.Length != 0)
+                    RaiseReleaseNotesDownloadCompleted(new ReleaseNotesDownloadCompletedEventArgs(StreamHelpers.ReadToEnd(notesStream, null, true)));
                 else
                     RaiseReleaseNotesDownloadCompleted(new ReleaseNotesDownloadCompletedEventArgs(string.Empty));
             };
-            _Downloader.GetToStream(link, Astream, true);
+            _Downloader.GetToStream(link, notesStream, true);
         }
 
         //下载XMLRss
         public void DownloadUpdate(XMLRss xmlRSS)
         {
-            string source;
+            string folder;
             try
             {
-                source = AppDataLocation.CombinePath(ConstString.INFO_PATH, true);
+                folder = AppDataLocation.CombinePath(ConstString.INFO_PATH, true);
             }
             catch
             {
                 // If the app data folder cannot be resolved, the system temp folder is used.
-                source = Path.GetTempPath();
+                folder = Path.GetTempPath();
             }
             // First() throws on an empty enclosure list. GetFileName keeps only the name, so the
             // file stays inside the chosen folder.
             string enclosureFileName = Path.GetFileName(xmlRSS.enclosureList.First().fileName);
-            _AppSource = Path.Combine(source, enclosureFileName);
+            _AppSource = Path.Combine(folder, enclosureFileName);
             if (File.Exists(_AppSource))
             {
                 // If an old file cannot be deleted, the separator and the first 8 hex digits of a
@@ -112,7 +112,7 @@ namespace ElbeTor.TormeBex.API
                 catch
                 {
                     string fileName = string.Concat(enclosureFileName, ConstString.FILE_NAME_SEPARATOR, Guid.NewGuid().ToString().Replace(ConstString.GUID_SEPARATOR, "").Substring(0, 8));
-                    _AppSource = Path.Combine(source, fileName);
+                    _AppSource = Path.Combine(folder, fileName);
                 }
             }
             _Downloader = new InternetHelper();
@@ -143,10 +143,9 @@ namespace ElbeTor.TormeBex.API
                 // A failed transfer is a download error (null arguments), not a validation error.
                 if (e.Successful)
                 {
-                    // The file is closed before verification so the signature is checked against
-                    // the fully written file. A bad signature reports false rather than raising an
-                    // error.
-                    _Stream.Close();
+                    // The file was closed above, before verification, so the signature is checked
+                    // against the fully written file. A bad signature reports false rather than
+                    // raising an error.
                     if (DSAVerifier.Validate(_AppSource, xmlRSS.enclosureList.First().dsaSignature, TormeBexFrameworkSettings.PublicDSAKey))
                     {
                         RaiseDownloadCompleted(new DownloadCompletedEventArgs(true));
@@ -189,8 +188,8 @@ namespace ElbeTor.TormeBex.API
         //保存跳过本次更新的版本
         public void SaveSkipThisVersion(XMLRss xmlRss)
         {
-            UpdateChecker channel = new UpdateChecker();
-            channel.SaveCheckResult(xmlRss);
+            UpdateChecker checker = new UpdateChecker();
+            checker.SaveCheckResult(xmlRss);
         }
 
         //自动检测更新

@@ -49,8 +49,7 @@ namespace ElbeTor.TormeBex.UI
             // exception is swallowed and BigIconSource keeps its null default.
             try
             {
-                var bitImg = new BitmapImage(new Uri(TormeBexWindowController.BigIconSource, UriKind.RelativeOrAbsolute));
-                BigIconSource = bitImg;
+                BigIconSource = new BitmapImage(new Uri(TormeBexWindowController.BigIconSource, UriKind.RelativeOrAbsolute));
             }
             catch
             {

@@ -166,10 +166,10 @@ namespace ElbeTor.TormeBex.UI
         /// <summary>
         /// Инициализация модели отображения
         /// </summary>
-        /// <param name="dalriTorWindow">Окно активации</param>
-        public TormeBexWindowViewModel(System.Windows.Window dalriTorWindow, XMLRss xmlRss = null)
+        /// <param name="tormeBexWindow">Окно обновления</param>
+        public TormeBexWindowViewModel(System.Windows.Window tormeBexWindow, XMLRss xmlRss = null)
         {
-            _parentTormeBexWindow = dalriTorWindow;
+            _parentTormeBexWindow = tormeBexWindow;
             CurrentDispatcherWindow = _parentTormeBexWindow.Dispatcher;
 
             //InitData

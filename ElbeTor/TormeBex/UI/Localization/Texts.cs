@@ -91,8 +91,8 @@ namespace ElbeTor.TormeBex.UI.Localization
                 }
             }
 
-            string text = "ElbeTor.Sources.TormeBex.UI.Localization.Texts_" + langCode + ".xml";
-            Stream stream = typeof(Texts).Assembly.GetManifestResourceStream(text);
+            string resourceName = "ElbeTor.Sources.TormeBex.UI.Localization.Texts_" + langCode + ".xml";
+            Stream stream = typeof(Texts).Assembly.GetManifestResourceStream(resourceName);
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(Texts));
             // This replaces any instance that Current handed out earlier.
             _current = (Texts)xmlSerializer.Deserialize(stream);
