@@ -116,8 +116,8 @@ namespace ElbeTor.TormeBex.RSS
                 // After that, the "en-US" link is used if present.
                 if (item == null)
                 {
-                    item = items.FirstOrDefault(x => (x.Attributes.GetNamedItem("xml:lang") != null) &&
-                        (x.Attributes.GetNamedItem("xml:lang").Value.Equals("en-US")));
+                    item = items.FirstOrDefault(x => (x.Attributes.GetNamedItem(attributeName) != null) &&
+                        (x.Attributes.GetNamedItem(attributeName).Value.Equals("en-US")));
                 }
 
                 // Last resort is the first releaseNotesLink, even one with no xml:lang, so any
@@ -223,15 +223,15 @@ namespace ElbeTor.TormeBex.RSS
                     return false;
                 }
 
-                string tag = node.InnerText;
+                string realVersion = node.InnerText;
 
                 // A letter anywhere marks the entry as beta, as in "1.2.3b4". A missing node or a
                 // text of digits and dots gives false.
                 int i = 0;
 
-                while (i < tag.Length)
+                while (i < realVersion.Length)
                 {
-                    char c = tag[i];
+                    char c = realVersion[i];
                     if (Char.IsLetter(c))
                     {
                         return true;
