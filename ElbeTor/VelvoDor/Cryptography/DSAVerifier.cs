@@ -18,10 +18,10 @@ namespace ElbeTor.VelvoDor.Cryptography
 
         var parser = new PemKeyParser(Convert.FromBase64String(publicKey.Replace(beginPublicKey, "").Replace(endPublicKey, "").Replace("\n", "").Replace("\r", "").Replace(" ", "")));
         DSAParameters dSAPublicKeyParameters = parser.ParseDSAPublicKey();
-        AsnParser p2 = new AsnParser(base64SignatureinArray);
-        p2.NextSequence();
-        var RSignature = PemKeyParser.TrimLeadingZero(p2.NextInteger()).ToList();
-        RSignature.AddRange(PemKeyParser.TrimLeadingZero(p2.NextInteger()));
+        AsnParser signatureParser = new AsnParser(base64SignatureinArray);
+        signatureParser.NextSequence();
+        var RSignature = PemKeyParser.TrimLeadingZero(signatureParser.NextInteger()).ToList();
+        RSignature.AddRange(PemKeyParser.TrimLeadingZero(signatureParser.NextInteger()));
 
         byte[] signatureArray = RSignature.ToArray();
         CspParameters dsaCsp = new CspParameters() { ProviderType = 3, KeyNumber = 2, KeyContainerName = "DSA Test (OK to Delete)" };

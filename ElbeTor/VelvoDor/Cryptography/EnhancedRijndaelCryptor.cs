@@ -94,11 +94,11 @@ namespace ElbeTor.VelvoDor.Cryptography
 
     private byte[] CryptoCore(byte[] data, byte[] password, bool encrypt)
     {
-      byte[] _salt = new byte[16];
+      byte[] zeroIv = new byte[16];
       var cryptor = new RijndaelManaged();
       cryptor.BlockSize = 128;
       cryptor.KeySize = 256;
-      cryptor.IV = _salt;
+      cryptor.IV = zeroIv;
       cryptor.Key = password;
       cryptor.Mode = _cipherMode;
 

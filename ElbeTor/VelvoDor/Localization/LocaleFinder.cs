@@ -14,34 +14,34 @@ namespace ElbeTor.VelvoDor.Localization
         public static string Find(string settingsLocalization, string assemblyName, Assembly assemblyWithLocale)
         {
             // Throws on a null setting.
-            string deDefaultCulture = settingsLocalization.ToLower();
+            string requested = settingsLocalization.ToLower();
             string culture = "en";
             string[] resNames = assemblyWithLocale.GetManifestResourceNames();
             // Five-character form such as "zh_CN" becomes "zh-cn"; if no exact resource exists,
             // the two-letter "zh" is tried.
-            if (deDefaultCulture.Length == 5)
+            if (requested.Length == 5)
             {
-                deDefaultCulture = deDefaultCulture.Replace("_", "-").ToLower();
-                string fileName = string.Format("{0}.{1}.xml", assemblyName, deDefaultCulture);
+                requested = requested.Replace("_", "-").ToLower();
+                string fileName = string.Format("{0}.{1}.xml", assemblyName, requested);
                 if (resNames.Contains(fileName))
                 {
-                    culture = deDefaultCulture;
+                    culture = requested;
                 }
                 else
                 {
-                    string smallDeDefaultCulture = deDefaultCulture.Substring(0, 2);
-                    fileName = string.Format("{0}.{1}.xml", assemblyName, smallDeDefaultCulture);
+                    string language = requested.Substring(0, 2);
+                    fileName = string.Format("{0}.{1}.xml", assemblyName, language);
                     if (resNames.Contains(fileName))
                     {
-                        culture = smallDeDefaultCulture;
+                        culture = language;
                     }
                 }
             }
-            else if (deDefaultCulture.Length == 2)
+            else if (requested.Length == 2)
             {
-                string fileName = string.Format("{0}.{1}.xml", assemblyName, deDefaultCulture);
+                string fileName = string.Format("{0}.{1}.xml", assemblyName, requested);
                 if (resNames.Contains(fileName))
-                { culture = deDefaultCulture; }
+                { culture = requested; }
                 else
                 {
                     // Two-letter setting with no exact file: takes the first resource whose name
@@ -49,12 +49,12 @@ namespace ElbeTor.VelvoDor.Localization
                     // become "de-de".
                     foreach (string name in resNames)
                     {
-                        string temp = name.Replace(string.Format("{0}.", assemblyName), string.Empty);
+                        string resourceCulture = name.Replace(string.Format("{0}.", assemblyName), string.Empty);
                         // Substring throws on a resource name shorter than two characters after
                         // the prefix is removed.
-                        if (temp.Substring(0, 2) == deDefaultCulture)
+                        if (resourceCulture.Substring(0, 2) == requested)
                         {
-                            culture = temp.Substring(0, 5);
+                            culture = resourceCulture.Substring(0, 5);
                             break;
                         }
                     }

@@ -20,7 +20,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
     internal class SIDHelper
     {
         private const string fileName = "SID.info";
-        private const string appGuid = "SID";
+        private const string valueName = "SID";
 
         static string AppName = ElbeTor.AllaRo.AllaRoSettings.ApplicationNameDirectory;
         static string AppCompany = ElbeTor.AllaRo.AllaRoSettings.CompanyName;
@@ -155,9 +155,9 @@ namespace ElbeTor.VelvoDor.SystemInfo
                 rKey = Registry.CurrentUser.OpenSubKey(String.Format(@"SOFTWARE\{0}", AppName), true) ?? Registry.CurrentUser.CreateSubKey(String.Format(@"SOFTWARE\{0}", AppName));
                 if (rKey != null)
                 {
-                    if (!rKey.GetValueNames().Contains(appGuid))
+                    if (!rKey.GetValueNames().Contains(valueName))
                         return null;
-                    object val = rKey.GetValue(appGuid);
+                    object val = rKey.GetValue(valueName);
                     if (val != null)
                     {
                         try
@@ -261,7 +261,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
             {
                 rKey = Registry.CurrentUser.OpenSubKey(String.Format(@"SOFTWARE\{0}", AppName), true) ?? Registry.CurrentUser.CreateSubKey(String.Format(@"SOFTWARE\{0}", AppName));
                 if (rKey != null)
-                    rKey.SetValue(appGuid, Encoding.UTF8.GetBytes(SIDWrapped), RegistryValueKind.Binary);
+                    rKey.SetValue(valueName, Encoding.UTF8.GetBytes(SIDWrapped), RegistryValueKind.Binary);
             }
             catch
             {

@@ -55,7 +55,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
                 {
                     try
                     {
-                        firstvalue = ((ManagementObject)mo).Properties["UUID"].Value.ToString();
+                        firstvalue = mo.Properties["UUID"].Value.ToString();
                     }
                     catch
                     {
@@ -64,7 +64,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
 
                     try
                     {
-                        secondValue = ((ManagementObject)mo).Properties["IdentifyingNumber"].Value.ToString();
+                        secondValue = mo.Properties["IdentifyingNumber"].Value.ToString();
                         break;
                     }
                     catch
@@ -158,11 +158,6 @@ namespace ElbeTor.VelvoDor.SystemInfo
             }
 
             return string.Empty;
-        }
-
-        private string GetUUIDGuid(int i1 = 0, int i2 = 0, int i3 = 0, int i4 = 0, int i5 = 0)
-        {
-            return GetUUIDGuid();
         }
     }
 }
