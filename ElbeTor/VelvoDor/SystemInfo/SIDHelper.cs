@@ -134,8 +134,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
             string path = GetFilePath();
             try
             {
-                byte[] tmp = File.ReadAllBytes(path);
-                guid = Encoding.UTF8.GetString(tmp);
+                guid = Encoding.UTF8.GetString(File.ReadAllBytes(path));
             }
             catch
             {
@@ -164,8 +163,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
                         {
                             // A value of another kind makes the cast null, GetString throws, and
                             // the result stays null.
-                            byte[] _tmp = val as byte[];
-                            guid = System.Text.Encoding.UTF8.GetString(_tmp);
+                            guid = System.Text.Encoding.UTF8.GetString(val as byte[]);
                         }
                         catch
                         {

@@ -69,11 +69,11 @@ namespace ElbeTor.VelvoDor.SystemInfo
                                 string lastKnownVersion = RegistryRead("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", "CurrentVersion", "");
                                 if (!string.IsNullOrEmpty(lastKnownVersion))
                                 {
-                                    string[] tmp = lastKnownVersion.Split('.');
+                                    string[] versionParts = lastKnownVersion.Split('.');
                                     // Assumes a "major.minor" form. A value without a dot throws
                                     // and leaves the version Unknown.
-                                    majorVersion = Convert.ToInt32(tmp[0]);
-                                    minorVersion = Convert.ToInt32(tmp[1]);
+                                    majorVersion = Convert.ToInt32(versionParts[0]);
+                                    minorVersion = Convert.ToInt32(versionParts[1]);
                                 }
                                 if (IsWindows10())
                                 {
@@ -417,11 +417,11 @@ namespace ElbeTor.VelvoDor.SystemInfo
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_BIOS"))
             using (ManagementObjectCollection results = searcher.Get())
             {
-                foreach (ManagementObject obj in results)
+                foreach (ManagementObject bios in results)
                 {
                     try
                     {
-                        return obj.GetPropertyValue("Manufacturer").ToString();
+                        return bios.GetPropertyValue("Manufacturer").ToString();
                     }
                     catch { }
                 }
@@ -435,11 +435,11 @@ namespace ElbeTor.VelvoDor.SystemInfo
         public static string GetSystemModel()
         {
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_ComputerSystem");
-            foreach (ManagementObject obj in searcher.Get())
+            foreach (ManagementObject computerSystem in searcher.Get())
             {
                 try
                 {
-                    return obj.GetPropertyValue("Model").ToString();
+                    return computerSystem.GetPropertyValue("Model").ToString();
                 }
                 catch { }
             }
