@@ -20,7 +20,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
     internal class SIDHelper
     {
         private const string fileName = "SID.info";
-        private const string appGuid = "SID";
+        private const string valueName = "SID";
 
         static string AppName = ElbeTor.AllaRo.AllaRoSettings.ApplicationNameDirectory;
         static string AppCompany = ElbeTor.AllaRo.AllaRoSettings.CompanyName;
@@ -134,8 +134,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
             string path = GetFilePath();
             try
             {
-                byte[] tmp = File.ReadAllBytes(path);
-                guid = Encoding.UTF8.GetString(tmp);
+                guid = Encoding.UTF8.GetString(File.ReadAllBytes(path));
             }
             catch
             {
@@ -155,17 +154,16 @@ namespace ElbeTor.VelvoDor.SystemInfo
                 rKey = Registry.CurrentUser.OpenSubKey(String.Format(@"SOFTWARE\{0}", AppName), true) ?? Registry.CurrentUser.CreateSubKey(String.Format(@"SOFTWARE\{0}", AppName));
                 if (rKey != null)
                 {
-                    if (!rKey.GetValueNames().Contains(appGuid))
+                    if (!rKey.GetValueNames().Contains(valueName))
                         return null;
-                    object val = rKey.GetValue(appGuid);
+                    object val = rKey.GetValue(valueName);
                     if (val != null)
                     {
                         try
                         {
                             // A value of another kind makes the cast null, GetString throws, and
                             // the result stays null.
-                            byte[] _tmp = val as byte[];
-                            guid = System.Text.Encoding.UTF8.GetString(_tmp);
+                            guid = System.Text.Encoding.UTF8.GetString(val as byte[]);
                         }
                         catch
                         {
@@ -261,7 +259,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
             {
                 rKey = Registry.CurrentUser.OpenSubKey(String.Format(@"SOFTWARE\{0}", AppName), true) ?? Registry.CurrentUser.CreateSubKey(String.Format(@"SOFTWARE\{0}", AppName));
                 if (rKey != null)
-                    rKey.SetValue(appGuid, Encoding.UTF8.GetBytes(SIDWrapped), RegistryValueKind.Binary);
+                    rKey.SetValue(valueName, Encoding.UTF8.GetBytes(SIDWrapped), RegistryValueKind.Binary);
             }
             catch
             {

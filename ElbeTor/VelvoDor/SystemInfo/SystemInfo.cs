@@ -69,11 +69,11 @@ namespace ElbeTor.VelvoDor.SystemInfo
                                 string lastKnownVersion = RegistryRead("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", "CurrentVersion", "");
                                 if (!string.IsNullOrEmpty(lastKnownVersion))
                                 {
-                                    string[] tmp = lastKnownVersion.Split('.');
+                                    string[] versionParts = lastKnownVersion.Split('.');
                                     // Assumes a "major.minor" form. A value without a dot throws
                                     // and leaves the version Unknown.
-                                    majorVersion = Convert.ToInt32(tmp[0]);
-                                    minorVersion = Convert.ToInt32(tmp[1]);
+                                    majorVersion = Convert.ToInt32(versionParts[0]);
+                                    minorVersion = Convert.ToInt32(versionParts[1]);
                                 }
                                 if (IsWindows10())
                                 {
@@ -318,10 +318,10 @@ namespace ElbeTor.VelvoDor.SystemInfo
                     try
                     {
                         NativeCode.SYSTEM_INFO si = new NativeCode.SYSTEM_INFO();
-                        // Casts the enum to int and compares it with 10, so it depends on the
-                        // enum's numeric values. Below that, GetSystemInfo reports the process's
-                        // own view, which can differ from the native architecture under WOW64.
-                        if ((int)OsVersion >= 10)
+                        // GetNativeSystemInfo from Windows XP on. Below that, GetSystemInfo reports
+                        // the process's own view, which can differ from the native architecture
+                        // under WOW64.
+                        if (OsVersion >= ReadableOSVersionEnum.WindowsXP)
                             NativeCode.GetNativeSystemInfo(ref si);
                         else
                             NativeCode.GetSystemInfo(ref si);
@@ -403,9 +403,7 @@ namespace ElbeTor.VelvoDor.SystemInfo
         {
             get
             {
-                // Relies on None having the numeric value 0 and every detected type being greater
-                // than 0.
-                return (int)SystemVirtualization > 0;
+                return SystemVirtualization != SystemVirtualizationType.None;
             }
         }
 
@@ -419,11 +417,11 @@ namespace ElbeTor.VelvoDor.SystemInfo
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_BIOS"))
             using (ManagementObjectCollection results = searcher.Get())
             {
-                foreach (ManagementObject obj in results)
+                foreach (ManagementObject bios in results)
                 {
                     try
                     {
-                        return obj.GetPropertyValue("Manufacturer").ToString();
+                        return bios.GetPropertyValue("Manufacturer").ToString();
                     }
                     catch { }
                 }
@@ -437,11 +435,11 @@ namespace ElbeTor.VelvoDor.SystemInfo
         public static string GetSystemModel()
         {
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_ComputerSystem");
-            foreach (ManagementObject obj in searcher.Get())
+            foreach (ManagementObject computerSystem in searcher.Get())
             {
                 try
                 {
-                    return obj.GetPropertyValue("Model").ToString();
+                    return computerSystem.GetPropertyValue("Model").ToString();
                 }
                 catch { }
             }
