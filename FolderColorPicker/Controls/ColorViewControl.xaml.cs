@@ -38,8 +38,8 @@ namespace FolderColorPicker.Controls
 
         public static void OnAssociatedColorDataChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var obj = sender as ColorViewControl;
-            if (obj == null)
+            var control = sender as ColorViewControl;
+            if (control == null)
             {
                 return;
             }
@@ -47,7 +47,7 @@ namespace FolderColorPicker.Controls
             var newValue = (ColorData) e.NewValue;
             var oldValue = (ColorData) e.OldValue;
 
-            obj.OnAssociatedColorDataChanged(newValue, oldValue);
+            control.OnAssociatedColorDataChanged(newValue, oldValue);
         }
 
         private void OnAssociatedColorDataChanged(ColorData newValue, ColorData oldValue)

@@ -42,8 +42,8 @@ namespace FolderColorPicker.Controls
         /// </summary>
         public static void OnAssociatedColorsCollectionChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var obj = sender as ColorsPanel;
-            if (obj == null)
+            var panel = sender as ColorsPanel;
+            if (panel == null)
             {
                 return;
             }
@@ -51,7 +51,7 @@ namespace FolderColorPicker.Controls
             var newValue = (ColorCollection)e.NewValue;
             var oldValue = (ColorCollection)e.OldValue;
 
-            obj.OnAssociatedColorsCollectionChanged(newValue, oldValue);
+            panel.OnAssociatedColorsCollectionChanged(newValue, oldValue);
         }
 
         private void OnAssociatedColorsCollectionChanged(ColorCollection newValue, ColorCollection oldValue)
@@ -192,21 +192,21 @@ namespace FolderColorPicker.Controls
             return control;
         }
 
-        private void ColorDoubleClick(ColorViewControl obj)
+        private void ColorDoubleClick(ColorViewControl control)
         {
-            InvokeColorizingInvoked(obj.AssociatedColorData.AssignedColor);
+            InvokeColorizingInvoked(control.AssociatedColorData.AssignedColor);
         }
 
         /// <summary>
         /// Removing from the collection triggers the Remove branch above, which takes the preview
         /// out of the panel before ColorRemoved is raised.
         /// </summary>
-        private void OnRemoveInvoked(ColorViewControl obj)
+        private void OnRemoveInvoked(ColorViewControl control)
         {
             // The result of Remove is ignored; ColorRemoved is raised even when the item was not
             // in the collection.
-            var _ = AssociatedColorsCollection.Remove(obj.AssociatedColorData);
-            InvokeColorRemoved(obj);
+            AssociatedColorsCollection.Remove(control.AssociatedColorData);
+            InvokeColorRemoved(control);
         }
     }
 }
