@@ -71,19 +71,19 @@ namespace FolderColorPicker.Controls
         }
 
         /// <summary>
-        /// Named after a double click, but the only caller shown is the Apply button.
+        /// Raised when the Apply button is clicked.
         /// </summary>
-        public event Action<ColorViewControl> DoubleClick;
+        public event Action<ColorViewControl> ApplyInvoked;
 
-        private void OnDoubleClick()
+        private void InvokeApplyInvoked()
         {
-            var handler = DoubleClick;
+            var handler = ApplyInvoked;
             handler?.Invoke(this);
         }
 
         private void FolderApply_OnClick(object sender, RoutedEventArgs e)
         {
-            OnDoubleClick();
+            InvokeApplyInvoked();
         }
 
         /// <summary>

@@ -145,7 +145,7 @@ namespace FolderColorPicker.Controls
                                 BindingOperations.ClearBinding(child, ColorViewControl.OriginalFolderIconBitmapProperty);
 
                                 child.RemoveInvoked -= OnRemoveInvoked;
-                                child.DoubleClick -= ColorDoubleClick;
+                                child.ApplyInvoked -= OnApplyInvoked;
                                 
                                 wrapPanel.Children.RemoveAt(i);
                             }
@@ -185,14 +185,14 @@ namespace FolderColorPicker.Controls
                 AssociatedColorData = colorData
             };
             control.RemoveInvoked += OnRemoveInvoked;
-            control.DoubleClick += ColorDoubleClick;
+            control.ApplyInvoked += OnApplyInvoked;
             control.SetBinding(ColorViewControl.OriginalFolderIconBitmapProperty,
                 new Binding { Source = this, Path = new PropertyPath(nameof(OriginalFolderIconBitmap)) });
 
             return control;
         }
 
-        private void ColorDoubleClick(ColorViewControl control)
+        private void OnApplyInvoked(ColorViewControl control)
         {
             InvokeColorizingInvoked(control.AssociatedColorData.AssignedColor);
         }
