@@ -66,8 +66,7 @@ namespace FolderColorPicker.Controls
 
         private void InvokeRemoveInvoked()
         {
-            var handler = RemoveInvoked;
-            handler?.Invoke(this);
+            RemoveInvoked?.Invoke(this);
         }
 
         /// <summary>
@@ -77,8 +76,7 @@ namespace FolderColorPicker.Controls
 
         private void InvokeApplyInvoked()
         {
-            var handler = ApplyInvoked;
-            handler?.Invoke(this);
+            ApplyInvoked?.Invoke(this);
         }
 
         private void FolderApply_OnClick(object sender, RoutedEventArgs e)

@@ -91,8 +91,7 @@ namespace FolderColorPicker.Controls
 
         private void InvokeColorizingInvoked(Color color)
         {
-            var handler = ColorizingInvoked;
-            handler?.Invoke(color);
+            ColorizingInvoked?.Invoke(color);
         }
 
         /// <summary>
@@ -102,8 +101,7 @@ namespace FolderColorPicker.Controls
 
         private void InvokeColorRemoved(ColorViewControl c)
         {
-            var handler = ColorRemoved;
-            handler?.Invoke(c);
+            ColorRemoved?.Invoke(c);
         }
 
         /// <summary>
