@@ -74,8 +74,8 @@ namespace ColorConversion
         {
             #region App
 
-            AllaRoSettings.CompanyName = "Dratedex";
-            AllaRoSettings.ApplicationName = "Folder Colorizer 2";
+            AllaRoSettings.CompanyName = AppConstants.CompanyName;
+            AllaRoSettings.ApplicationName = AppConstants.ApplicationName;
 
             AllaRoSettings.ApplicationBundleId = "YOUR_APPLICATION_BUNDLE_ID";
             // Reads the version from the running App, so this must run after the WPF application

@@ -17,7 +17,7 @@ namespace ColorConversion
     /// </summary>
     public sealed class LicenseViewModel : PopupViewModelBase
     {
-        private readonly string _title = "Folder Colorizer 2";
+        private readonly string _title = AppConstants.ApplicationName;
 
         private readonly BitmapImage _icon = new BitmapImage(new Uri(@"pack://application:,,,/Images/icon_256.png"));
 

@@ -22,7 +22,7 @@ namespace ColorConversion
 
         public override string Domain
         {
-            get { return "Dratedex"; }
+            get { return AppConstants.CompanyName; }
             set { throw new NotSupportedException("Can't set domain."); }
         }
 
