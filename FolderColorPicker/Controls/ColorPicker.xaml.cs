@@ -27,7 +27,7 @@ namespace FolderColorPicker.Controls
     private bool isPaletteColorPick = false;
 
     // Used to skip MouseMove events if MouseClick is not triggered.
-    private bool isSaturationSlider = false;
+    private bool isValueSlider = false;
 
     // Common property changed event used for binding purposes
     public event PropertyChangedEventHandler PropertyChanged;
@@ -86,7 +86,7 @@ namespace FolderColorPicker.Controls
       // Update the selected color indicator position
       selectorGrid.Margin = new Thickness(x - 3, y - 3, 0, 0);
 
-      // Update the saturtion indicator position
+      // Update the value indicator position
       valueMarker.Margin = new Thickness((v - 20) / (80) * 122 + (v < 100 ? 1 : 0), 0, 0, 0);
     }
     #endregion
@@ -128,7 +128,7 @@ namespace FolderColorPicker.Controls
         // HSV that produced this hex.
         SelectedHsvColor = HsvColor.FromColor(c);
 
-        UpdateSaturationGradientImage(); // Update the saturation range
+        UpdateValueGradientImage(); // Update the value range
 
         OnPropertyChanged("HexColor");
       }
@@ -224,7 +224,7 @@ namespace FolderColorPicker.Controls
     }
 
 
-    private void UpdateSaturationGradientImage()
+    private void UpdateValueGradientImage()
     {
       colorPaletteDrawingBmp = new System.Drawing.Bitmap(128, 5, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
       HsvColor c = SelectedHsvColor;
@@ -247,8 +247,8 @@ namespace FolderColorPicker.Controls
         GradientStops = gsc
       };
 
-      saturationSlider.Width = 128;
-      saturationSlider.Height = 5;
+      valueSlider.Width = 128;
+      valueSlider.Height = 5;
 
       Rectangle rekt = new Rectangle()
       {
@@ -273,7 +273,7 @@ namespace FolderColorPicker.Controls
       BmpBitmapEncoder encoder = new BmpBitmapEncoder();
       encoder.Frames.Add(BitmapFrame.Create(rtb));
 
-      saturationSlider.Source = encoder.Frames[0];
+      valueSlider.Source = encoder.Frames[0];
     }
     #endregion
     private void ucColorPicker_Loaded(object sender, RoutedEventArgs e)
@@ -287,7 +287,7 @@ namespace FolderColorPicker.Controls
       RandomizeColor();
 
       // Generate initial gradient image
-      UpdateSaturationGradientImage();
+      UpdateValueGradientImage();
     }
 
     public void RandomizeColor()
@@ -348,7 +348,7 @@ namespace FolderColorPicker.Controls
       // accepted.
       HexColor = SelectedColor.R.ToString("X2") + SelectedColor.G.ToString("X2") + SelectedColor.B.ToString("X2");
 
-      UpdateSaturationGradientImage();
+      UpdateValueGradientImage();
     }
 
     private void imgPalette_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -358,18 +358,18 @@ namespace FolderColorPicker.Controls
     }
     #endregion
 
-    #region Saturation Slider Events
-    private void saturationSlider_MouseDown(object sender, MouseButtonEventArgs e)
+    #region Value Slider Events
+    private void valueSlider_MouseDown(object sender, MouseButtonEventArgs e)
     {
       // Start color selison
-      isSaturationSlider = true;
-      saturationSlider.CaptureMouse();
+      isValueSlider = true;
+      valueSlider.CaptureMouse();
 
-      System.Windows.Point p = e.GetPosition(saturationSlider);
+      System.Windows.Point p = e.GetPosition(valueSlider);
       double x = p.X;
       // Positions are taken relative to the slider image, including presses on the marker. For
       // example, x = 64 of 128 gives Value 60.
-      x = ((x / saturationSlider.ActualWidth) * 80) + 20;
+      x = ((x / valueSlider.ActualWidth) * 80) + 20;
 
       SelectedHsvColor = new HsvColor(SelectedHsvColor.Hue, SelectedHsvColor.Saturation, x);
       SelectedColor = HsvColor.ToColor(SelectedHsvColor);
@@ -379,22 +379,22 @@ namespace FolderColorPicker.Controls
       HexColor = SelectedColor.R.ToString("X2") + SelectedColor.G.ToString("X2") + SelectedColor.B.ToString("X2");
     }
 
-    private void saturationSlider_MouseMove(object sender, MouseEventArgs e)
+    private void valueSlider_MouseMove(object sender, MouseEventArgs e)
     {
-      if (!isSaturationSlider)
+      if (!isValueSlider)
         return;
 
-      System.Windows.Point p = e.GetPosition(saturationSlider);
+      System.Windows.Point p = e.GetPosition(valueSlider);
       double x = p.X;
 
       // The clamp keeps Value within 20..100 while dragging past either end.
       if (x < 0)
         x = 0;
 
-      if (x > saturationSlider.ActualWidth)
-        x = saturationSlider.ActualWidth;
+      if (x > valueSlider.ActualWidth)
+        x = valueSlider.ActualWidth;
 
-      x = ((x / saturationSlider.ActualWidth) * 80) + 20;
+      x = ((x / valueSlider.ActualWidth) * 80) + 20;
 
       SelectedHsvColor = new HsvColor(SelectedHsvColor.Hue, SelectedHsvColor.Saturation, x);
       SelectedColor = HsvColor.ToColor(SelectedHsvColor);
@@ -402,10 +402,10 @@ namespace FolderColorPicker.Controls
       HexColor = SelectedColor.R.ToString("X2") + SelectedColor.G.ToString("X2") + SelectedColor.B.ToString("X2");
     }
 
-    private void saturationSlider_MouseUp(object sender, MouseButtonEventArgs e)
+    private void valueSlider_MouseUp(object sender, MouseButtonEventArgs e)
     {
-      saturationSlider.ReleaseMouseCapture();
-      isSaturationSlider = false;
+      valueSlider.ReleaseMouseCapture();
+      isValueSlider = false;
     }
     #endregion
 
@@ -426,7 +426,7 @@ namespace FolderColorPicker.Controls
         // value.
         SelectedHsvColor = HsvColor.FromColor(c);
 
-        UpdateSaturationGradientImage();
+        UpdateValueGradientImage();
       HexColor = SelectedColor.R.ToString("X2") + SelectedColor.G.ToString("X2") + SelectedColor.B.ToString("X2");
         
       // Analytics
