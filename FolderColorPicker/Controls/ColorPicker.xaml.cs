@@ -155,7 +155,7 @@ namespace FolderColorPicker.Controls
     }
 
     // Function to convert R,G,B values to RGB encoding
-    int ConvertToBGREncoding(int redValue, int greenValue, int blueValue)
+    int ConvertToRGBEncoding(int redValue, int greenValue, int blueValue)
     {
       // Packs the channels as 0xRRGGBB with red highest. For example, (1, 2, 3) gives 65536 + 512
       // + 3 = 66051.
@@ -319,8 +319,8 @@ namespace FolderColorPicker.Controls
         return;
 
       // Find the nearest pixel position(if it catches a event position which is outside the colorpelette, detect the angle and radius on the edge of the circle)
-      System.Windows.Point textBoxUserDrawingPoint = e.GetPosition(paletteImage);
-      PickPaletteColor(textBoxUserDrawingPoint);
+      System.Windows.Point positionOnPalette = e.GetPosition(paletteImage);
+      PickPaletteColor(positionOnPalette);
     }
 
     void PickPaletteColor(System.Windows.Point newPoint)
@@ -411,10 +411,10 @@ namespace FolderColorPicker.Controls
 
     private void BtnPresetClick(object sender, RoutedEventArgs e)
     {
-      var s = (sender as Button);
+      var button = sender as Button;
       // The button's Tag must hold six hex digits without '#'. Any other tag makes the click do
       // nothing.
-      var hex = (sender is Button) ? s.Tag.ToString() : null;
+      var hex = (sender is Button) ? button.Tag.ToString() : null;
 
       if(hex?.Length != 6 || !IsValidColor(hex))
       return;
