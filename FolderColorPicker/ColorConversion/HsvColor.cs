@@ -40,7 +40,7 @@ namespace ColorConversion
             var g = 0d;
             var b = 0d;
 
-            var h2 = hue % 360;
+            var wrappedHue = hue % 360;
             var s = saturation / 100;
             var v = value / 100;
 
@@ -53,11 +53,11 @@ namespace ColorConversion
             }
             else
             {
-                // h3 picks one of six 60-degree sectors (i) and the position within it (f).
-                // Example: hue 90 gives h3 1.5, i 1, f 0.5.
-                var h3 = h2 / 60;
-                var i = (int)Math.Floor(h3);
-                var f = h3 - i;
+                // sectorPosition picks one of six 60-degree sectors (i) and the position within it (f).
+                // Example: hue 90 gives sectorPosition 1.5, i 1, f 0.5.
+                var sectorPosition = wrappedHue / 60;
+                var i = (int)Math.Floor(sectorPosition);
+                var f = sectorPosition - i;
 
                 var c = v * (1 - s);
                 var d = v * (1 - (s * f));
@@ -112,11 +112,11 @@ namespace ColorConversion
         /// Results are truncated to whole numbers, so a round trip through ToColor can drift by a
         /// unit or so.
         /// </summary>
-        public static HsvColor FromColor(byte r1, byte g1, byte b1)
+        public static HsvColor FromColor(byte red, byte green, byte blue)
         {
-            double r = r1 / 255d;
-            double g = g1 / 255d;
-            double b = b1 / 255d;
+            double r = red / 255d;
+            double g = green / 255d;
+            double b = blue / 255d;
 
             var min = Math.Min(Math.Min(r, g), b);
             var max = Math.Max(Math.Max(r, g), b);
