@@ -23,8 +23,8 @@ namespace ColorConversion
                 return System.Windows.Media.Brushes.White;
             }
 
-            var cc = color.Value;
-            return new SolidColorBrush(System.Windows.Media.Color.FromArgb(cc.A, cc.R, cc.G, cc.B));
+            var drawingColor = color.Value;
+            return new SolidColorBrush(System.Windows.Media.Color.FromArgb(drawingColor.A, drawingColor.R, drawingColor.G, drawingColor.B));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -12,8 +12,8 @@ namespace FolderColorPicker.Converters
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string color = value != null ? value.ToString() : null;
-            return !string.IsNullOrEmpty(color) && !ColorCollection.Collection.ContainsName(color);
+            string name = value != null ? value.ToString() : null;
+            return !string.IsNullOrEmpty(name) && !ColorCollection.Collection.ContainsName(name);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -9,13 +9,13 @@ namespace FolderColorPicker.Converters
         {
             // A missing or non-int value gives null, which never equals the parameter, so the
             // element is collapsed.
-            int? i = value as int?;
-            int e;
-            // If the parameter fails to parse, e is 0, so a value of 0 still matches and shows
-            // Visible.
-            var canParse = Int32.TryParse(parameter != null ? parameter.ToString() : null, out e);
+            int? number = value as int?;
+            int expected;
+            // If the parameter fails to parse, expected is 0, so a value of 0 still matches and
+            // shows Visible.
+            Int32.TryParse(parameter != null ? parameter.ToString() : null, out expected);
 
-            if (i.Equals(e))
+            if (number.Equals(expected))
             {
                 return System.Windows.Visibility.Visible;
             }
