@@ -51,14 +51,13 @@ namespace ColorConversion
 
         public override void ShowExpirationNotice()
         {
-            // ExpirationDate is a remaining span, not a date; under one day counts as "today", one
-            // to two days as "tomorrow".
-            if (ExpirationDate < TimeSpan.FromDays(1))
+            // Under one day left counts as "today", one to two days as "tomorrow".
+            if (RemainingTime < TimeSpan.FromDays(1))
             {
                 Header = "Your license will expire today.";
                 Description = "This is a friendly reminder that your existing license will expire today.\nTo continue using it – please renew your one-year license today.";
             }
-            else if (ExpirationDate < TimeSpan.FromDays(2))
+            else if (RemainingTime < TimeSpan.FromDays(2))
             {
                 Header = "Your license will expire tomorrow.";
                 Description = "This is a friendly reminder that your existing license will expire tomorrow.\nTo continue using it – please renew your one-year license today.";
@@ -68,7 +67,7 @@ namespace ColorConversion
                 Header = "Your license will expire soon.";
                 // Rounds to whole days, so 2.6 days remaining reads as "3 days"; the earlier
                 // branches keep this from showing 0 or 1.
-                Description = "This is a friendly reminder that your existing license will expire in " + Math.Round(ExpirationDate.TotalDays) + " days.\nTo continue using it – please renew your one-year license today.";
+                Description = "This is a friendly reminder that your existing license will expire in " + Math.Round(RemainingTime.TotalDays) + " days.\nTo continue using it – please renew your one-year license today.";
             }
 
             // Header and Description must be set before Popup, or the window shows the previous

@@ -41,7 +41,7 @@ namespace Common.Activation
         /// <summary>
         /// What is left of the licence or the trial.
         /// </summary>
-        public TimeSpan ExpirationDate { get; protected set; }
+        public TimeSpan RemainingTime { get; protected set; }
 
         /// <summary>
         /// The licence state SimulateTrial read; MainWindow colours nothing once it has ended.
@@ -71,7 +71,7 @@ namespace Common.Activation
         {
             TimeSpan remaining;
             State = LicenseStateReader.Read(simulate, out remaining);
-            ExpirationDate = remaining;
+            RemainingTime = remaining;
             switch (State)
             {
                 case LicenseState.TrialRunning:
