@@ -38,8 +38,8 @@ namespace FolderColorPicker.Controls
 
         public static void OnAssociatedColorDataChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var obj = sender as ColorViewControl;
-            if (obj == null)
+            var control = sender as ColorViewControl;
+            if (control == null)
             {
                 return;
             }
@@ -47,7 +47,7 @@ namespace FolderColorPicker.Controls
             var newValue = (ColorData) e.NewValue;
             var oldValue = (ColorData) e.OldValue;
 
-            obj.OnAssociatedColorDataChanged(newValue, oldValue);
+            control.OnAssociatedColorDataChanged(newValue, oldValue);
         }
 
         private void OnAssociatedColorDataChanged(ColorData newValue, ColorData oldValue)
@@ -66,24 +66,22 @@ namespace FolderColorPicker.Controls
 
         private void InvokeRemoveInvoked()
         {
-            var handler = RemoveInvoked;
-            handler?.Invoke(this);
+            RemoveInvoked?.Invoke(this);
         }
 
         /// <summary>
-        /// Named after a double click, but the only caller shown is the Apply button.
+        /// Raised when the Apply button is clicked.
         /// </summary>
-        public event Action<ColorViewControl> DoubleClick;
+        public event Action<ColorViewControl> ApplyInvoked;
 
-        private void OnDoubleClick()
+        private void InvokeApplyInvoked()
         {
-            var handler = DoubleClick;
-            handler?.Invoke(this);
+            ApplyInvoked?.Invoke(this);
         }
 
         private void FolderApply_OnClick(object sender, RoutedEventArgs e)
         {
-            OnDoubleClick();
+            InvokeApplyInvoked();
         }
 
         /// <summary>

@@ -42,8 +42,8 @@ namespace FolderColorPicker.Controls
         /// </summary>
         public static void OnAssociatedColorsCollectionChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var obj = sender as ColorsPanel;
-            if (obj == null)
+            var panel = sender as ColorsPanel;
+            if (panel == null)
             {
                 return;
             }
@@ -51,7 +51,7 @@ namespace FolderColorPicker.Controls
             var newValue = (ColorCollection)e.NewValue;
             var oldValue = (ColorCollection)e.OldValue;
 
-            obj.OnAssociatedColorsCollectionChanged(newValue, oldValue);
+            panel.OnAssociatedColorsCollectionChanged(newValue, oldValue);
         }
 
         private void OnAssociatedColorsCollectionChanged(ColorCollection newValue, ColorCollection oldValue)
@@ -91,8 +91,7 @@ namespace FolderColorPicker.Controls
 
         private void InvokeColorizingInvoked(Color color)
         {
-            var handler = ColorizingInvoked;
-            handler?.Invoke(color);
+            ColorizingInvoked?.Invoke(color);
         }
 
         /// <summary>
@@ -102,8 +101,7 @@ namespace FolderColorPicker.Controls
 
         private void InvokeColorRemoved(ColorViewControl c)
         {
-            var handler = ColorRemoved;
-            handler?.Invoke(c);
+            ColorRemoved?.Invoke(c);
         }
 
         /// <summary>
@@ -145,7 +143,7 @@ namespace FolderColorPicker.Controls
                                 BindingOperations.ClearBinding(child, ColorViewControl.OriginalFolderIconBitmapProperty);
 
                                 child.RemoveInvoked -= OnRemoveInvoked;
-                                child.DoubleClick -= ColorDoubleClick;
+                                child.ApplyInvoked -= OnApplyInvoked;
                                 
                                 wrapPanel.Children.RemoveAt(i);
                             }
@@ -185,28 +183,28 @@ namespace FolderColorPicker.Controls
                 AssociatedColorData = colorData
             };
             control.RemoveInvoked += OnRemoveInvoked;
-            control.DoubleClick += ColorDoubleClick;
+            control.ApplyInvoked += OnApplyInvoked;
             control.SetBinding(ColorViewControl.OriginalFolderIconBitmapProperty,
                 new Binding { Source = this, Path = new PropertyPath(nameof(OriginalFolderIconBitmap)) });
 
             return control;
         }
 
-        private void ColorDoubleClick(ColorViewControl obj)
+        private void OnApplyInvoked(ColorViewControl control)
         {
-            InvokeColorizingInvoked(obj.AssociatedColorData.AssignedColor);
+            InvokeColorizingInvoked(control.AssociatedColorData.AssignedColor);
         }
 
         /// <summary>
         /// Removing from the collection triggers the Remove branch above, which takes the preview
         /// out of the panel before ColorRemoved is raised.
         /// </summary>
-        private void OnRemoveInvoked(ColorViewControl obj)
+        private void OnRemoveInvoked(ColorViewControl control)
         {
             // The result of Remove is ignored; ColorRemoved is raised even when the item was not
             // in the collection.
-            var _ = AssociatedColorsCollection.Remove(obj.AssociatedColorData);
-            InvokeColorRemoved(obj);
+            AssociatedColorsCollection.Remove(control.AssociatedColorData);
+            InvokeColorRemoved(control);
         }
     }
 }
