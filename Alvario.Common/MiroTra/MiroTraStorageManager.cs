@@ -142,7 +142,7 @@ namespace Alvario.Common.MiroTra
             try
             {
                 // ReSharper disable once PossibleNullReferenceException
-                var saveFunc = ActivationFramework.Current.FindDelegate(7790994) as
+                var saveFunc = ActivationFramework.Current.FindDelegate(DelegateType.AddToStoreOrIncrementValue) as
                                Func<string, int, Tuple<string, int>>;
                 // ReSharper disable once PossibleNullReferenceException
                 var result = saveFunc?.Invoke(this.name, value);

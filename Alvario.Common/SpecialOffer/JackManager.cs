@@ -1,5 +1,6 @@
 using Alvario.Common;
 using System;
+using ElbeTor.DalriTor.API;
 
 namespace Alvario.Common.SpecialOffer;
 
@@ -9,12 +10,12 @@ public class JackManager
     /// True only when the delegate found under that id exists, is a Func&lt;int&gt; and returns 1;
     /// any exception counts as false.
     /// </summary>
-    public virtual bool IsHoly()
+    public virtual bool IsActivated()
     {
         MiroTraCmpc.Current.CheckMiroTra();
         try
         {
-            var func = ElbeTor.DalriTor.API.ActivationFramework.Current.FindDelegate(14027587) as Func<int>;
+            var func = ActivationFramework.Current.FindDelegate(DelegateType.IsActivated) as Func<int>;
 
             if (func != null && func() == 1)
             {

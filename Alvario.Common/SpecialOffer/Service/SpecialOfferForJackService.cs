@@ -67,7 +67,7 @@ public class SpecialOfferForJackService : ISpecialOfferForJackService
 
     private bool CheckIsTrustlyActivated(bool activation = true)
     {
-        return (languageOperation.CheckActivation() && analyticsOperation.CheckActivation() && debugModeOperation.CheckActivation() && jackManager.IsHoly()) && activation;
+        return (languageOperation.CheckActivation() && analyticsOperation.CheckActivation() && debugModeOperation.CheckActivation() && jackManager.IsActivated()) && activation;
     }
 
     private bool ValidateRemoteConfigurableValues()

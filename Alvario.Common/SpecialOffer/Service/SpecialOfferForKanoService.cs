@@ -78,7 +78,7 @@ public class SpecialOfferForKanoService : ISpecialOfferForKanoService
 
     private bool CheckIsTrustlyActivated(bool activation = true)
     {
-        return (languageOperation.CheckActivation() && analyticsOperation.CheckActivation() && debugModeOperation.CheckActivation() && jackManager.IsHoly()) && activation;
+        return (languageOperation.CheckActivation() && analyticsOperation.CheckActivation() && debugModeOperation.CheckActivation() && jackManager.IsActivated()) && activation;
     }
 
     private DateTime? GetStartShowKanoSurveyDate()
