@@ -28,8 +28,8 @@ namespace Alvario.Common.GoogleAnalytics
         {
             // The one-shot timer first fires after 500 ms. TrySendAnalytics re-arms it at 200 ms,
             // sending at most one event per tick.
-            this.timerTrySendAnalytics = new Timer(new TimerCallback(this.TrySendAnalytics), null, 500, -1);
-            this.CurentScreens = ScreensAnalytics.Friends;
+            this.timerTrySendAnalytics = new Timer(this.TrySendAnalytics, null, 500, Timeout.Infinite);
+            this.CurrentScreens = ScreensAnalytics.Friends;
         }
         #endregion Constructors
 
@@ -64,7 +64,7 @@ namespace Alvario.Common.GoogleAnalytics
         }
 
         public IAnalyticsOperation AnalyticsOperation { get; set; }
-        public ScreensAnalytics CurentScreens { get; private set; }
+        public ScreensAnalytics CurrentScreens { get; private set; }
 
         public bool IsControllerLoad { get; set; }
         public bool IsMainWindowsLoad { get; set; }
@@ -81,14 +81,10 @@ namespace Alvario.Common.GoogleAnalytics
         public void SendEvent(ScreensAnalytics screensAnalytics, CategoryAnalytics categoryAnalytics, ActionAnalytics actionAnalytics, string label = "",
             long? value = null, StartAppType startAppType = StartAppType.None)
         {
-            var screen = ScreensAnalytics.None;
-
-            screen = screensAnalytics;
-                                        
             var eventAnalytic = new AnalyticsEvent();
 
             eventAnalytic.Hit = HitType.Event;
-            eventAnalytic.Screens = screen;            
+            eventAnalytic.Screens = screensAnalytics;            
             eventAnalytic.Category = categoryAnalytics;
             eventAnalytic.Action = actionAnalytics;
             eventAnalytic.Label = label;
@@ -135,7 +131,7 @@ namespace Alvario.Common.GoogleAnalytics
                             {
                                 // Each send waits at most 2 s. On timeout the task keeps running
                                 // and the loop moves to the next event.
-                                var result = Task.Factory.StartNew(() =>
+                                Task.Factory.StartNew(() =>
                                 {
                                     this.AnalyticsOperation.SendAnalytics(eventAnalytic);
                                 }).Wait(2000);
@@ -144,7 +140,7 @@ namespace Alvario.Common.GoogleAnalytics
                     }
                 }                                
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -159,12 +155,12 @@ namespace Alvario.Common.GoogleAnalytics
 
             if (savePreviousScreen)
             {
-                this.PreviousScreens = this.CurentScreens;
+                this.PreviousScreens = this.CurrentScreens;
             }
 
             if (saveScreen)
             {
-                this.CurentScreens = screensAnalytics;
+                this.CurrentScreens = screensAnalytics;
             }
 
             if (!fakeScreen)
@@ -207,7 +203,7 @@ namespace Alvario.Common.GoogleAnalytics
                         var eventAnalytic = this.AnalyticsEvents.Dequeue();
                         if (eventAnalytic != null)
                         {
-                            var result = ThreadPool.QueueUserWorkItem(ev =>
+                            ThreadPool.QueueUserWorkItem(ev =>
                             {
                             this.AnalyticsOperation.SendAnalytics(eventAnalytic);
                             });
@@ -215,7 +211,7 @@ namespace Alvario.Common.GoogleAnalytics
                     }
                 }              
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             finally
@@ -226,7 +222,7 @@ namespace Alvario.Common.GoogleAnalytics
                 {
                     if (this.timerTrySendAnalytics != null)
                     {
-                        this.timerTrySendAnalytics.Change(200, -1);
+                        this.timerTrySendAnalytics.Change(200, Timeout.Infinite);
                     }
                 }
             }
