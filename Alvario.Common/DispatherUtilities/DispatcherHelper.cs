@@ -49,7 +49,7 @@ namespace Alvario.Common.DispatherUtilities
 				return;
 			}
 
-			(Application.Current as DispatcherObject)?.Dispatcher.Invoke(dispatcherPriority, new Action(() => Execute(invocableAction, ignoreExceptions)));
+			Application.Current?.Dispatcher.Invoke(dispatcherPriority, new Action(() => Execute(invocableAction, ignoreExceptions)));
 		}
 
 		[DebuggerStepThrough]
