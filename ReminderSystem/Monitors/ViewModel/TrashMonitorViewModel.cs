@@ -15,7 +15,7 @@ namespace ReminderSystem.Monitors.ViewModel
     using Reminders;
     using Reminders.ReminderDataObjects;
     using Alvario.Common;
-    using DispatherUtilities = Alvario.Common.DispatherUtilities;
+    using DispatcherUtilities = Alvario.Common.DispatcherUtilities;
     using Alvario.Common.GoogleAnalytics;
     using Alvario.Common.Helper;
     using Alvario.Infrastructure;
@@ -97,7 +97,7 @@ namespace ReminderSystem.Monitors.ViewModel
         {
             this.cleanedSizeHelper.ReportCleanned(this.CleanSize);
 
-            DispatherUtilities.DispatcherHelper.BeginInvoke(
+            DispatcherUtilities.DispatcherHelper.BeginInvoke(
                 DispatcherPriority.Send,
                 () => this.cleanedSizeHelper.ReportFinished(true),
                 true);

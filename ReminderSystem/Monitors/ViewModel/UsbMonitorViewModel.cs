@@ -13,7 +13,7 @@ namespace ReminderSystem.Monitors.ViewModel
     using Reminders;
     using Reminders.ReminderDataObjects;
     using Alvario.Common;
-    using DispatherUtilities = Alvario.Common.DispatherUtilities;
+    using DispatcherUtilities = Alvario.Common.DispatcherUtilities;
     using Alvario.Common.GoogleAnalytics;
     using Alvario.Common.Helper;
     using Alvario.Infrastructure;
@@ -69,7 +69,7 @@ namespace ReminderSystem.Monitors.ViewModel
         public override void CleanFinished()
         {
             this.cleanedSizeHelper.ReportCleanned(this.CleanSize);
-            DispatherUtilities.DispatcherHelper.BeginInvoke(
+            DispatcherUtilities.DispatcherHelper.BeginInvoke(
                 DispatcherPriority.Send,
                 () => this.cleanedSizeHelper.ReportFinished(false),
                 true);

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using System.Windows;
 
-namespace Alvario.Common.DispatherUtilities
+namespace Alvario.Common.DispatcherUtilities
 {
 	/// <summary>
 	/// Provides utility method for the current application <see cref="Dispatcher"/>.
