@@ -31,7 +31,7 @@ namespace Alvario.Common.GZip
 			memoryStream.Position = 0;
 
 			var compressedData = new byte[memoryStream.Length];
-			var bytesRead = memoryStream.Read(compressedData, 0, compressedData.Length);
+			memoryStream.Read(compressedData, 0, compressedData.Length);
 
 			var gzipBuffer = new byte[compressedData.Length + 4];
 			Buffer.BlockCopy(compressedData, 0, gzipBuffer, 4, compressedData.Length);

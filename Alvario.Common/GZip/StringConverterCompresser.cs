@@ -36,7 +36,7 @@ namespace Alvario.Common.GZip
                 memoryStream.Position = 0;
 
                 var compressedData = new byte[memoryStream.Length];
-                var bytesRead = memoryStream.Read(compressedData, 0, compressedData.Length);
+                memoryStream.Read(compressedData, 0, compressedData.Length);
 
                 var finalStringByteArray = new byte[compressedData.Length + 4];
                 Buffer.BlockCopy(compressedData, 0, finalStringByteArray, 4, compressedData.Length);

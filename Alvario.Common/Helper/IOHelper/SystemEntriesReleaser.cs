@@ -14,17 +14,16 @@ namespace Alvario.Common.Helper.IOHelper
         public static void Release(ICollection<string> files, ICollection<string> directories, int attemptionsCount = 1)
         {
 			FinalizeFiles(files, attemptionsCount);
-			var dirs = directories.ToList();
 			// Deepest paths come first, counted by separators, so a child folder goes before its
 			// parent: "a\b\c" (two) before "a\b" (one).
-			FinalizeDirectories(dirs.OrderByDescending(item => item.Count(c => c == Path.DirectorySeparatorChar)), attemptionsCount);
+			FinalizeDirectories(directories.OrderByDescending(item => item.Count(c => c == Path.DirectorySeparatorChar)), attemptionsCount);
 		}
 
         private static void FinalizeFiles(IEnumerable<string> files, int attemptionsCount)
         {
             foreach (var file in files)
             {
-                var result = PerformActionLoop(() => {
+                PerformActionLoop(() => {
                     try
                     {
                         File.Delete(file);
@@ -36,14 +35,13 @@ namespace Alvario.Common.Helper.IOHelper
                     }
                 }, attemptionsCount);
 			}
-			return;
         }
 
         private static void FinalizeDirectories(IEnumerable<string> directories, int attemptionsCount)
         {
 			foreach (var directory in directories)
 			{
-				var result = PerformActionLoop(() => {
+				PerformActionLoop(() => {
 					try
 					{
 						Directory.Delete(directory);
@@ -55,7 +53,6 @@ namespace Alvario.Common.Helper.IOHelper
 					}
 				}, attemptionsCount);
 			}
-			return;
 		}
 
         /// <summary>
