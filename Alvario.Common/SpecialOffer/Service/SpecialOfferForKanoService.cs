@@ -63,11 +63,11 @@ public class SpecialOfferForKanoService : ISpecialOfferForKanoService
                     !userSettings.CMPCInstallDate.HasValue)
                     return false;
 
-                var showDiscountDate = GetStartShowKanoSurveyDate();
+                var showSurveyDate = GetStartShowKanoSurveyDate();
                 var appLaunchCount = jackManager.GetTotalApplicationLaunches();
 
-                return showDiscountDate.HasValue &&
-                       showDiscountDate <= DateTime.Now &&
+                return showSurveyDate.HasValue &&
+                       showSurveyDate <= DateTime.Now &&
                        countryManager.CheckLocationCountryByList(userSettings.KanoSettings.SpecialOfferForKanoRegions) &&
                        appLaunchCount >= userSettings.KanoSettings.SpecialOfferForKanoMinimumLaunchesCount;
 

@@ -64,9 +64,9 @@ public class ZenmeLioAnniversaryCampaignViewModel : ViewModelBase, IZenmeLioAnni
         }
     }
 
-    private void WatchOurStory(object obj)
+    private void WatchOurStory(object parameter)
     {
-        var isActivated = ConverToBoolean(obj);
+        var isActivated = ConvertToBoolean(parameter);
 
         HelpfulLinkClass.SafeStartBrowserLink(TdsLinks.GetZenmeLioAnniversaryLink());
 
@@ -74,7 +74,7 @@ public class ZenmeLioAnniversaryCampaignViewModel : ViewModelBase, IZenmeLioAnni
         AnalyticsTracker.Current.SendEvent(ScreensAnalytics.MainScreen, CategoryAnalytics.ZenmeLio20AnniversaryCampaign, ActionAnalytics.ZenmeLio20AnniversaryWindowLearnMore, GetActivationEventLabel(isActivated));
     }
 
-    private bool ConverToBoolean(object parameter)
+    private bool ConvertToBoolean(object parameter)
     {
         // A null or non-bool parameter is treated as not activated.
         return parameter is bool && (bool)parameter;

@@ -106,17 +106,17 @@ public class TerminationAlertViewModel : ViewModelBase, ITerminationAlertViewMod
     /// Force-quit is blocked while a skip runs, but skip stays available during a force-quit so the
     /// user can abandon it.
     /// </summary>
-    private bool CanForceQuitAll(object obj)
+    private bool CanForceQuitAll(object parameter)
     {
         return !isTryForceQuitAll && !isTrySkipAll;
     }
 
-    private bool CanSkipAll(object obj)
+    private bool CanSkipAll(object parameter)
     {
         return !isTrySkipAll;
     }
 
-    private async Task ForceQuitAllAction(object obj)
+    private async Task ForceQuitAllAction(object parameter)
     {
         // Set before the try so the finally always resets it and CanExecute is re-raised even if
         // ForceQuit throws.
@@ -177,7 +177,7 @@ public class TerminationAlertViewModel : ViewModelBase, ITerminationAlertViewMod
         (ForceQuitAllCommand as AsyncDelegateCommand)?.RaiseCanExecuteChanged();
     }
 
-    private async Task SkipAllAction(object obj)
+    private async Task SkipAllAction(object parameter)
     {
         // While set, both commands report CanExecute false until the finally clears it.
         isTrySkipAll = true;
