@@ -17,14 +17,13 @@ public class ProcessesBundleInfoToProcessesBundleKeeperFactory
         // occur; an empty list gives no keepers.
         var bundleInfoGroups = processesBundleInfos.GroupBy(item => item.BundleInfoKey);
 
-        var processesBundelsKeepers = new List<IProcessesBundleKeeper>();
+        var processesBundleKeepers = new List<IProcessesBundleKeeper>();
 
-        foreach (var bundleInfo in bundleInfoGroups)
+        foreach (var bundleInfoGroup in bundleInfoGroups)
         {
-            var processesBundleKeeper = new ProcessesBundleKeeper((from item in bundleInfo select item).ToList());
-            processesBundelsKeepers.Add(processesBundleKeeper);
+            processesBundleKeepers.Add(new ProcessesBundleKeeper(bundleInfoGroup.ToList()));
         }
 
-        return processesBundelsKeepers;
+        return processesBundleKeepers;
     }
 }

@@ -109,11 +109,9 @@ namespace Alvario.Common.Uninstall.Parser
                 _cancellationToken.ThrowIfCancellationRequested();
 
                 DirectoryInfo folder = new DirectoryInfo(directories.Dequeue());
-                {
-                    // A folder is yielded before it is read, so an unreadable folder is still
-                    // listed, without its contents.
-                    yield return new LeftoverItemModel(folder.FullName, folder.FullName, true);
-                }
+                // A folder is yielded before it is read, so an unreadable folder is still
+                // listed, without its contents.
+                yield return new LeftoverItemModel(folder.FullName, folder.FullName, true);
 
                 FileInfo[] files;
                 try

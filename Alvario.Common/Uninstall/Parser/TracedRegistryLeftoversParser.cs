@@ -99,9 +99,7 @@ namespace Alvario.Common.Uninstall.Parser
                         }
 
 
-                        var valueExists = RegistryHelper.RegistryValueExists(item.Path, valueNameToSearch);
-
-                        if (valueExists)
+                        if (RegistryHelper.RegistryValueExists(item.Path, valueNameToSearch))
                         {
                             resultList.Add(item);
                         }
@@ -109,9 +107,7 @@ namespace Alvario.Common.Uninstall.Parser
                 else
                 {
                     // is a key
-                    var registryKeyExists = RegistryHelper.RegistryKeyExists(item.Path);
-
-                    if (registryKeyExists)
+                    if (RegistryHelper.RegistryKeyExists(item.Path))
                     {
                         resultList.Add(item);
                     }
@@ -128,38 +124,38 @@ namespace Alvario.Common.Uninstall.Parser
         /// </summary>
         public override IEnumerable<ILeftoverItemModel> PopulateTracedChilds(IEnumerable<ILeftoverItemModel> source)
         {
-            var db = new List<ILeftoverItemModel>();
+            var items = new List<ILeftoverItemModel>();
             foreach (var item in source)
             {
                 if (!item.HasValueName)
                 {
-                    db.AddRange(EnumerateRegistryKeysAndValues(item.Path));
+                    items.AddRange(EnumerateRegistryKeysAndValues(item.Path));
                 }
                 else
                 {
-                    db.Add(item);
+                    items.Add(item);
                 }
             }
 
             // Parent and child keys in the trace produce overlapping subtrees, so items are
             // deduplicated by Id and the first occurrence is kept.
-            db = db.GroupBy(item => item.Id).Select(res => res.First()).ToList();
-            return db;
+            items = items.GroupBy(item => item.Id).Select(res => res.First()).ToList();
+            return items;
         }
 
         private IEnumerable<ILeftoverItemModel> EnumerateRegistryKeysAndValues(string keyToSearch)
         {
             // Breadth-first walk: each dequeued key yields itself, then its values, and then
             // queues its subkeys.
-            Queue<string> backup = new Queue<string>();
-            backup.Enqueue(keyToSearch);
+            Queue<string> keys = new Queue<string>();
+            keys.Enqueue(keyToSearch);
             do
             {
                 _cancellationToken.ThrowIfCancellationRequested();
 
-                keyToSearch = backup.Dequeue();
+                keyToSearch = keys.Dequeue();
 
-                var key = null as RegistryKey;
+                RegistryKey key = null;
 
                 var name = string.Empty;
                 try
@@ -175,7 +171,7 @@ namespace Alvario.Common.Uninstall.Parser
                     // Takes the text after the last backslash, e.g.
                     // "HKEY_CURRENT_USER\Software\Foo" gives "Foo"; without a usable backslash the
                     // whole name is used.
-                    name = index > 0 && index + 1 < longName.Length ? longName.Substring(index + 1) : longName.Substring(0);
+                    name = index > 0 && index + 1 < longName.Length ? longName.Substring(index + 1) : longName;
                     if(key == null)
                         continue;
                 }
@@ -220,11 +216,11 @@ namespace Alvario.Common.Uninstall.Parser
                 {
                     // Child paths are built from the opened key's full name, so they resolve the
                     // same way as the start key.
-                    backup.Enqueue(key + "\\" + subkeyName);
+                    keys.Enqueue(key + "\\" + subkeyName);
                 }
                 key.Dispose();
                 key = null;
-            } while (backup.Count > 0);
+            } while (keys.Count > 0);
         }
     }
 }
