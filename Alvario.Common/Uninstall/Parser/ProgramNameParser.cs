@@ -10,10 +10,10 @@ namespace Alvario.Common.Uninstall.Parser
     {
         public static string ClearProgramName(string programName)
         {
-            string bracketContentPattern = @"\(";
+            string openingBracketPattern = @"\(";
 
             // Заменяем внутреннее содержимое скобок - если программа (nOname v.2.2) до -> (noname) после
-            Regex bracketRegex = new Regex($@"(?<={bracketContentPattern}).*(?=\))", RegexOptions.IgnoreCase);
+            Regex bracketRegex = new Regex($@"(?<={openingBracketPattern}).*(?=\))", RegexOptions.IgnoreCase);
             // Needs at least one separator, so a lone number like "7" isn't matched here.
             Regex versionRegex = new Regex(@"v?(\d+)([\.\-_](\d+))+", RegexOptions.IgnoreCase);
             // Runs before the size pattern, which would cut "64b" out of "64bit" and leave "it".
