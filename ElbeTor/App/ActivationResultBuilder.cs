@@ -10,7 +10,7 @@ using System.Timers;
 namespace App
 {
     /// <summary>
-    /// Turns a Status and server reply into an ActivationResult2; every path ends by writing all
+    /// Turns a Status and server reply into an ActivationResultPrivate; every path ends by writing all
     /// four result fields.
     /// </summary>
     internal class ActivationResultBuilder
@@ -24,13 +24,13 @@ namespace App
         /// response may be null; client and keyInfo are used only for Unset status with a zero
         /// server error and a license present.
         /// </summary>
-        public ActivationResult2 BuildResult(
+        public ActivationResultPrivate BuildResult(
             Status status,
             ServerResponse response,
             Tuple<bool, byte[], byte[]> keyInfo, 
             ActivationClient client)
         {
-            ActivationResult2 result = default(ActivationResult2);
+            ActivationResultPrivate result = default(ActivationResultPrivate);
 
             // Reset first so any field not set below keeps its default, not leftover struct
             // content.

@@ -600,7 +600,7 @@ namespace App
         /// </summary>
         private long RequestActivation(string firstValue, string secondValue, string thirdValue, bool? keepUpToDate = null, int statusCode = 0)
         {
-            ActivationResult2 result = default(ActivationResult2);
+            ActivationResultPrivate result = default(ActivationResultPrivate);
             Logger.Debug(StringTable.Get(10931));
             if (IsOnline)
             {
@@ -644,7 +644,7 @@ namespace App
                     {
                         Logger.Error(StringTable.Get(11384));
                     }
-                    ActivationResult2 built = new ActivationResultBuilder().BuildResult(status, serverResponse, decoded, client);
+                    ActivationResultPrivate built = new ActivationResultBuilder().BuildResult(status, serverResponse, decoded, client);
                     result.LocalError = built.LocalError;
                     result.Message = built.Message;
                     result.ServerError = built.ServerError;
@@ -937,7 +937,7 @@ namespace App
         {
             Logger.Debug(StringTable.Get(11978));
             // A pointer at or below the threshold is rejected before any work is done. Otherwise
-            // it must point to memory laid out as LicenseInfo2.
+            // it must point to memory laid out as TrialType.
             if (trialInfoPointer <= ConstantTable.GetInt32(4476))
             {
                 return ConstantTable.GetInt32(4480) != 0;
@@ -965,7 +965,7 @@ namespace App
                     return ConstantTable.GetInt32(4620) != 0;
                 }
             }
-            LicenseInfo2 trialInfo = (LicenseInfo2)Marshal.PtrToStructure(new IntPtr(trialInfoPointer), typeof(LicenseInfo2));
+            TrialType trialInfo = (TrialType)Marshal.PtrToStructure(new IntPtr(trialInfoPointer), typeof(TrialType));
             TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(ConstantTable.GetInt32(4624), ConstantTable.GetInt32(4628), ConstantTable.GetInt32(4632), ConstantTable.GetInt32(4636), ConstantTable.GetInt32(4640), ConstantTable.GetInt32(4644), ConstantTable.GetInt32(4648), (DateTimeKind)ConstantTable.GetInt32(4652));
             long now = (long)sinceEpoch.TotalSeconds;
             long trialEnd = ConstantTable.GetInt32(4656);

@@ -4,7 +4,7 @@ namespace App
     /// Trial flags and a period value are stored independently, with nothing here keeping only one
     /// flag set.
     /// </summary>
-    internal struct LicenseInfo2
+    internal struct TrialType
     {
         private bool trialDay;
         private bool trialWeek;

@@ -8,7 +8,7 @@ namespace App
     /// Message is held as a zero-terminated UTF-8 copy in unmanaged memory; this struct never frees
     /// it.
     /// </summary>
-    internal struct ActivationResult2
+    internal struct ActivationResultPrivate
     {
         private ElbeTor.DalriTor.API.ServerErrorTypes serverError;
         private ElbeTor.DalriTor.Localization.ErrorTypes localError;
