@@ -701,7 +701,7 @@ namespace App
                 // The activation record is written on both the success and the failure path. The
                 // offline branch below writes its own value, so GetLicenseStatus can tell the
                 // three outcomes apart.
-                LicenseStore.Instance.SaveRecord(StringTable.Get(11614), activated ? StringTable.Get(11629) : StringTable.Get(6048), ConstantTable.GetInt32(4060) != 0);
+                ValueStore.Instance.SaveRecord(StringTable.Get(11614), activated ? StringTable.Get(11629) : StringTable.Get(6048), ConstantTable.GetInt32(4060) != 0);
                 Logger.Debug(StringTable.Get(11632));
                 IntPtr resultPointer = Marshal.AllocHGlobal(Marshal.SizeOf(result));
                 Marshal.StructureToPtr(result, resultPointer, ConstantTable.GetInt32(4064) != 0);
@@ -711,7 +711,7 @@ namespace App
             result.IsValid = ConstantTable.GetInt32(4068) != 0;
             result.LocalError = (ErrorTypes)ConstantTable.GetInt32(4072);
             result.Message = ErrorMessageTable.Instance.GetMessage((ErrorTypes)ConstantTable.GetInt32(4076));
-            LicenseStore.Instance.SaveRecord(StringTable.Get(11614), StringTable.Get(11754), ConstantTable.GetInt32(4080) != 0);
+            ValueStore.Instance.SaveRecord(StringTable.Get(11614), StringTable.Get(11754), ConstantTable.GetInt32(4080) != 0);
             IntPtr offlinePointer = Marshal.AllocHGlobal(Marshal.SizeOf(result));
             Marshal.StructureToPtr(result, offlinePointer, ConstantTable.GetInt32(4084) != 0);
             return offlinePointer.ToInt64();
@@ -720,7 +720,7 @@ namespace App
         private int GetLicenseStatus()
         {
             Logger.Debug(StringTable.Get(11757));
-            Tuple<string, string> record = LicenseStore.Instance.LoadRecord(StringTable.Get(11614));
+            Tuple<string, string> record = ValueStore.Instance.LoadRecord(StringTable.Get(11614));
             // hasLicense comes from the stored record. A failed activation below can override it,
             // but a successful one never sets it back.
             bool hasLicense = !string.Equals(record.Item1, StringTable.Get(6048))
@@ -1051,17 +1051,17 @@ namespace App
 
         private bool SaveRecord(string key, string value)
         {
-            return LicenseStore.Instance.SaveRecord(key, value, ConstantTable.GetInt32(4792) != 0);
+            return ValueStore.Instance.SaveRecord(key, value, ConstantTable.GetInt32(4792) != 0);
         }
 
         private Tuple<string, string> LoadRecord(string key)
         {
-            return LicenseStore.Instance.LoadRecord(key);
+            return ValueStore.Instance.LoadRecord(key);
         }
 
-        private Tuple<string, int> ReadRecord(string key, int index)
+        private Tuple<string, int> IncrementRecord(string key, int days)
         {
-            return LicenseStore.Instance.ReadRecord(key, index);
+            return ValueStore.Instance.IncrementRecord(key, days);
         }
 
         private long GetTrialStart()

@@ -9,7 +9,7 @@ using System.Text;
 
 namespace App
 {
-    internal sealed class LicenseStore
+    internal sealed class ValueStore
     {
         private byte[] recordData;
         public string productId;
@@ -19,9 +19,9 @@ namespace App
         private byte[] ivBytes;
         private readonly byte[] keyIndexMap;
         private readonly byte[] valueIndexMap;
-        private static LicenseStore instance;
+        private static ValueStore instance;
 
-        public Tuple<string, int> ReadRecord(string key, int days)
+        public Tuple<string, int> IncrementRecord(string key, int days)
         {
             Tuple<string, string> f = this.LoadRecord(key);
             int d = 0;
@@ -240,7 +240,7 @@ namespace App
             return new Tuple<string, string>("Trial Expired", "Trial Expired");
         }
 
-        public static LicenseStore Instance
+        public static ValueStore Instance
         {
             get
             {
@@ -248,7 +248,7 @@ namespace App
                 {
                     return instance;
                 }
-                instance = new LicenseStore();
+                instance = new ValueStore();
                 return instance;
             }
         }
