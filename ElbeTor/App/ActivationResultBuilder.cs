@@ -89,7 +89,7 @@ namespace App
                                     // Both checks must pass; && skips the integrity check when key
                                     // verification fails.
                                     if (client.VerifyKeys(DefaultHolder152.Apply(keyInfo), DefaultHolder24.Apply(keyInfo))
-                                        && LicenseStore2.Instance.VerifyIntegrity(response.License.Hash2))
+                                        && LicenseStore.Instance.VerifyIntegrity(response.License.Hash2))
                                     {
                                         isValid = ConstantTable.GetInt(6796) != 0;
                                         // Leaves the switch so the failure assignments below are

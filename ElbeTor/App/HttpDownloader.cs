@@ -657,7 +657,7 @@ namespace App
                                 // Saving a licence clears the trial time stamps. As a result,
                                 // GetTrialDaysLeft and GetTrialPeriod fall back to their empty
                                 // result once activation succeeds.
-                                LicenseStore2.Instance.Save(serverResponse.License);
+                                LicenseStore.Instance.Save(serverResponse.License);
                                 TrialTimeStampStore.Instance.Clear();
                                 result.IsValid = ConstantTable.GetInt32(4004) != 0;
                                 activated = ConstantTable.GetInt32(4008) != 0;
@@ -666,7 +666,7 @@ namespace App
                         case Status.Active:
                             if (built.IsValid)
                             {
-                                LicenseStore2.Instance.Save(serverResponse.License);
+                                LicenseStore.Instance.Save(serverResponse.License);
                                 TrialTimeStampStore.Instance.Clear();
                                 result.IsValid = ConstantTable.GetInt32(4012) != 0;
                                 activated = ConstantTable.GetInt32(4016) != 0;
@@ -874,7 +874,7 @@ namespace App
             Logger.Debug(format, args);
             // The licence is loaded and deserialised again on every call. GetLicenseStatus
             // therefore reads and parses the stored data five times.
-            byte[] data = LicenseStore2.Instance.Load();
+            byte[] data = LicenseStore.Instance.Load();
             if (data == null)
             {
                 return null;

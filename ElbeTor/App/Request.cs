@@ -258,7 +258,7 @@ namespace App
                 // null, so they are left out of the JSON. The action is still set.
                 if (this.status != Status.Unset)
                 {
-                    byte[] stored = LicenseStore2.Instance.Load();
+                    byte[] stored = LicenseStore.Instance.Load();
                     if (stored != null)
                     {
                         LicenseInfo license = JsonConvert.DeserializeObject<LicenseInfo>(TextDecoder.Execute(SharedHolder128.Invoke(), stored));

@@ -432,7 +432,7 @@ namespace App
 					File.WriteAllBytes(path, data);
 					// File access is restricted right after each write. A failure in either step
 					// is only logged and is not rethrown.
-					LicenseStore2.RestrictFileAccess(path);
+					LicenseStore.RestrictFileAccess(path);
 				}
 				catch
 				{

@@ -269,7 +269,7 @@ namespace App
                     string path;
                     path = this.GetDataFilePath(fileName);
                     File.WriteAllBytes(path, data);
-                    LicenseStore2.RestrictFileAccess(path);
+                    LicenseStore.RestrictFileAccess(path);
                 }
                 catch
                 {

@@ -14,18 +14,18 @@ namespace App
     /// <summary>
     /// Reads and writes the protected license file and checks it against this machine.
     /// </summary>
-    internal class LicenseStore2
+    internal class LicenseStore
     {
-        private static LicenseStore2 instance;
+        private static LicenseStore instance;
 
-        public LicenseStore2()
+        public LicenseStore()
         {
         }
 
         private String companyName = Holder1482.Invoke();
         private String productName = RegionSwatch.Invoke();
 
-        public static LicenseStore2 Instance
+        public static LicenseStore Instance
         {
             get
             {
@@ -33,7 +33,7 @@ namespace App
                 {
                     return instance;
                 }
-                instance = new LicenseStore2();
+                instance = new LicenseStore();
                 return instance;
             }
         }
