@@ -10,18 +10,18 @@ namespace App
     /// </summary>
     internal class UpdateInfo
     {
-        private UpdateKind _type;
+        private UpdateKind _kind;
         private Version _version;
 
-        public UpdateKind Type
+        public UpdateKind Kind
         {
             get
             {
-                return _type;
+                return _kind;
             }
             set
             {
-                _type = value;
+                _kind = value;
             }
         }
 
