@@ -612,7 +612,7 @@ namespace App
                 }
                 ActivationClient client = new ActivationClient(firstValue, secondValue, thirdValue, status);
                 client.KeepUpToDate = keepUpToDate;
-                string payload = client.ActivationResponse;
+                string payload = client.RequestPayload;
                 UserAgent = SdkInfo.UserAgent;
                 // This replaces Headers on this instance, so any later request made through the
                 // same downloader also sends the activation headers.

@@ -227,7 +227,7 @@ namespace App
         /// Each read generates a new session key and bundle id, so two reads give different
         /// requests. Only a payload from the same read matches the encrypted key it carries.
         /// </summary>
-        public string ActivationResponse
+        public string RequestPayload
         {
             get
             {
