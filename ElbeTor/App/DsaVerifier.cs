@@ -7,18 +7,18 @@ namespace App
 {
     internal class DsaVerifier
     {
-        private const string KeyMarker1 = "[key-marker-1]";
-        private const string KeyMarker2 = "[key-marker-2]";
-        private const string KeyMarker3 = "[key-marker-3]";
-        private const string KeyMarker4 = "[key-marker-4]";
-        private const string KeyMarker5 = "[key-marker-5]";
+        private const string PemHeader = "-----BEGIN PUBLIC KEY-----";
+        private const string PemFooter = "-----END PUBLIC KEY-----";
+        private const string LineFeed = "\n";
+        private const string CarriageReturn = "\r";
+        private const string Space = " ";
 
         public static bool VerifyFileSignature(string filePath, string signature, string publicKey)
         {
             try
             {
                 byte[] rawData = Convert.FromBase64String(signature);
-                DSAParameters dSAParameters = new DsaPublicKey(Convert.FromBase64String(publicKey.Replace(KeyMarker1, "").Replace(KeyMarker2, "").Replace(KeyMarker3, "").Replace(KeyMarker4, "").Replace(KeyMarker5, ""))).ToParameters();
+                DSAParameters dSAParameters = new DsaPublicKey(Convert.FromBase64String(publicKey.Replace(PemHeader, "").Replace(PemFooter, "").Replace(LineFeed, "").Replace(CarriageReturn, "").Replace(Space, ""))).ToParameters();
 
                 DerReader reader = new DerReader(rawData);
                 reader.ReadSequence();
@@ -48,16 +48,16 @@ namespace App
                 }
 
                 SHA1CryptoServiceProvider sha = new SHA1CryptoServiceProvider();
-                byte[] buf1 = sha.ComputeHash(data);
+                byte[] dataHash = sha.ComputeHash(data);
                 sha.Clear();
 
                 SHA1CryptoServiceProvider sha2 = new SHA1CryptoServiceProvider();
-                byte[] buf2 = sha2.ComputeHash(buf1);
+                byte[] hashOfHash = sha2.ComputeHash(dataHash);
                 sha2.Clear();
 
                 DSASignatureDeformatter df = new DSASignatureDeformatter(dsa);
                 df.SetHashAlgorithm("SHA1");
-                bool result = df.VerifySignature(buf2, signatureBytes);
+                bool result = df.VerifySignature(hashOfHash, signatureBytes);
                 dsa.Clear();
                 return result;
             }
@@ -71,7 +71,7 @@ namespace App
         {
             try
             {
-                DSAParameters dSAParameters = new DsaPublicKey(Convert.FromBase64String(publicKey.Replace(KeyMarker1, "").Replace(KeyMarker2, "").Replace(KeyMarker3, "").Replace(KeyMarker4, "").Replace(KeyMarker5, ""))).ToParameters();
+                DSAParameters dSAParameters = new DsaPublicKey(Convert.FromBase64String(publicKey.Replace(PemHeader, "").Replace(PemFooter, "").Replace(LineFeed, "").Replace(CarriageReturn, "").Replace(Space, ""))).ToParameters();
 
                 return true;
             }
