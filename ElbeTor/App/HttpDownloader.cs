@@ -15,8 +15,6 @@ namespace App
 {
     internal class HttpDownloader
     {
-        private const string ApiHost = "www.vendor.example";
-
         private static string defaultUserAgent;
         private string baseUrl;
         private bool isCancelled;
