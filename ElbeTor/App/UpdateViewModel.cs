@@ -314,8 +314,7 @@ namespace App
 		}
 		private void OnMoreInfo(object parameter)
 		{
-			System.Diagnostics.Process
-				process = WriterHolder.Call(ProtectedHolder59.Invoke(ProtectedHolder54.Invoke(Holder0072.Invoke(updateFeed), ConstantTable.Get(396))));
+			WriterHolder.Call(ProtectedHolder59.Invoke(ProtectedHolder54.Invoke(Holder0072.Invoke(updateFeed), ConstantTable.Get(396))));
 			Holder014.Invoke(window);
 		}
 		/// <summary>
@@ -326,13 +325,11 @@ namespace App
 		{
 			if ((object)Holder0392.Call() != null)
 			{
-				object
-					result = DispatchHolder.Invoke(Holder0332.Invoke(Holder0392.Call()), new System.Action(CloseWindowViaApplication), ObjectArrayCreator.CreateArray(ConstantTable.Get(400)));
+				DispatchHolder.Invoke(Holder0332.Invoke(Holder0392.Call()), new System.Action(CloseWindowViaApplication), ObjectArrayCreator.CreateArray(ConstantTable.Get(400)));
 			}
 			else
 			{
-				object
-					result = DispatchHolder.Invoke(dispatcher, new System.Action(CloseWindowViaOwner), ObjectArrayCreator.CreateArray(ConstantTable.Get(404)));
+				DispatchHolder.Invoke(dispatcher, new System.Action(CloseWindowViaOwner), ObjectArrayCreator.CreateArray(ConstantTable.Get(404)));
 			}
 		}
 		/// <summary>
@@ -363,13 +360,11 @@ namespace App
 						{
 							// The finishing step is queued on the UI dispatcher because it closes
 							// the window and runs code tied to that thread.
-							System.Windows.Threading.DispatcherOperation
-								operation = Holder0192.Invoke(Holder0332.Invoke(Holder0392.Call()), new System.Action(FinishInstallViaApplication), ObjectArrayCreator.CreateArray(ConstantTable.Get(412)));
+							Holder0192.Invoke(Holder0332.Invoke(Holder0392.Call()), new System.Action(FinishInstallViaApplication), ObjectArrayCreator.CreateArray(ConstantTable.Get(412)));
 						}
 						else
 						{
-							System.Windows.Threading.DispatcherOperation
-								operation = Holder0192.Invoke(dispatcher, new System.Action(FinishInstallViaOwner), ObjectArrayCreator.CreateArray(ConstantTable.Get(416)));
+							Holder0192.Invoke(dispatcher, new System.Action(FinishInstallViaOwner), ObjectArrayCreator.CreateArray(ConstantTable.Get(416)));
 						}
 					}
 					else
@@ -440,10 +435,6 @@ namespace App
 		/// </summary>
 		private void ShowReleaseNotes(ElbeTor.TormeBex.RSS.XMLRss feed)
 		{
-			// Captured so the local handler sets properties on this instance from the event
-			// callback.
-			var
-				owner = this;
 			InstanceHolder087.Invoke(updatesFramework, OnReleaseNotesDownloaded);
 			Holder108.Invoke(updatesFramework, ProtectedHolder13.Invoke(ProtectedHolder54.Invoke(Holder0072.Invoke(feed), ConstantTable.Get(456))));
 			RadioPalette.Call(this, SingletonHolder46.Call(SharedHolder011.Invoke(CursorSwatch.Call()), Holder0932.Invoke(feed), Holder011.Invoke(ProtectedHolder54.Invoke(Holder0072.Invoke(feed), ConstantTable.Get(460))), Holder0482.Call()));
@@ -459,11 +450,11 @@ namespace App
 			{
 				if (!StringChecker.Call(SingletonHolder019.Invoke(e)))
 				{
-					InstanceHolder121.Call(owner, SingletonHolder019.Invoke(e));
+					InstanceHolder121.Call(this, SingletonHolder019.Invoke(e));
 				}
 				else
 				{
-					SharedHolder132.Call(owner, ProtectedHolder13.Invoke(ProtectedHolder54.Invoke(Holder0072.Invoke(feed), ConstantTable.Get(9884))));
+					SharedHolder132.Call(this, ProtectedHolder13.Invoke(ProtectedHolder54.Invoke(Holder0072.Invoke(feed), ConstantTable.Get(9884))));
 				}
 			}
 		}
