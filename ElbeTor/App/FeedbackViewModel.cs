@@ -48,7 +48,7 @@ namespace App
         /// Replaced by the window's dispatcher in the constructor. Completion and warning callbacks
         /// marshal through it when no WPF Application exists.
         /// </summary>
-        private Dispatcher dsp = Dispatcher.CurrentDispatcher;
+        private Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
         private bool sentInBackground;
         private bool isClosing;
@@ -64,7 +64,7 @@ namespace App
         /// The only instance whose completion event is handled and whose Cancel is called. The one
         /// created in the constructor only supplies system info, logs and preferences.
         /// </summary>
-        private FeedbackFramework fbf = new FeedbackFramework();
+        private FeedbackFramework feedbackFramework = new FeedbackFramework();
         private FeedbackTypes feedbackType;
         private int ratingLevel;
         /// <summary>
@@ -597,9 +597,9 @@ namespace App
         {
             currentWindow = window;
 
-            dsp = currentWindow.Dispatcher;
+            dispatcher = currentWindow.Dispatcher;
 
-            fbf.SendFeedbackCompleted += new EventHandler<SendFeedbackCompletedEventArgs>(FeedbackForm_OnSendFeedbackCompleted);
+            feedbackFramework.SendFeedbackCompleted += new EventHandler<SendFeedbackCompletedEventArgs>(FeedbackForm_OnSendFeedbackCompleted);
 
             if (Application.Current != null)
             {
@@ -666,7 +666,7 @@ namespace App
                     return;
                 }
 
-                dsp.Invoke(new Action(() => currentWindow.Close()));
+                dispatcher.Invoke(new Action(() => currentWindow.Close()));
                 return;
             }
 
@@ -696,7 +696,7 @@ namespace App
                     return;
                 }
 
-                dsp.Invoke(new Action(ShowSendFailedDialog));
+                dispatcher.Invoke(new Action(ShowSendFailedDialog));
                 return;
             }
 
@@ -709,12 +709,12 @@ namespace App
                 return;
             }
 
-            dsp.Invoke(new Action(() => currentWindow.Close()));
+            dispatcher.Invoke(new Action(() => currentWindow.Close()));
         }
 
         private void MainWindow_Closing(object sender, CancelEventArgs e)
         {
-            fbf.Cancel();
+            feedbackFramework.Cancel();
         }
 
         void loadingTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -799,7 +799,7 @@ namespace App
                 errorMessageBox.PrimaryButtonText = Resources.GetResource("Retry");
                 errorMessageBox.SecondaryButtonText = Resources.GetResource("Continue");
 
-                bool? dlgResult = errorMessageBox.ShowDialog();
+                errorMessageBox.ShowDialog();
                 if (errorMessageBox.Result == MessageBoxResult.Yes)
                 {
                     return;
@@ -822,7 +822,7 @@ namespace App
                             MessageBoxImage.Warning);
                 errorMessageBox.PrimaryButtonText = Resources.GetResource("Retry");
 
-                bool? dlgResult = errorMessageBox.ShowDialog();
+                errorMessageBox.ShowDialog();
                 return;
             }
 
@@ -834,7 +834,7 @@ namespace App
             IsSending = true;
             loadingTimer.Start();
 
-            fbf.SendFeedback(UserName,
+            feedbackFramework.SendFeedback(UserName,
                                     UserEmail,
                                     FeedbackText,
                                     SystemInfo,
@@ -985,7 +985,7 @@ namespace App
                 return;
             }
 
-            dsp.Invoke(new Action(ShowFormDataWarning));
+            dispatcher.Invoke(new Action(ShowFormDataWarning));
         }
 
         private static void ShowFormDataWarning()
@@ -997,7 +997,7 @@ namespace App
                         MessageBoxImage.Warning);
             warningMessageBox.PrimaryButtonText = Resources.GetResource("OK");
 
-            bool? dlgResult = warningMessageBox.ShowDialog();
+            warningMessageBox.ShowDialog();
         }
 
         private void ShowSendFailedDialog()
@@ -1011,7 +1011,7 @@ namespace App
             errorMessageBox.SecondaryButtonText = Resources.GetResource("SaveForm");
             errorMessageBox.CancelButtonText = Resources.GetResource("Cancel");
 
-            bool? dlgResult = errorMessageBox.ShowDialog();
+            errorMessageBox.ShowDialog();
             MessageBoxResult result = errorMessageBox.Result;
 
             switch (result)
@@ -1089,7 +1089,7 @@ namespace App
                                     MessageBoxImage.Warning);
                         errorMessageBox.PrimaryButtonText = Resources.GetResource("OK");
 
-                        bool? dlgResult = errorMessageBox.ShowDialog();
+                        errorMessageBox.ShowDialog();
                     }
                 }
             }
@@ -1152,7 +1152,7 @@ namespace App
             {
                 // Abort Feedback sending
                 sendingAborted = true;
-                fbf.Cancel();
+                feedbackFramework.Cancel();
             }
 
             CloseForm(true, false);
