@@ -238,48 +238,45 @@ namespace App
 			{
 				random.GetBytes(data);
 			}
-			string str = "";
+			string randomHex = "";
 			foreach (byte b in data)
 			{
-				str += b.ToString(StringTable.Get(15586));
+				randomHex += b.ToString(StringTable.Get(15586));
 			}
-			byte[] bytes = SharedHolder128.GetEncoding().GetBytes(str);
-			string text = nowTime.ToString();
-			string text2 = time.ToString();
-			int len = text.Length;
-			string lenText = len.ToString(StringTable.Get(15586));
-			len = text2.Length;
-			string lenText2 = len.ToString(StringTable.Get(15586));
+			byte[] bytes = SharedHolder128.GetEncoding().GetBytes(randomHex);
+			string stampDigits = nowTime.ToString();
+			string periodDigits = time.ToString();
+			string stampLengthHex = stampDigits.Length.ToString(StringTable.Get(15586));
+			string periodLengthHex = periodDigits.Length.ToString(StringTable.Get(15586));
 			// Two hex characters for each digit-string length go to fixed slots; the decoders read
 			// those same slots back with the same base.
-			bytes[ConstantTable.GetInt32(7028)] = (byte)lenText2[ConstantTable.GetInt32(7032)];
-			bytes[ConstantTable.GetInt32(7036)] = (byte)lenText2[ConstantTable.GetInt32(7040)];
-			bytes[ConstantTable.GetInt32(7044)] = (byte)lenText[ConstantTable.GetInt32(7048)];
-			bytes[ConstantTable.GetInt32(7052)] = (byte)lenText[ConstantTable.GetInt32(7056)];
-			for (int j = 0; j < text.Length; j++)
+			bytes[ConstantTable.GetInt32(7028)] = (byte)periodLengthHex[ConstantTable.GetInt32(7032)];
+			bytes[ConstantTable.GetInt32(7036)] = (byte)periodLengthHex[ConstantTable.GetInt32(7040)];
+			bytes[ConstantTable.GetInt32(7044)] = (byte)stampLengthHex[ConstantTable.GetInt32(7048)];
+			bytes[ConstantTable.GetInt32(7052)] = (byte)stampLengthHex[ConstantTable.GetInt32(7056)];
+			for (int j = 0; j < stampDigits.Length; j++)
 			{
 				// Digit positions come from the two maps. The maps must have at least as many
 				// entries as the longest decimal long, and they must not overlap the length or
 				// hash slots.
-				bytes[this._BinaryMapBack[j]] = (byte)text[j];
+				bytes[this._BinaryMapBack[j]] = (byte)stampDigits[j];
 			}
-			for (int k = 0; k < text2.Length; k++)
+			for (int k = 0; k < periodDigits.Length; k++)
 			{
-				bytes[this._BinaryMap[k]] = (byte)text2[k];
+				bytes[this._BinaryMap[k]] = (byte)periodDigits[k];
 			}
 			// The hash covers a fixed range of the buffer. Its hex text is written after that
 			// range so the stored hash is not part of the hashed bytes.
 			byte[] hash = CacheHolder.CreateHashAlgorithm().ComputeHash(bytes, ConstantTable.GetInt32(7076), ConstantTable.GetInt32(7080));
 			StringBuilder stringBuilder = new StringBuilder();
-			for (int num = 0; num < hash.Length; num++)
+			for (int i = 0; i < hash.Length; i++)
 			{
-				stringBuilder.Append(hash[num].ToString(StringTable.Get(6435)));
+				stringBuilder.Append(hash[i].ToString(StringTable.Get(6435)));
 			}
-			string s = stringBuilder.ToString();
-			byte[] hashBytes = SharedHolder128.GetEncoding().GetBytes(s);
-			for (int num2 = 0; num2 < hashBytes.Length; num2++)
+			byte[] hashBytes = SharedHolder128.GetEncoding().GetBytes(stringBuilder.ToString());
+			for (int i = 0; i < hashBytes.Length; i++)
 			{
-				bytes[ConstantTable.GetInt32(7096) + num2] = hashBytes[num2];
+				bytes[ConstantTable.GetInt32(7096) + i] = hashBytes[i];
 			}
 			string hexText = this.HexToString(SharedHolder128.GetEncoding().GetString(bytes));
 			// The passphrase is derived from the machine SID. Records written on one machine
@@ -387,25 +384,25 @@ namespace App
 					return new Tuple<long, long>(ConstantTable.GetInt32(7208), ConstantTable.GetInt32(7212));
 				}
 				AesEncryptor.Instance.Passphrase = InstanceHolder100.ToText(MachineIdentity.MachineSid).Replace(StringTable.Get(412), "").Substring(ConstantTable.GetInt32(7216), ConstantTable.GetInt32(7220));
-				byte[] array = StreamUtil.ReadAllBytes(AesEncryptor.Instance.Encrypt(StreamUtil.ToStream(paddedData)), ConstantTable.GetInt32(7224) != 0);
-				string value = this.ToHexString(SharedHolder128.GetEncoding().GetString(array));
-				byte[] array2 = SharedHolder128.GetEncoding().GetBytes(value);
-				int periodLength = Convert.ToInt32(((char)array2[ConstantTable.GetInt32(7228)]).ToString() + ((char)array2[ConstantTable.GetInt32(7232)]).ToString(), ConstantTable.GetInt32(7236));
-				string text = "";
-				int stampLength = Convert.ToInt32(((char)array2[ConstantTable.GetInt32(7240)]).ToString() + ((char)array2[ConstantTable.GetInt32(7244)]).ToString(), ConstantTable.GetInt32(7248));
-				string text2 = "";
+				byte[] decrypted = StreamUtil.ReadAllBytes(AesEncryptor.Instance.Encrypt(StreamUtil.ToStream(paddedData)), ConstantTable.GetInt32(7224) != 0);
+				string recordText = this.ToHexString(SharedHolder128.GetEncoding().GetString(decrypted));
+				byte[] record = SharedHolder128.GetEncoding().GetBytes(recordText);
+				int periodLength = Convert.ToInt32(((char)record[ConstantTable.GetInt32(7228)]).ToString() + ((char)record[ConstantTable.GetInt32(7232)]).ToString(), ConstantTable.GetInt32(7236));
+				string periodDigits = "";
+				int stampLength = Convert.ToInt32(((char)record[ConstantTable.GetInt32(7240)]).ToString() + ((char)record[ConstantTable.GetInt32(7244)]).ToString(), ConstantTable.GetInt32(7248));
+				string stampDigits = "";
 				for (int i = 0; i < periodLength; i++)
 				{
-					text += ((char)array2[this._BinaryMap[i]]).ToString();
+					periodDigits += ((char)record[this._BinaryMap[i]]).ToString();
 				}
 				for (int j = 0; j < stampLength; j++)
 				{
-					text2 += ((char)array2[this._BinaryMapBack[j]]).ToString();
+					stampDigits += ((char)record[this._BinaryMapBack[j]]).ToString();
 				}
 				// Item1 is the value from the _BinaryMapBack positions and Item2 the value from
 				// the _BinaryMap positions, matching where SaveData placed its first and second
 				// arguments.
-				result = new Tuple<long, long>(Convert.ToInt64(text2), Convert.ToInt64(text));
+				result = new Tuple<long, long>(Convert.ToInt64(stampDigits), Convert.ToInt64(periodDigits));
 			}
 			catch
 			{
@@ -491,13 +488,13 @@ namespace App
 		private string HexToString(string hexText)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			int num = 0;
+			int index = 0;
 			// Walks the text in fixed-width hex pairs. A trailing fragment shorter than one step
 			// is ignored.
-			while (num <= hexText.Length - ConstantTable.GetInt32(7308))
+			while (index <= hexText.Length - ConstantTable.GetInt32(7308))
 			{
-				stringBuilder.Append(Convert.ToChar(byte.Parse(hexText.Substring(num, ConstantTable.GetInt32(7296)), NumberStyles.HexNumber)).ToString());
-				num += ConstantTable.GetInt32(7304);
+				stringBuilder.Append(Convert.ToChar(byte.Parse(hexText.Substring(index, ConstantTable.GetInt32(7296)), NumberStyles.HexNumber)).ToString());
+				index += ConstantTable.GetInt32(7304);
 			}
 			return stringBuilder.ToString();
 		}
@@ -505,9 +502,9 @@ namespace App
 		private string ToHexString(string text)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			for (int num = 0; num < text.Length; num++)
+			for (int i = 0; i < text.Length; i++)
 			{
-				byte value = Convert.ToByte(text[num]);
+				byte value = Convert.ToByte(text[i]);
 				stringBuilder.Append(value.ToString(StringTable.Get(15586)));
 			}
 			return stringBuilder.ToString();
@@ -523,22 +520,22 @@ namespace App
 					return this.CreateDefaultTimestamp();
 				}
 				AesEncryptor.Instance.Passphrase = InstanceHolder100.ToText(MachineIdentity.MachineSid).Replace(StringTable.Get(412), "").Substring(ConstantTable.GetInt32(7320), ConstantTable.GetInt32(7324));
-				byte[] array = StreamUtil.ReadAllBytes(AesEncryptor.Instance.Encrypt(StreamUtil.ToStream(paddedData)), ConstantTable.GetInt32(7328) != 0);
-				string value = this.ToHexString(SharedHolder128.GetEncoding().GetString(array));
-				byte[] array2 = SharedHolder128.GetEncoding().GetBytes(value);
-				int periodLength = Convert.ToInt32(((char)array2[ConstantTable.GetInt32(7332)]).ToString() + ((char)array2[ConstantTable.GetInt32(7336)]).ToString(), ConstantTable.GetInt32(7340));
-				string text = "";
-				int stampLength = Convert.ToInt32(((char)array2[ConstantTable.GetInt32(7344)]).ToString() + ((char)array2[ConstantTable.GetInt32(7348)]).ToString(), ConstantTable.GetInt32(7352));
-				string text2 = "";
+				byte[] decrypted = StreamUtil.ReadAllBytes(AesEncryptor.Instance.Encrypt(StreamUtil.ToStream(paddedData)), ConstantTable.GetInt32(7328) != 0);
+				string recordText = this.ToHexString(SharedHolder128.GetEncoding().GetString(decrypted));
+				byte[] record = SharedHolder128.GetEncoding().GetBytes(recordText);
+				int periodLength = Convert.ToInt32(((char)record[ConstantTable.GetInt32(7332)]).ToString() + ((char)record[ConstantTable.GetInt32(7336)]).ToString(), ConstantTable.GetInt32(7340));
+				string periodDigits = "";
+				int stampLength = Convert.ToInt32(((char)record[ConstantTable.GetInt32(7344)]).ToString() + ((char)record[ConstantTable.GetInt32(7348)]).ToString(), ConstantTable.GetInt32(7352));
+				string stampDigits = "";
 				for (int i = 0; i < periodLength; i++)
 				{
-					text += ((char)array2[this._BinaryMap[i]]).ToString();
+					periodDigits += ((char)record[this._BinaryMap[i]]).ToString();
 				}
 				for (int j = 0; j < stampLength; j++)
 				{
-					text2 += ((char)array2[this._BinaryMapBack[j]]).ToString();
+					stampDigits += ((char)record[this._BinaryMapBack[j]]).ToString();
 				}
-				result = new Tuple<long, long>(Convert.ToInt64(text2), Convert.ToInt64(text));
+				result = new Tuple<long, long>(Convert.ToInt64(stampDigits), Convert.ToInt64(periodDigits));
 			}
 			catch
 			{
@@ -568,10 +565,10 @@ namespace App
 					return ConstantTable.GetInt32(7380) != 0;
 				}
 				AesEncryptor.Instance.Passphrase = InstanceHolder100.ToText(MachineIdentity.MachineSid).Replace(StringTable.Get(412), "").Substring(ConstantTable.GetInt32(7384), ConstantTable.GetInt32(7388));
-				byte[] array = StreamUtil.ReadAllBytes(AesEncryptor.Instance.Encrypt(StreamUtil.ToStream(bytes)), ConstantTable.GetInt32(7392) != 0);
-				string value = this.ToHexString(SharedHolder128.GetEncoding().GetString(array));
-				byte[] array2 = SharedHolder128.GetEncoding().GetBytes(value);
-				if (array2.Length != ConstantTable.GetInt32(7396))
+				byte[] decrypted = StreamUtil.ReadAllBytes(AesEncryptor.Instance.Encrypt(StreamUtil.ToStream(bytes)), ConstantTable.GetInt32(7392) != 0);
+				string recordText = this.ToHexString(SharedHolder128.GetEncoding().GetString(decrypted));
+				byte[] record = SharedHolder128.GetEncoding().GetBytes(recordText);
+				if (record.Length != ConstantTable.GetInt32(7396))
 				{
 					return ConstantTable.GetInt32(7400) != 0;
 				}
@@ -579,7 +576,7 @@ namespace App
 				try
 				{
 					byte[] storedHash = new byte[ConstantTable.GetInt32(7408)];
-					Array.Copy(array2, ConstantTable.GetInt32(7412), storedHash, ConstantTable.GetInt32(7416), ConstantTable.GetInt32(7420));
+					Array.Copy(record, ConstantTable.GetInt32(7412), storedHash, ConstantTable.GetInt32(7416), ConstantTable.GetInt32(7420));
 					string hashText = this.HexToString(SharedHolder128.GetEncoding().GetString(storedHash));
 					byte[] expected = new byte[ConstantTable.GetInt32(7424)];
 					// Only the first part of the hash is compared, as many bytes as the loop bound
@@ -588,7 +585,7 @@ namespace App
 					{
 						expected[i] = Convert.ToByte(hashText[i]);
 					}
-					byte[] actual = CacheHolder.CreateHashAlgorithm().ComputeHash(array2, ConstantTable.GetInt32(7440), ConstantTable.GetInt32(7444));
+					byte[] actual = CacheHolder.CreateHashAlgorithm().ComputeHash(record, ConstantTable.GetInt32(7440), ConstantTable.GetInt32(7444));
 					for (int j = 0; j < ConstantTable.GetInt32(7456); j++)
 					{
 						result &= (expected[j] == actual[j]);
@@ -661,22 +658,22 @@ namespace App
 		/// </summary>
 		private byte[] LoadFromFile(string fileName)
 		{
-			byte[] array = new byte[0];
+			byte[] data = new byte[0];
 			FileInfo fileInfo = new FileInfo(this.ConfigFilePath(fileName));
 			if (fileInfo.Exists)
 			{
 				FileStream fileStream = new FileStream(this.ConfigFilePath(fileName), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 				try
 				{
-					array = new byte[fileStream.Length];
-					fileStream.Read(array, 0, array.Length);
+					data = new byte[fileStream.Length];
+					fileStream.Read(data, 0, data.Length);
 				}
 				finally
 				{
 					fileStream.Dispose();
 				}
 			}
-			return array;
+			return data;
 		}
 
 		/// <summary>
@@ -685,22 +682,22 @@ namespace App
 		/// </summary>
 		private bool IsProtectedInPrimary(string registryKeyName, string fileName)
 		{
-			byte[] array = this.LoadFromFile(fileName);
-			byte[] array2 = this.LoadFromRegistry(registryKeyName);
-			bool flag = this.IsDataValid(array);
-			bool flag2 = this.IsDataValid(array2);
-			if (flag && flag2)
+			byte[] fileData = this.LoadFromFile(fileName);
+			byte[] registryData = this.LoadFromRegistry(registryKeyName);
+			bool fileValid = this.IsDataValid(fileData);
+			bool registryValid = this.IsDataValid(registryData);
+			if (fileValid && registryValid)
 			{
 				return ConstantTable.GetInt32(7580) != 0;
 			}
-			if (!flag && flag2)
+			if (!fileValid && registryValid)
 			{
-				this._WriteToFile(array2, fileName, ConstantTable.GetInt32(7588) != 0);
+				this._WriteToFile(registryData, fileName, ConstantTable.GetInt32(7588) != 0);
 				return ConstantTable.GetInt32(7592) != 0;
 			}
-			if (flag && !flag2)
+			if (fileValid && !registryValid)
 			{
-				this._WriteToReg(registryKeyName, array);
+				this._WriteToReg(registryKeyName, fileData);
 				return ConstantTable.GetInt32(7596) != 0;
 			}
 			return ConstantTable.GetInt32(7600) != 0;
@@ -719,12 +716,12 @@ namespace App
 				{
 					return ConstantTable.GetInt32(7612) != 0;
 				}
-				long item = tuple.Item1;
+				long trialEnd = tuple.Item1;
 				long now = this.GetNowMilliseconds();
 				// Item1 of the timestamp pair is treated as an end point, and Item2 is subtracted
 				// from it to get the start; remaining time is measured against the current clock.
-				long remained = item - now;
-				long elapsed = item - tuple.Item2;
+				long remained = trialEnd - now;
+				long elapsed = trialEnd - tuple.Item2;
 				// When the stored start lies ahead of the current clock, the remaining time is
 				// derived from the gap scaled by two table constants rather than from a plain
 				// subtraction, so moving the clock back does not extend the trial.
@@ -760,22 +757,22 @@ namespace App
 			{
 				return ConstantTable.GetInt32(7676);
 			}
-			long num = this.GetNowMilliseconds();
+			long now = this.GetNowMilliseconds();
 			result = tuple.Item1;
-			long item = tuple.Item2;
+			long lastSaved = tuple.Item2;
 			// A last-saved time later than now means the clock went backwards, so the remaining
 			// time is reduced by the scaled gap instead of being increased.
-			if (item > num)
+			if (lastSaved > now)
 			{
-				double num2 = Convert.ToDouble((item - num) / ConstantTable.GetInt64(7680));
-				result = Convert.ToInt64(tuple.Item1 - num2 * ConstantTable.GetInt64(7688));
+				double days = Convert.ToDouble((lastSaved - now) / ConstantTable.GetInt64(7680));
+				result = Convert.ToInt64(tuple.Item1 - days * ConstantTable.GetInt64(7688));
 			}
 			else
 			{
 				// Normal path: the remaining time shrinks by exactly the time passed since the
 				// last save.
-				long num3 = num - item;
-				result = tuple.Item1 - num3;
+				long elapsed = now - lastSaved;
+				result = tuple.Item1 - elapsed;
 			}
 			if (result < ConstantTable.GetInt32(7696))
 			{
@@ -783,7 +780,7 @@ namespace App
 			}
 			// The result is stored with the current time on every check, so each later check only
 			// subtracts the time passed since this one.
-			this.SaveData(result, num, this.ProtectedRegistryKey, this.ProtectedFileName, ConstantTable.GetInt32(7704) != 0);
+			this.SaveData(result, now, this.ProtectedRegistryKey, this.ProtectedFileName, ConstantTable.GetInt32(7704) != 0);
 			// The timer is rearmed after each check; a remaining time at or below the threshold
 			// stops it instead.
 			this._RestartTimerForWeekTrial(result);
