@@ -23,29 +23,22 @@ namespace App
 
         public Tuple<string, int> IncrementRecord(string key, int days)
         {
-            Tuple<string, string> f = this.LoadRecord(key);
-            int d = 0;
-            bool e = f.Item1 == "Trial Expired";
-            if (e)
+            Tuple<string, string> record = this.LoadRecord(key);
+            int total = 0;
+            if (record.Item1 == "Trial Expired")
             {
-                bool b;
-                b = int.TryParse(f.Item2, out d);
-                if (b)
+                if (int.TryParse(record.Item2, out total))
                 {
-                    d += days;
-                    bool c;
-                    c = this.SaveRecord(key, d.ToString(), ConstantTable.Get(7776) != 0);
-                    if (c)
+                    total += days;
+                    if (this.SaveRecord(key, total.ToString(), ConstantTable.Get(7776) != 0))
                     {
-                        return new Tuple<string, int>(key, d);
+                        return new Tuple<string, int>(key, total);
                     }
                 }
             }
             else
             {
-                bool a;
-                a = this.SaveRecord(key, days.ToString(), ConstantTable.Get(7780) != 0);
-                if (a)
+                if (this.SaveRecord(key, days.ToString(), ConstantTable.Get(7780) != 0))
                 {
                     return new Tuple<string, int>(key, days);
                 }
@@ -55,95 +48,53 @@ namespace App
 
         public bool SaveRecord(string key, string value, bool overwrite = false)
         {
-            bool a;
             try
             {
-                string hex;
-                hex = this.GetFileName(key);
-                string valueName;
-                valueName = this.GetValueName(key);
-                byte[] initVector;
-                initVector = new byte[15];
-                new RNGCryptoServiceProvider().GetBytes(initVector);
-                string password;
-                password = "";
-                byte[] b;
-                b = initVector;
-                int c;
-                c = 0;
-                while ((c < b.Length))
+                string fileName = this.GetFileName(key);
+                string valueName = this.GetValueName(key);
+                byte[] randomBytes = new byte[15];
+                new RNGCryptoServiceProvider().GetBytes(randomBytes);
+                string randomHex = "";
+                foreach (byte randomByte in randomBytes)
                 {
-                    byte b5;
-                    b5 = b[c];
-                    password = password + b5.ToString("x2");
-                    c = (c + 1);
+                    randomHex = randomHex + randomByte.ToString("x2");
                 }
-                byte[] rgbKey;
-                rgbKey = ASCIIEncoding.ASCII.GetBytes(password);
-                string runId;
-                runId = key;
-                string expireDate;
-                expireDate = value;
-                int mask;
-                mask = runId.Length;
-                string runIdhashHex;
-                runIdhashHex = mask.ToString("x2");
-                mask = expireDate.Length;
-                string expireDatehashHex;
-                expireDatehashHex = mask.ToString("x2");
-                rgbKey[4] = (byte)expireDatehashHex[ConstantTable.Get(7804)];
-                rgbKey[5] = (byte)expireDatehashHex[ConstantTable.Get(7812)];
-                rgbKey[6] = (byte)runIdhashHex[ConstantTable.Get(7820)];
-                rgbKey[7] = (byte)runIdhashHex[ConstantTable.Get(7828)];
-                int i;
-                i = 8;
-                while ((i < runId.Length))
+                byte[] record = ASCIIEncoding.ASCII.GetBytes(randomHex);
+                string keyLengthHex = key.Length.ToString("x2");
+                string valueLengthHex = value.Length.ToString("x2");
+                record[4] = (byte)valueLengthHex[ConstantTable.Get(7804)];
+                record[5] = (byte)valueLengthHex[ConstantTable.Get(7812)];
+                record[6] = (byte)keyLengthHex[ConstantTable.Get(7820)];
+                record[7] = (byte)keyLengthHex[ConstantTable.Get(7828)];
+                for (int i = 8; i < key.Length; i += 10)
                 {
-                    rgbKey[((int)this.keyIndexMap[i])] = (byte)Convert.ToInt32(runId[i]);
-                    i = (i + 10);
+                    record[this.keyIndexMap[i]] = (byte)Convert.ToInt32(key[i]);
                 }
-                int j;
-                j = 9;
-                while ((j < expireDate.Length))
+                for (int j = 9; j < value.Length; j += 10)
                 {
-                    rgbKey[((int)this.valueIndexMap[j])] = (byte)Convert.ToInt32(expireDate[j]);
-                    j = (j + 10);
+                    record[this.valueIndexMap[j]] = (byte)Convert.ToInt32(value[j]);
                 }
-                byte[] rgbIV;
-                rgbIV = MD5.Create().ComputeHash(rgbKey, 7, 8);
-                StringBuilder sb;
-                sb = new StringBuilder();
-                int k;
-                k = 9;
-                while ((k < rgbIV.Length))
+                byte[] hash = MD5.Create().ComputeHash(record, 7, 8);
+                StringBuilder sb = new StringBuilder();
+                for (int k = 9; k < hash.Length; k += 10)
                 {
-                    sb.Append(rgbIV[k].ToString("X2"));
-                    k = (k + 10);
+                    sb.Append(hash[k].ToString("X2"));
                 }
-                string hashKey;
-                hashKey = sb.ToString();
-                byte[] rgbIV2;
-                rgbIV2 = ASCIIEncoding.ASCII.GetBytes(hashKey);
-                int m;
-                m = 0;
-                while ((m < rgbIV2.Length))
+                byte[] hashBytes = ASCIIEncoding.ASCII.GetBytes(sb.ToString());
+                for (int m = 0; m < hashBytes.Length; m++)
                 {
-                    rgbKey[12 + m] = rgbIV2[m];
-                    m = (m + 1);
+                    record[12 + m] = hashBytes[m];
                 }
-                string hashkey;
-                hashkey = ASCIIEncoding.ASCII.GetString(rgbKey);
+                string recordText = ASCIIEncoding.ASCII.GetString(record);
                 AesEncryptor.Instance.Passphrase = MachineIdentity.MachineSid.ToString().Replace(StringTable.Get(412), "").Substring(ConstantTable.Get(7876), ConstantTable.Get(7880));
-                byte[] data;
-                data = StreamUtil.ReadAll(AesEncryptor.Instance.Decrypt(StreamUtil.ToStream(hashkey, TextEncodingHolder115.TextEncoding)), ConstantTable.Get(7884) != 0);
-                this.SaveData(data, valueName, hex, overwrite);
-                a = true;
+                byte[] data = StreamUtil.ReadAll(AesEncryptor.Instance.Decrypt(StreamUtil.ToStream(recordText, TextEncodingHolder115.TextEncoding)), ConstantTable.Get(7884) != 0);
+                this.SaveData(data, valueName, fileName, overwrite);
+                return true;
             }
             catch (Exception)
             {
-                a = false;
+                return false;
             }
-            return a;
         }
 
         public Tuple<string, string> LoadRecord(string key)
