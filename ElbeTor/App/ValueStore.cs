@@ -390,9 +390,7 @@ namespace App
             Tuple<string, string> result;
             try
             {
-                bool flag;
-                flag = this.ValidateRecord(record);
-                if (flag)
+                if (this.ValidateRecord(record))
                 {
                     AesEncryptor.Instance.Passphrase = MachineIdentity.MachineSid.ToString().Replace(StringTable.Get(412), "").Substring(ConstantTable.Get(8004), ConstantTable.Get(8008));
                     byte[] array;
@@ -403,37 +401,33 @@ namespace App
                     rgbIV = ASCIIEncoding.ASCII.GetBytes(hashkey);
                     char c = (char)rgbIV[0];
                     char c2 = (char)rgbIV[1];
-                    int num;
-                    num = Convert.ToInt32(c.ToString() + c2.ToString(), ConstantTable.Get(8024));
-                    string b;
-                    b = "";
+                    int valueLength;
+                    valueLength = Convert.ToInt32(c.ToString() + c2.ToString(), ConstantTable.Get(8024));
+                    string value;
+                    value = "";
                     c = (char)rgbIV[2];
                     c2 = (char)rgbIV[3];
-                    int num2;
-                    num2 = Convert.ToInt32(c.ToString() + c2.ToString(), ConstantTable.Get(8036));
-                    string str;
-                    str = "";
+                    int keyLength;
+                    keyLength = Convert.ToInt32(c.ToString() + c2.ToString(), ConstantTable.Get(8036));
+                    string key;
+                    key = "";
                     int i;
                     i = 4;
-                    while (i < num)
+                    while (i < valueLength)
                     {
-                        string b5;
-                        b5 = b;
                         c2 = (char)rgbIV[(int)this.valueIndexMap[i]];
-                        b = b5 + c2.ToString();
+                        value = value + c2.ToString();
                         i += 2;
                     }
                     int k;
                     k = 5;
-                    while (k < num2)
+                    while (k < keyLength)
                     {
-                        string b6;
-                        b6 = str;
                         c2 = (char)rgbIV[(int)this.keyIndexMap[k]];
-                        str = b6 + c2.ToString();
+                        key = key + c2.ToString();
                         k += 2;
                     }
-                    result = new Tuple<string, string>(str, b);
+                    result = new Tuple<string, string>(key, value);
                 }
                 else
                 {
@@ -460,16 +454,14 @@ namespace App
                 hashkey = ASCIIEncoding.ASCII.GetString(array);
                 byte[] rgbIV;
                 rgbIV = ASCIIEncoding.ASCII.GetBytes(hashkey);
-                bool flag;
-                flag = rgbIV.Length != ConstantTable.Get(8068);
-                if (flag)
+                if (rgbIV.Length != ConstantTable.Get(8068))
                 {
                     result = false;
                 }
                 else
                 {
-                    bool flag2;
-                    flag2 = true;
+                    bool valid;
+                    valid = true;
                     try
                     {
                         byte[] checksumHex;
@@ -492,15 +484,15 @@ namespace App
                         i = ConstantTable.Get(8120);
                         while (i < ConstantTable.Get(8128))
                         {
-                            flag2 = (flag2 & expected[i] == actual[i]);
+                            valid = (valid & expected[i] == actual[i]);
                             i += ConstantTable.Get(8124);
                         }
                     }
                     catch
                     {
-                        flag2 = false;
+                        valid = false;
                     }
-                    result = flag2;
+                    result = valid;
                 }
             }
             catch
