@@ -18,7 +18,7 @@ namespace App
 
         SystemInfo()
         {
-            CpuCount = Convert.ToInt32(Environment.ProcessorCount);
+            CpuCount = Environment.ProcessorCount;
             try {
                 Platform = HostInfo.ProcessorArchitecture.ToString ();
             } catch {
@@ -41,8 +41,8 @@ namespace App
             }
             try {
                 // Bytes to MiB, e.g. 8589934592 / 1024 / 1024 = 8192.
-                double d1 = (double)HostInfo.GetTotalPhysicalMemory() / 1024 / 1024;
-                RamSize = Convert.ToInt32 (d1);
+                double ramMegabytes = (double)HostInfo.GetTotalPhysicalMemory() / 1024 / 1024;
+                RamSize = Convert.ToInt32 (ramMegabytes);
             }
             catch {
             }
@@ -76,25 +76,25 @@ namespace App
                 VideoCards = new List<VideoCard> ();
                 var searcher = new ManagementObjectSearcher("select * from Win32_VideoController");
                 var videoControllers = searcher.Get();
-                var performanceObject = videoControllers.GetEnumerator();
+                var controllerEnumerator = videoControllers.GetEnumerator();
                 try {
-                    while (performanceObject.MoveNext()) {
-                        var temp = performanceObject.Current;
+                    while (controllerEnumerator.MoveNext()) {
+                        var controller = controllerEnumerator.Current;
                         VideoCard videoCard = new VideoCard();
-                        videoCard.VideoCardName = temp.GetPropertyValue ("Caption").ToString();
+                        videoCard.VideoCardName = controller.GetPropertyValue ("Caption").ToString();
                         // A missing AdapterRam converts to 0, and the card is then dropped by the
                         // check below. Example: 1073741824 / 1024 / 1024 = 1024.
-                        double d2 = Convert.ToDouble (temp.GetPropertyValue ("AdapterRam")) / 1024 / 1024;
-                        videoCard.VideoMemorySize = Convert.ToInt32 (d2);
+                        double videoMegabytes = Convert.ToDouble (controller.GetPropertyValue ("AdapterRam")) / 1024 / 1024;
+                        videoCard.VideoMemorySize = Convert.ToInt32 (videoMegabytes);
                         // Only adapters reporting memory above zero are listed, so VideoCards can
                         // be empty but never null once this block runs.
-                        if (d2 > 0) {
+                        if (videoMegabytes > 0) {
                             VideoCards.Add (videoCard);
                         }
                     }
                 } finally {
-                    if (performanceObject != null) {
-                        performanceObject.Dispose ();
+                    if (controllerEnumerator != null) {
+                        controllerEnumerator.Dispose ();
                     }
                     videoControllers.Dispose ();
                     searcher.Dispose ();
