@@ -80,12 +80,12 @@ namespace App
                                 // read as the new major and minor numbers. If either word is not
                                 // an integer, as in "Microsoft Windows Server 2003", or the name
                                 // has a single word, the 5.2 from Environment.OSVersion is kept.
-                                string productManme = GetRegeditValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", "");
-                                if (!string.IsNullOrEmpty(productManme))
+                                string productName = GetRegeditValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", "");
+                                if (!string.IsNullOrEmpty(productName))
                                 {
-                                    string[] ss = productManme.Split(new char[] { ' ' });
+                                    string[] words = productName.Split(new char[] { ' ' });
                                     int productMajor, productMinor;
-                                    if (ss.Length >= 2 && int.TryParse(ss[ss.Length - 2], out productMajor) && int.TryParse(ss[ss.Length - 1], out productMinor))
+                                    if (words.Length >= 2 && int.TryParse(words[words.Length - 2], out productMajor) && int.TryParse(words[words.Length - 1], out productMinor))
                                     {
                                         majorVersion = productMajor;
                                         minorVersion = productMinor;
@@ -219,12 +219,11 @@ namespace App
         {
             string returnValue = "";
             string separator = "";
-            string xKey = "";
+            string subKeyPath = "";
             try
             {
                 RegistryKey topKey = Registry.LocalMachine;
-                string RegeditPath = subKeys;
-                string[] regeditPath = RegeditPath.Split(new char[] { '\\' });
+                string[] regeditPath = subKeys.Split(new char[] { '\\' });
                 if (regeditPath.Length > 0)
                 {
                     regeditPath[0] = regeditPath[0].ToUpper();
@@ -242,15 +241,15 @@ namespace App
                         // example, "HKEY_LOCAL_MACHINE\A\B" becomes "A\B".
                         for (int i = 1; i < regeditPath.Length; i++)
                         {
-                            xKey = xKey + separator + regeditPath[i];
+                            subKeyPath = subKeyPath + separator + regeditPath[i];
                             separator = "\\";
                         }
                         // A path that names only a hive reads nothing and returns an empty string.
-                        if (xKey != "")
+                        if (subKeyPath != "")
                         {
                             // OpenSubKey gives null for a missing key. The next line then throws,
                             // and the catch turns that into an empty string.
-                            topKey = topKey.OpenSubKey(xKey);
+                            topKey = topKey.OpenSubKey(subKeyPath);
                             returnValue = (string)topKey.GetValue(fieldName, defaultValue);
                             topKey.Close();
                         }
@@ -273,22 +272,22 @@ namespace App
                 {
                     try
                     {
-                        NativeMethods.SystemInfoStruct pSI = new NativeMethods.SystemInfoStruct();
+                        NativeMethods.SystemInfoStruct systemInfo = new NativeMethods.SystemInfoStruct();
 
                         // The >= comparison depends on the numeric order of the WindowsVersion
                         // members. Unknown also takes the GetSystemInfo path.
                         if (OsVersion >= WindowsVersion.VISTA)
                         {
                             // Windows Vista and above use the GetNativeSystemInfo function
-                            NativeMethods.GetNativeSystemInfo(ref pSI);
+                            NativeMethods.GetNativeSystemInfo(ref systemInfo);
                         }
                         else
                         {
                             // Older OS's should use the GetSystemInfo funtion
-                            NativeMethods.GetSystemInfo(ref pSI);
+                            NativeMethods.GetSystemInfo(ref systemInfo);
                         }
                         // 0 maps to X86, 9 and 6 map to X64, and any other code maps to Other.
-                        switch (pSI.ProcessorArchitecture)
+                        switch (systemInfo.ProcessorArchitecture)
                         {
                             case 0:
                                 _processorArchitecture = CpuArchitecture.X86;
