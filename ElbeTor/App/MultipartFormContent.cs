@@ -64,7 +64,7 @@ namespace App
         /// Writes each field as boundary, header, blank line, then the value; the CRLF before the
         /// next boundary comes from ContentPartBoundary.
         /// </summary>
-        private void AddFormDataToMultipart(Stream MultipartContentHelper)
+        private void AddFormDataToMultipart(Stream stream)
         {
             String format = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
             foreach (string key in FormData)
@@ -74,43 +74,43 @@ namespace App
                 // with the middle boundary instead of the first one.
                 if (this.isFirstPart)
                 {
-                    MultipartContentHelper.Write(ContentPartFirstBoundary, 0, ContentPartFirstBoundary.Length);
+                    stream.Write(ContentPartFirstBoundary, 0, ContentPartFirstBoundary.Length);
                     this.isFirstPart = false;
                 }
                 else
                 {
-                    MultipartContentHelper.Write(ContentPartBoundary, 0, ContentPartBoundary.Length);
+                    stream.Write(ContentPartBoundary, 0, ContentPartBoundary.Length);
                 }
                 byte[] parameterBytes = Encoding.UTF8.GetBytes(extraInfo);
-                MultipartContentHelper.Write(parameterBytes, 0, parameterBytes.Length);
+                stream.Write(parameterBytes, 0, parameterBytes.Length);
             }
         }
 
-        private void AddFilesToMultipart(Stream MultipartContentHelper)
+        private void AddFilesToMultipart(Stream stream)
         {
             string filePartHeader = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n";
             foreach (KeyValuePair<string, Stream> file in this.Files)
             {
                 if (this.isFirstPart)
                 {
-                    MultipartContentHelper.Write(ContentPartFirstBoundary, 0, ContentPartFirstBoundary.Length);
+                    stream.Write(ContentPartFirstBoundary, 0, ContentPartFirstBoundary.Length);
                     this.isFirstPart = false;
                 }
                 else //不是第一项数据的话 就只有Boundary
                 {
-                    MultipartContentHelper.Write(ContentPartBoundary, 0, ContentPartBoundary.Length);
+                    stream.Write(ContentPartBoundary, 0, ContentPartBoundary.Length);
                 }
 
                 // The name parameter is always empty and the file key goes into filename; the
                 // third argument is ignored because the format has no third placeholder.
                 string header = String.Format(filePartHeader, string.Empty, file.Key, CONTENT_OCTET_STREAM);
                 byte[] headerbytes = Encoding.UTF8.GetBytes(header);
-                MultipartContentHelper.Write(headerbytes, 0, headerbytes.Length);
+                stream.Write(headerbytes, 0, headerbytes.Length);
                 // A stream of 2 GB or more throws OverflowException here; the stream must report
                 // its Length and support seeking.
                 byte[] bytes = new byte[checked((int)file.Value.Length)];
                 //add the file body  
-                long position = file.Value.Seek(0, SeekOrigin.Begin);
+                file.Value.Seek(0, SeekOrigin.Begin);
                 // A single Read may return fewer bytes than requested, so reading goes on until
                 // the buffer is full or the stream ends, and only the bytes read are written.
                 int bytesRead = 0, count;
@@ -118,7 +118,7 @@ namespace App
                 {
                     bytesRead += count;
                 }
-                MultipartContentHelper.Write(bytes, 0, bytesRead);
+                stream.Write(bytes, 0, bytesRead);
             }
         }
 
