@@ -76,7 +76,7 @@ namespace App
         [JsonProperty("last_connection_date", NullValueHandling = NullValueHandling.Ignore)]
         public int? LastConnectionDate;
         /// <summary>
-        /// Kept as the server sends it. No code here reads it.
+        /// Kept as the server sends it.
         /// </summary>
         [JsonProperty("hash2", NullValueHandling = NullValueHandling.Ignore)]
         public string Hash2;

@@ -125,7 +125,7 @@ namespace App
                 {
                     if (stream != null)
                     {
-                        ((IDisposable)stream).Dispose();
+                        stream.Dispose();
                     }
                 }
             }
