@@ -15,8 +15,6 @@ namespace App
 {
     internal class HttpDownloader
     {
-        private const string ApiHost = "www.vendor.example";
-
         private static string defaultUserAgent;
         private string baseUrl;
         private bool isCancelled;
@@ -600,7 +598,7 @@ namespace App
         /// </summary>
         private long RequestActivation(string firstValue, string secondValue, string thirdValue, bool? keepUpToDate = null, int statusCode = 0)
         {
-            ActivationResult2 result = default(ActivationResult2);
+            ActivationResultPrivate result = default(ActivationResultPrivate);
             Logger.Debug(StringTable.Get(10931));
             if (IsOnline)
             {
@@ -612,7 +610,7 @@ namespace App
                 }
                 ActivationClient client = new ActivationClient(firstValue, secondValue, thirdValue, status);
                 client.KeepUpToDate = keepUpToDate;
-                string payload = client.ActivationResponse;
+                string payload = client.RequestPayload;
                 UserAgent = SdkInfo.UserAgent;
                 // This replaces Headers on this instance, so any later request made through the
                 // same downloader also sends the activation headers.
@@ -644,7 +642,7 @@ namespace App
                     {
                         Logger.Error(StringTable.Get(11384));
                     }
-                    ActivationResult2 built = new ActivationResultBuilder().BuildResult(status, serverResponse, decoded, client);
+                    ActivationResultPrivate built = new ActivationResultBuilder().BuildResult(status, serverResponse, decoded, client);
                     result.LocalError = built.LocalError;
                     result.Message = built.Message;
                     result.ServerError = built.ServerError;
@@ -657,7 +655,7 @@ namespace App
                                 // Saving a licence clears the trial time stamps. As a result,
                                 // GetTrialDaysLeft and GetTrialPeriod fall back to their empty
                                 // result once activation succeeds.
-                                LicenseStore2.Instance.Save(serverResponse.License);
+                                LicenseStore.Instance.Save(serverResponse.License);
                                 TrialTimeStampStore.Instance.Clear();
                                 result.IsValid = ConstantTable.GetInt32(4004) != 0;
                                 activated = ConstantTable.GetInt32(4008) != 0;
@@ -666,7 +664,7 @@ namespace App
                         case Status.Active:
                             if (built.IsValid)
                             {
-                                LicenseStore2.Instance.Save(serverResponse.License);
+                                LicenseStore.Instance.Save(serverResponse.License);
                                 TrialTimeStampStore.Instance.Clear();
                                 result.IsValid = ConstantTable.GetInt32(4012) != 0;
                                 activated = ConstantTable.GetInt32(4016) != 0;
@@ -701,7 +699,7 @@ namespace App
                 // The activation record is written on both the success and the failure path. The
                 // offline branch below writes its own value, so GetLicenseStatus can tell the
                 // three outcomes apart.
-                LicenseStore.Instance.SaveRecord(StringTable.Get(11614), activated ? StringTable.Get(11629) : StringTable.Get(6048), ConstantTable.GetInt32(4060) != 0);
+                ValueStore.Instance.SaveRecord(StringTable.Get(11614), activated ? StringTable.Get(11629) : StringTable.Get(6048), ConstantTable.GetInt32(4060) != 0);
                 Logger.Debug(StringTable.Get(11632));
                 IntPtr resultPointer = Marshal.AllocHGlobal(Marshal.SizeOf(result));
                 Marshal.StructureToPtr(result, resultPointer, ConstantTable.GetInt32(4064) != 0);
@@ -711,7 +709,7 @@ namespace App
             result.IsValid = ConstantTable.GetInt32(4068) != 0;
             result.LocalError = (ErrorTypes)ConstantTable.GetInt32(4072);
             result.Message = ErrorMessageTable.Instance.GetMessage((ErrorTypes)ConstantTable.GetInt32(4076));
-            LicenseStore.Instance.SaveRecord(StringTable.Get(11614), StringTable.Get(11754), ConstantTable.GetInt32(4080) != 0);
+            ValueStore.Instance.SaveRecord(StringTable.Get(11614), StringTable.Get(11754), ConstantTable.GetInt32(4080) != 0);
             IntPtr offlinePointer = Marshal.AllocHGlobal(Marshal.SizeOf(result));
             Marshal.StructureToPtr(result, offlinePointer, ConstantTable.GetInt32(4084) != 0);
             return offlinePointer.ToInt64();
@@ -720,7 +718,7 @@ namespace App
         private int GetLicenseStatus()
         {
             Logger.Debug(StringTable.Get(11757));
-            Tuple<string, string> record = LicenseStore.Instance.LoadRecord(StringTable.Get(11614));
+            Tuple<string, string> record = ValueStore.Instance.LoadRecord(StringTable.Get(11614));
             // hasLicense comes from the stored record. A failed activation below can override it,
             // but a successful one never sets it back.
             bool hasLicense = !string.Equals(record.Item1, StringTable.Get(6048))
@@ -874,7 +872,7 @@ namespace App
             Logger.Debug(format, args);
             // The licence is loaded and deserialised again on every call. GetLicenseStatus
             // therefore reads and parses the stored data five times.
-            byte[] data = LicenseStore2.Instance.Load();
+            byte[] data = LicenseStore.Instance.Load();
             if (data == null)
             {
                 return null;
@@ -937,7 +935,7 @@ namespace App
         {
             Logger.Debug(StringTable.Get(11978));
             // A pointer at or below the threshold is rejected before any work is done. Otherwise
-            // it must point to memory laid out as LicenseInfo2.
+            // it must point to memory laid out as TrialType.
             if (trialInfoPointer <= ConstantTable.GetInt32(4476))
             {
                 return ConstantTable.GetInt32(4480) != 0;
@@ -965,7 +963,7 @@ namespace App
                     return ConstantTable.GetInt32(4620) != 0;
                 }
             }
-            LicenseInfo2 trialInfo = (LicenseInfo2)Marshal.PtrToStructure(new IntPtr(trialInfoPointer), typeof(LicenseInfo2));
+            TrialType trialInfo = (TrialType)Marshal.PtrToStructure(new IntPtr(trialInfoPointer), typeof(TrialType));
             TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(ConstantTable.GetInt32(4624), ConstantTable.GetInt32(4628), ConstantTable.GetInt32(4632), ConstantTable.GetInt32(4636), ConstantTable.GetInt32(4640), ConstantTable.GetInt32(4644), ConstantTable.GetInt32(4648), (DateTimeKind)ConstantTable.GetInt32(4652));
             long now = (long)sinceEpoch.TotalSeconds;
             long trialEnd = ConstantTable.GetInt32(4656);
@@ -1051,17 +1049,17 @@ namespace App
 
         private bool SaveRecord(string key, string value)
         {
-            return LicenseStore.Instance.SaveRecord(key, value, ConstantTable.GetInt32(4792) != 0);
+            return ValueStore.Instance.SaveRecord(key, value, ConstantTable.GetInt32(4792) != 0);
         }
 
         private Tuple<string, string> LoadRecord(string key)
         {
-            return LicenseStore.Instance.LoadRecord(key);
+            return ValueStore.Instance.LoadRecord(key);
         }
 
-        private Tuple<string, int> ReadRecord(string key, int index)
+        private Tuple<string, int> IncrementRecord(string key, int days)
         {
-            return LicenseStore.Instance.ReadRecord(key, index);
+            return ValueStore.Instance.IncrementRecord(key, days);
         }
 
         private long GetTrialStart()

@@ -1,244 +1,29 @@
 using System;
-using Microsoft.Win32;
-using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
+using System.Timers;
+using System.Security.Principal;
+using System.Xml;
+using System.Xml.Serialization;
+using System.Security.AccessControl;
+using ElbeTor.DalriTor.Store;
 
 namespace App
 {
-    internal sealed class LicenseStore
+    /// <summary>
+    /// Reads and writes the protected license file and checks it against this machine.
+    /// </summary>
+    internal class LicenseStore
     {
-        private byte[] recordData;
-        public string productId;
-        private string companyName;
-        private DESCryptoServiceProvider desProvider;
-        private byte[] keyBytes;
-        private byte[] ivBytes;
-        private readonly byte[] keyIndexMap;
-        private readonly byte[] valueIndexMap;
         private static LicenseStore instance;
 
-        public Tuple<string, int> ReadRecord(string key, int days)
+        public LicenseStore()
         {
-            Tuple<string, string> f = this.LoadRecord(key);
-            int d = 0;
-            bool e = f.Item1 == "Trial Expired";
-            if (e)
-            {
-                bool b;
-                b = int.TryParse(f.Item2, out d);
-                if (b)
-                {
-                    d += days;
-                    bool c;
-                    c = this.SaveRecord(key, d.ToString(), ConstantTable.Get(7776) != 0);
-                    if (c)
-                    {
-                        return new Tuple<string, int>(key, d);
-                    }
-                }
-            }
-            else
-            {
-                bool a;
-                a = this.SaveRecord(key, days.ToString(), ConstantTable.Get(7780) != 0);
-                if (a)
-                {
-                    return new Tuple<string, int>(key, days);
-                }
-            }
-            return new Tuple<string, int>("Trial Expired", 0);
         }
 
-        public bool SaveRecord(string key, string value, bool overwrite = false)
-        {
-            bool a;
-            try
-            {
-                string hex;
-                hex = this.GetFileName(key);
-                string valueName;
-                valueName = this.GetValueName(key);
-                byte[] initVector;
-                initVector = new byte[15];
-                new RNGCryptoServiceProvider().GetBytes(initVector);
-                string password;
-                password = "";
-                byte[] b;
-                b = initVector;
-                int c;
-                c = 0;
-                while ((c < b.Length))
-                {
-                    byte b5;
-                    b5 = b[c];
-                    password = password + b5.ToString("x2");
-                    c = (c + 1);
-                }
-                byte[] rgbKey;
-                rgbKey = ASCIIEncoding.ASCII.GetBytes(password);
-                string runId;
-                runId = key;
-                string expireDate;
-                expireDate = value;
-                int mask;
-                mask = runId.Length;
-                string runIdhashHex;
-                runIdhashHex = mask.ToString("x2");
-                mask = expireDate.Length;
-                string expireDatehashHex;
-                expireDatehashHex = mask.ToString("x2");
-                rgbKey[4] = (byte)expireDatehashHex[ConstantTable.Get(7804)];
-                rgbKey[5] = (byte)expireDatehashHex[ConstantTable.Get(7812)];
-                rgbKey[6] = (byte)runIdhashHex[ConstantTable.Get(7820)];
-                rgbKey[7] = (byte)runIdhashHex[ConstantTable.Get(7828)];
-                int i;
-                i = 8;
-                while ((i < runId.Length))
-                {
-                    rgbKey[((int)this.keyIndexMap[i])] = (byte)Convert.ToInt32(runId[i]);
-                    i = (i + 10);
-                }
-                int j;
-                j = 9;
-                while ((j < expireDate.Length))
-                {
-                    rgbKey[((int)this.valueIndexMap[j])] = (byte)Convert.ToInt32(expireDate[j]);
-                    j = (j + 10);
-                }
-                byte[] rgbIV;
-                rgbIV = MD5.Create().ComputeHash(rgbKey, 7, 8);
-                StringBuilder sb;
-                sb = new StringBuilder();
-                int k;
-                k = 9;
-                while ((k < rgbIV.Length))
-                {
-                    sb.Append(rgbIV[k].ToString("X2"));
-                    k = (k + 10);
-                }
-                string hashKey;
-                hashKey = sb.ToString();
-                byte[] rgbIV2;
-                rgbIV2 = ASCIIEncoding.ASCII.GetBytes(hashKey);
-                int m;
-                m = 0;
-                while ((m < rgbIV2.Length))
-                {
-                    rgbKey[12 + m] = rgbIV2[m];
-                    m = (m + 1);
-                }
-                string hashkey;
-                hashkey = ASCIIEncoding.ASCII.GetString(rgbKey);
-                AesEncryptor.Instance.Passphrase = MachineIdentity.MachineSid.ToString().Replace(StringTable.Get(412), "").Substring(ConstantTable.Get(7876), ConstantTable.Get(7880));
-                byte[] data;
-                data = StreamUtil.ReadAll(AesEncryptor.Instance.Decrypt(StreamUtil.ToStream(hashkey, TextEncodingHolder115.TextEncoding)), ConstantTable.Get(7884) != 0);
-                this.SaveData(data, valueName, hex, overwrite);
-                a = true;
-            }
-            catch (Exception)
-            {
-                a = false;
-            }
-            return a;
-        }
-
-        public Tuple<string, string> LoadRecord(string key)
-        {
-            string fileName;
-            fileName = this.GetFileName(key);
-            string valueName;
-            valueName = this.GetValueName(key);
-            byte[] fileData;
-            fileData = null;
-            byte[] registryData;
-            registryData = null;
-            bool hasFile;
-            hasFile = false;
-            bool hasRegistry;
-            hasRegistry = false;
-            if (File.Exists(this.GetDataFilePath(fileName)))
-            {
-                FileStream stream;
-                stream = new FileStream(this.GetDataFilePath(fileName), FileMode.Open, FileAccess.Read, FileShare.Read);
-                try
-                {
-                    hasFile = true;
-                    fileData = new byte[checked((int)stream.Length)];
-                    stream.Read(fileData, 0, fileData.Length);
-                }
-                finally
-                {
-                    if (stream != null)
-                    {
-                        ((IDisposable)stream).Dispose();
-                    }
-                }
-            }
-            registryData = this.ReadFromRegistry(valueName);
-            if (registryData != null)
-            {
-                hasRegistry = true;
-            }
-            if (hasFile & hasRegistry)
-            {
-                bool sameLength;
-                sameLength = fileData.Length == registryData.Length;
-                bool same;
-                same = true;
-                if (sameLength)
-                {
-                    int x;
-                    x = 0;
-                    while (x < fileData.Length)
-                    {
-                        same &= registryData[x] == fileData[x];
-                        x++;
-                    }
-                }
-                if (same & sameLength)
-                {
-                    if (this.ValidateRecord(fileData))
-                    {
-                        return this.ParseRecord(fileData);
-                    }
-                    return new Tuple<string, string>("Trial Expired", "Trial Expired");
-                }
-                if (this.ValidateRecord(fileData))
-                {
-                    this.SaveToRegistry(valueName, fileData);
-                    return this.ParseRecord(fileData);
-                }
-                if (this.ValidateRecord(registryData))
-                {
-                    this.SaveToFile(registryData, fileName, true);
-                    return this.ParseRecord(registryData);
-                }
-                return new Tuple<string, string>("Trial Expired", "Trial Expired");
-            }
-            if (hasRegistry)
-            {
-                if (this.ValidateRecord(registryData))
-                {
-                    this.SaveToFile(registryData, fileName, true);
-                    return this.ParseRecord(registryData);
-                }
-                return new Tuple<string, string>("Trial Expired", "Trial Expired");
-            }
-            if (hasFile)
-            {
-                if (this.ValidateRecord(fileData))
-                {
-                    this.SaveToRegistry(valueName, fileData);
-                    return this.ParseRecord(fileData);
-                }
-                return new Tuple<string, string>("Trial Expired", "Trial Expired");
-            }
-            return new Tuple<string, string>("Trial Expired", "Trial Expired");
-        }
+        private String companyName = Holder1482.Invoke();
+        private String productName = RegionSwatch.Invoke();
 
         public static LicenseStore Instance
         {
@@ -253,343 +38,314 @@ namespace App
             }
         }
 
-        private void SaveData(byte[] data, string valueName, string fileName, bool overwrite = false)
+        /// <summary>
+        /// Failures while deleting or writing the file are logged, never thrown, and access is
+        /// restricted even when the write failed.
+        /// </summary>
+        public void Save(LicenseInfo licenseInfo)
         {
-            this.SaveToFile(data, fileName, overwrite);
-            this.SaveToRegistry(valueName, data);
-        }
+            String filePath = GetSettingsFile();
 
-        private void SaveToFile(byte[] data, string fileName, bool overwrite = false)
-        {
-            bool condition = !File.Exists(this.GetDataFilePath(fileName)) | overwrite;
-            if (condition)
+            String payload = ProgressPalette.Invoke(licenseInfo);
+
+            // The passphrase comes from Hash2, which is also stored in the file, so Load can
+            // rebuild it from the stored Hash.
+            AesEncryptor.Secure.Passphrase = InstanceHolder072.Apply(licenseInfo.Hash2, ConstantTable.GetInt(6848), ConstantTable.GetInt(6852));
+
+            byte[] protectedData = StreamUtil.ToBytes(AesEncryptor.Secure.Decrypt(StreamUtil.CreateMemoryStream(payload, TextEncodingHolder115.TextEncoding)), ConstantTable.GetInt(6856) != 0);
+
+            LicenseStoreData storeData = ServerSwatch.Invoke();
+            // This version tag matches the second branch in Load, so files saved here take the
+            // Secure path there.
+            Holder082.Apply(storeData, StringTable.GetString(15312));
+            SharedHolder140.Apply(storeData, licenseInfo.Hash2);
+            SingletonHolder077.Apply(storeData, SingletonHolder149.Invoke(protectedData));
+
+            XmlSerializer xmlSerializer = Holder1222.Invoke(
+                TypeResolver.Invoke(LicenseStoreDataTypeHandle.GetTypeHandle()));
+
+            MemoryStream memoryStream = SingletonHolder065.Invoke();
+
+            XmlWriter writer = InstanceHolder112.Invoke(memoryStream);
+
+            SharedHolder134.Apply(xmlSerializer, writer, storeData);
+
+            /* Ensure the file has been deleted before saving. */
+            if (Holder001.Invoke(filePath))
             {
                 try
                 {
-                    string path;
-                    path = this.GetDataFilePath(fileName);
-                    File.WriteAllBytes(path, data);
-                    LicenseStore2.RestrictFileAccess(path);
+                    FileDeleter.Invoke(filePath);
                 }
                 catch
                 {
-                    Trace.WriteLine("save data error");
+                    ErrorLogger.Invoke(StringTable.GetString(15321));
                 }
             }
-        }
 
-        private void SaveToRegistry(string valueName, byte[] data)
-        {
-            RegistryKey registryKey;
-            registryKey = Registry.CurrentUser.OpenSubKey("Software\\" + this.productId, true);
-            bool isNull;
-            isNull = registryKey == null;
-            if (isNull)
-            {
-                try
-                {
-                    registryKey = Registry.CurrentUser.CreateSubKey("Software\\" + this.productId);
-                }
-                catch
-                {
-                    Trace.WriteLine("create registry error");
-                }
-            }
-            bool condition;
-            condition = registryKey != null;
-            if (condition)
-            {
-                try
-                {
-                    registryKey.SetValue(valueName, data, RegistryValueKind.Binary);
-                }
-                catch
-                {
-                    Trace.WriteLine("write registry error");
-                }
-                finally
-                {
-                    registryKey.Close();
-                }
-            }
-        }
-
-        private byte[] ReadFromRegistry(string valueName)
-        {
-            RegistryKey registryKey;
-            registryKey = Registry.CurrentUser.OpenSubKey("Software\\" + this.productId, true);
-            bool isNull;
-            isNull = registryKey == null;
-            byte[] result;
-            if (isNull)
-            {
-                result = null;
-            }
-            else
-            {
-                bool condition;
-                condition = registryKey != null;
-                if (condition)
-                {
-                    byte[] result2;
-                    result2 = registryKey.GetValue(valueName, null) as byte[];
-                    registryKey.Close();
-                    result = result2;
-                }
-                else
-                {
-                    result = null;
-                }
-            }
-            return result;
-        }
-
-        private string HexToString(string hex)
-        {
-            StringBuilder sb;
-            sb = new StringBuilder();
-            int i;
-            i = 0;
-            while (i <= hex.Length - 2)
-            {
-                sb.Append(Convert.ToChar(int.Parse(hex.Substring(i, 2), NumberStyles.HexNumber)));
-                i += 2;
-            }
-            return sb.ToString();
-        }
-
-        private string StringToHex(string text)
-        {
-            StringBuilder sb;
-            sb = new StringBuilder();
-            int i;
-            i = 0;
-            while (i < text.Length)
-            {
-                byte s;
-                s = Convert.ToByte(text[i]);
-                sb.Append(s.ToString("X2"));
-                i++;
-            }
-            return sb.ToString();
-        }
-
-        private string GetDataFilePath(string fileName)
-        {
-            string app;
-            app = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), this.companyName, this.productId, "DMData");
-            bool condition;
-            condition = !Directory.Exists(app);
-            if (condition)
-            {
-                try
-                {
-                    Directory.CreateDirectory(app);
-                }
-                catch
-                {
-                    Trace.WriteLine("create directory error");
-                }
-            }
-            return Path.Combine(app, fileName);
-        }
-
-        private string GetFileName(string key)
-        {
-            ElbeTor.VelvoDor.Cryptography.MiroTraMD5 md;
-            md = new ElbeTor.VelvoDor.Cryptography.MiroTraMD5();
-            string result;
             try
             {
-                byte[] source;
-                source = md.Hash(Encoding.Default.GetBytes(key));
-                Guid g;
-                g = new Guid(source);
-                result = g.ToString();
-            }
-            finally
-            {
-                ((IDisposable)md)?.Dispose();
-            }
-            return result;
-        }
-
-        private string GetValueName(string key)
-        {
-            ElbeTor.VelvoDor.Cryptography.MiroTraMD5 md;
-            md = new ElbeTor.VelvoDor.Cryptography.MiroTraMD5();
-            string result;
-            try
-            {
-                byte[] source;
-                source = md.Hash(Encoding.ASCII.GetBytes(key));
-                Guid g;
-                g = new Guid(source);
-                result = g.ToString();
-            }
-            finally
-            {
-                ((IDisposable)md)?.Dispose();
-            }
-            return result;
-        }
-
-        private Tuple<string, string> ParseRecord(byte[] record)
-        {
-            Tuple<string, string> result;
-            try
-            {
-                bool flag;
-                flag = this.ValidateRecord(record);
-                if (flag)
-                {
-                    AesEncryptor.Instance.Passphrase = MachineIdentity.MachineSid.ToString().Replace(StringTable.Get(412), "").Substring(ConstantTable.Get(8004), ConstantTable.Get(8008));
-                    byte[] array;
-                    array = StreamUtil.ReadAll(AesEncryptor.Instance.Encrypt(StreamUtil.ToStream(record)), ConstantTable.Get(8012) != 0);
-                    string hashkey;
-                    hashkey = ASCIIEncoding.ASCII.GetString(array);
-                    byte[] rgbIV;
-                    rgbIV = ASCIIEncoding.ASCII.GetBytes(hashkey);
-                    char c = (char)rgbIV[0];
-                    char c2 = (char)rgbIV[1];
-                    int num;
-                    num = Convert.ToInt32(c.ToString() + c2.ToString(), ConstantTable.Get(8024));
-                    string b;
-                    b = "";
-                    c = (char)rgbIV[2];
-                    c2 = (char)rgbIV[3];
-                    int num2;
-                    num2 = Convert.ToInt32(c.ToString() + c2.ToString(), ConstantTable.Get(8036));
-                    string str;
-                    str = "";
-                    int i;
-                    i = 4;
-                    while (i < num)
-                    {
-                        string b5;
-                        b5 = b;
-                        c2 = (char)rgbIV[(int)this.valueIndexMap[i]];
-                        b = b5 + c2.ToString();
-                        i += 2;
-                    }
-                    int k;
-                    k = 5;
-                    while (k < num2)
-                    {
-                        string b6;
-                        b6 = str;
-                        c2 = (char)rgbIV[(int)this.keyIndexMap[k]];
-                        str = b6 + c2.ToString();
-                        k += 2;
-                    }
-                    result = new Tuple<string, string>(str, b);
-                }
-                else
-                {
-                    result = new Tuple<string, string>("Trial Expired", "Trial Expired");
-                }
+                FileWriter.Invoke(
+                    filePath, 
+                    InstanceHolder068.Apply(
+                        memoryStream));
             }
             catch
             {
-                ErrorLogger.Log(StringTable.Get(15684));
-                result = new Tuple<string, string>("Trial Expired", "Trial Expired");
+                DebugWriter.Invoke(StringTable.GetString(15398));
             }
-            return result;
+
+            RestrictFileAccess(filePath);
         }
 
-        private bool ValidateRecord(byte[] record)
+        /// <summary>
+        /// Returns null when the file is absent, empty of data, has an unknown version or fails its
+        /// check; on a parse failure it deletes the file and returns ByteArrayHolder48.Data.
+        /// </summary>
+        public byte[] Load()
         {
-            bool result;
+            String filePath = GetSettingsFile();
+
+            if (!Holder001.Invoke(filePath))
+            {
+                return null;
+            }
+
+            FileStream stream = InstanceHolder102.Invoke(
+                filePath,
+                (FileMode)ConstantTable.GetInt(6860),
+                (FileAccess)ConstantTable.GetInt(6864),
+                (FileShare)ConstantTable.GetInt(6868));
+
+            // The buffer is sized to the whole stream length, cast to int.
+            byte[] bytes = ByteArrayFactory.CreateArray((int)DefaultHolder33.Apply(stream));
+
+            int bytesRead = RegionPalette.Apply(
+                stream, 
+                bytes, 
+                ConstantTable.GetInt(6872), 
+                (int)ByteArrayLength.GetLength(bytes));
+
+            // The stream is released before parsing, so the later delete can reach the file.
+            ProtectedHolder80.Apply(stream);
+
+            XmlSerializer xmlSerializer = Holder1222.Invoke(
+                TypeResolver.Invoke(LicenseStoreDataTypeHandle.GetTypeHandle()));
+                
+            XmlReader reader = ReaderHolder118.Reader;
+            LicenseStoreData storeData = LicenseStoreDataHolder.Value;
             try
             {
-                AesEncryptor.Instance.Passphrase = MachineIdentity.MachineSid.ToString().Replace(StringTable.Get(412), "").Substring(ConstantTable.Get(8056), ConstantTable.Get(8060));
-                byte[] array;
-                array = StreamUtil.ReadAll(AesEncryptor.Instance.Encrypt(StreamUtil.ToStream(record)), ConstantTable.Get(8064) != 0);
-                string hashkey;
-                hashkey = ASCIIEncoding.ASCII.GetString(array);
-                byte[] rgbIV;
-                rgbIV = ASCIIEncoding.ASCII.GetBytes(hashkey);
-                bool flag;
-                flag = rgbIV.Length != ConstantTable.Get(8068);
-                if (flag)
-                {
-                    result = false;
-                }
-                else
-                {
-                    bool flag2;
-                    flag2 = true;
-                    try
-                    {
-                        byte[] checksumHex;
-                        checksumHex = new byte[ConstantTable.Get(8080)];
-                        Array.Copy(rgbIV, ConstantTable.Get(8084), checksumHex, ConstantTable.Get(8088), ConstantTable.Get(8092));
-                        string checksumText;
-                        checksumText = this.HexToString(ASCIIEncoding.ASCII.GetString(checksumHex));
-                        byte[] expected;
-                        expected = new byte[ConstantTable.Get(8096)];
-                        int x;
-                        x = ConstantTable.Get(8100);
-                        while (x < ConstantTable.Get(8108))
-                        {
-                            expected[x] = Convert.ToByte(checksumText[x]);
-                            x += ConstantTable.Get(8104);
-                        }
-                        byte[] actual;
-                        actual = MD5.Create().ComputeHash(rgbIV, ConstantTable.Get(8112), ConstantTable.Get(8116));
-                        int i;
-                        i = ConstantTable.Get(8120);
-                        while (i < ConstantTable.Get(8128))
-                        {
-                            flag2 = (flag2 & expected[i] == actual[i]);
-                            i += ConstantTable.Get(8124);
-                        }
-                    }
-                    catch
-                    {
-                        flag2 = false;
-                    }
-                    result = flag2;
-                }
+                reader = InternalHolder119.Invoke(
+                    StreamUtil.CreateMemoryStream(bytes), 
+                    ReaderSettingsFactory.Invoke());
+
+                storeData = LicenseStoreDataCaster.Cast(
+                    SharedHolder074.Apply(
+                    xmlSerializer, 
+                    reader));
             }
             catch
             {
-                result = false;
+                DebugWriter.Invoke(StringTable.GetString(15445));
+                try
+                {
+                    FileDeleter.Invoke(filePath);
+                }
+                catch (Exception)
+                {
+                    DebugWriter.Invoke(StringTable.GetString(15502));
+                }
+                return ByteArrayHolder48.Data;
             }
-            return result;
+
+            // A document that deserializes to nothing is treated as no license.
+            if (storeData == null)
+            {
+                return null;
+            }
+
+            // Two version tags are accepted: this one uses AesEncryptor.Instance with VerifyHash,
+            // the other uses AesEncryptor.Secure with VerifyIntegrity.
+            if (BorderSwatch.Invoke(SingletonHolder059.Apply(storeData), 
+                StringTable.GetString(15577)))
+            {
+                AesEncryptor.Instance.Passphrase = InstanceHolder072.Apply(Holder149.Apply(storeData), ConstantTable.GetInt(6876), ConstantTable.GetInt(6880));
+
+                string decoded = StreamUtil.ReadToString(
+                    AesEncryptor.Instance.Encrypt(StreamUtil.CreateMemoryStream(Holder084.Invoke(LicenseDataGetter.Apply(storeData)))),
+                    null, ConstantTable.GetInt(6884) != 0);
+
+                // The decoded content must match this machine's hash; otherwise execution falls
+                // through to null.
+                if (VerifyHash(TextDecoder.Apply(SharedHolder128.Invoke(), Holder084.Invoke(decoded))))
+                {
+                    return Holder084.Invoke(decoded);
+                }
+            }
+            else if (BorderSwatch.Invoke(SingletonHolder059.Apply(storeData), 
+                StringTable.GetString(15312)))
+            {
+                AesEncryptor.Secure.Passphrase = InstanceHolder072.Apply(Holder149.Apply(storeData), ConstantTable.GetInt(6888), ConstantTable.GetInt(6892));
+
+                string decoded = StreamUtil.ReadToString(
+                    AesEncryptor.Secure.Encrypt(StreamUtil.CreateMemoryStream(Holder084.Invoke(LicenseDataGetter.Apply(storeData)))),
+                    null, ConstantTable.GetInt(6896) != 0);
+
+                // The decoded text is returned only after it matches this machine's integrity
+                // hash.
+                if (VerifyIntegrity(decoded))
+                {
+                    return ProtectedHolder82.Apply(SharedHolder128.Invoke(), decoded);
+                }
+            }
+            return null;
         }
 
-        public static string ToHexString(string text)
+        /// <summary>
+        /// Builds the file path under a special folder plus product, company and a fixed subpath,
+        /// creating the folder if missing.
+        /// </summary>
+        private String GetSettingsFile()
         {
-            string str;
-            str = "";
-            string str2;
-            str2 = text;
-            int i;
-            i = 0;
-            while (i < str2.Length)
+            String directory = InternalHolder131.Invoke(
+                SingletonHolder079.Invoke(
+                    (Environment.SpecialFolder)ConstantTable.GetInt(6900)), 
+                SharedHolder117.Invoke(
+                    productName,
+                    companyName,
+                    StringTable.GetString(8383)));
+
+            if (!InternalHolder153.Invoke(directory))
             {
-                int a;
-                a = (int)str2[i];
-                str = str + string.Format(StringTable.Get(15932), Convert.ToByte(a.ToString()));
-                i++;
+                try
+                {
+                    // A failed creation is only logged; the path is still returned, so later file
+                    // calls may fail.
+                    InternalHolder145.Invoke(directory);
+                }
+                catch
+                {
+                    DebugWriter.Invoke(StringTable.GetString(32));
+                }
             }
-            return str;
+
+            return InternalHolder131.Invoke(directory, StringTable.GetString(11504));
         }
 
-        public static string FromHexString(string hex)
+        /// <summary>
+        /// The key joins machine fingerprint, machine SID and a third value, so a file copied to
+        /// another machine fails this check.
+        /// </summary>
+        public Boolean VerifyHash(String data)
         {
-            string str;
-            str = "";
-            for (; hex.Length > ConstantTable.Get(8168); hex = hex.Substring(ConstantTable.Get(8160), hex.Length - ConstantTable.Get(8164)))
+            /* build key. */
+            String key = StringConcatenator.Invoke(
+                MachineFingerprint.Fingerprint, 
+                MachineIdentity.MachineSid, 
+                InternalHolder89.Invoke());
+
+            byte[] hashData = ProtectedHolder93.Apply(
+                Holder027.Invoke(),
+                ProtectedHolder82.Apply(
+                    SharedHolder128.Invoke(),
+                    key));
+
+            StringBuilder stringBuilder = InternalHolder120.Invoke();
+
+            String hashForChecksum;
+            // Each selected hash byte is appended in the given format, forming the text compared
+            // below.
+            for (int i = ConstantTable.GetInt(6904); i < (int)ByteArrayLength.GetLength(hashData); i += ConstantTable.GetInt(6908))
             {
-                string c;
-                c = str;
-                char @char;
-                @char = Convert.ToChar(Convert.ToByte(hex.Substring(ConstantTable.Get(8148), ConstantTable.Get(8152)), 16));
-                str = c + @char.ToString();
+                InstanceHolder120.Apply(stringBuilder,
+                    Holder057.Invoke(
+                        ref hashData[i], StringTable.GetString(15586)));
             }
-            return str;
+
+            hashForChecksum = InstanceHolder088.Apply(stringBuilder);
+
+            // Both sides pass through the same transform before comparison, so only the
+            // transformed forms must match.
+            return DefaultHolder11.Apply(
+                InstanceHolder100.Apply(
+                    data), 
+                InstanceHolder100.Apply(
+                    hashForChecksum)
+                );
+        }
+
+        /// <summary>
+        /// Same as VerifyHash except for the hash provider, CacheHolder here instead of Holder027;
+        /// the two paths are not interchangeable.
+        /// </summary>
+        public Boolean VerifyIntegrity(
+            String data)
+        {
+            /* build key. */
+            String key = StringConcatenator.Invoke(
+                MachineFingerprint.Fingerprint, 
+                MachineIdentity.MachineSid, 
+                InternalHolder89.Invoke()
+                );
+
+            byte[] hashData = ProtectedHolder93.Apply(
+                CacheHolder.Invoke(),
+                ProtectedHolder82.Apply(
+                    SharedHolder128.Invoke(),
+                    key)
+                );
+
+            StringBuilder stringBuilder = InternalHolder120.Invoke();
+
+            String hashForChecksum;
+            for (int i = ConstantTable.GetInt(6912); i < (int)ByteArrayLength.GetLength(hashData); i += ConstantTable.GetInt(6916))
+            {
+                InstanceHolder120.Apply(stringBuilder,
+                    Holder057.Invoke(
+                        ref hashData[i], StringTable.GetString(15586)));
+            }
+
+            hashForChecksum = InstanceHolder088.Apply(stringBuilder);
+
+            return DefaultHolder11.Apply(
+                InstanceHolder100.Apply(
+                    data), 
+                InstanceHolder100.Apply(
+                    hashForChecksum));
+        }
+
+        /// <summary>
+        /// Adds a single access rule for a well-known SID to the file; any failure is logged and
+        /// not rethrown.
+        /// </summary>
+        internal static void RestrictFileAccess(String filePath)
+        {
+            try
+            {
+                FileInfo fileInfo = SingletonHolder122.Invoke(
+                    filePath);
+
+                FileSecurity fileSecurity = SharedHolder057.Apply(
+                    fileInfo);
+
+                ProxySwatch.Apply(fileSecurity,
+                    SingletonHolder42.Invoke(
+                        ConduitSwatch.Invoke(
+                            (WellKnownSidType)ConstantTable.GetInt(6920), 
+                            SecurityIdHolder.Identifier), 
+                        (FileSystemRights)ConstantTable.GetInt(6924), 
+                        (InheritanceFlags)ConstantTable.GetInt(6928), 
+                        (PropagationFlags)ConstantTable.GetInt(6932), 
+                        (AccessControlType)ConstantTable.GetInt(6936)));
+
+                InstanceHolder001.Apply(
+                    fileInfo, fileSecurity);
+            }
+            catch (Exception)
+            {
+                ErrorLogger.Invoke(StringTable.GetString(15591));
+            }
         }
     }
 }

@@ -227,7 +227,7 @@ namespace App
         /// Each read generates a new session key and bundle id, so two reads give different
         /// requests. Only a payload from the same read matches the encrypted key it carries.
         /// </summary>
-        public string ActivationResponse
+        public string RequestPayload
         {
             get
             {
@@ -258,7 +258,7 @@ namespace App
                 // null, so they are left out of the JSON. The action is still set.
                 if (this.status != Status.Unset)
                 {
-                    byte[] stored = LicenseStore2.Instance.Load();
+                    byte[] stored = LicenseStore.Instance.Load();
                     if (stored != null)
                     {
                         LicenseInfo license = JsonConvert.DeserializeObject<LicenseInfo>(TextDecoder.Execute(SharedHolder128.Invoke(), stored));
