@@ -7,18 +7,18 @@ namespace App
 {
     internal class DsaVerifier
     {
-        private const string PemHeader = "-----BEGIN PUBLIC KEY-----";
-        private const string PemFooter = "-----END PUBLIC KEY-----";
-        private const string LineFeed = "\n";
-        private const string CarriageReturn = "\r";
-        private const string Space = " ";
+        private const string KeyMarker1 = "[key-marker-1]";
+        private const string KeyMarker2 = "[key-marker-2]";
+        private const string KeyMarker3 = "[key-marker-3]";
+        private const string KeyMarker4 = "[key-marker-4]";
+        private const string KeyMarker5 = "[key-marker-5]";
 
         public static bool VerifyFileSignature(string filePath, string signature, string publicKey)
         {
             try
             {
                 byte[] rawData = Convert.FromBase64String(signature);
-                DSAParameters dSAParameters = new DsaPublicKey(Convert.FromBase64String(publicKey.Replace(PemHeader, "").Replace(PemFooter, "").Replace(LineFeed, "").Replace(CarriageReturn, "").Replace(Space, ""))).ToParameters();
+                DSAParameters dSAParameters = new DsaPublicKey(Convert.FromBase64String(publicKey.Replace(KeyMarker1, "").Replace(KeyMarker2, "").Replace(KeyMarker3, "").Replace(KeyMarker4, "").Replace(KeyMarker5, ""))).ToParameters();
 
                 DerReader reader = new DerReader(rawData);
                 reader.ReadSequence();
@@ -71,7 +71,7 @@ namespace App
         {
             try
             {
-                DSAParameters dSAParameters = new DsaPublicKey(Convert.FromBase64String(publicKey.Replace(PemHeader, "").Replace(PemFooter, "").Replace(LineFeed, "").Replace(CarriageReturn, "").Replace(Space, ""))).ToParameters();
+                DSAParameters dSAParameters = new DsaPublicKey(Convert.FromBase64String(publicKey.Replace(KeyMarker1, "").Replace(KeyMarker2, "").Replace(KeyMarker3, "").Replace(KeyMarker4, "").Replace(KeyMarker5, ""))).ToParameters();
 
                 return true;
             }
