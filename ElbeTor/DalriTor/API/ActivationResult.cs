@@ -71,26 +71,26 @@ namespace ElbeTor.DalriTor.API
 		/// </summary>
 		private static nint ccafd8f9266e124ad5995f4f464260c8f(string c7bac9b8256613b674ecb71e54778a133)
 		{
-			byte[] array = new byte[System.Text.Encoding.UTF8.GetByteCount(c7bac9b8256613b674ecb71e54778a133) + 1];
-			int bytes = System.Text.Encoding.UTF8.GetBytes(c7bac9b8256613b674ecb71e54778a133, 0, c7bac9b8256613b674ecb71e54778a133.Length, array, 0);
-			nint num = Marshal.AllocHGlobal((int)array.LongLength);
-			Marshal.Copy(array, 0, num, (int)array.LongLength);
-			return num;
+			byte[] bytes = new byte[System.Text.Encoding.UTF8.GetByteCount(c7bac9b8256613b674ecb71e54778a133) + 1];
+			System.Text.Encoding.UTF8.GetBytes(c7bac9b8256613b674ecb71e54778a133, 0, c7bac9b8256613b674ecb71e54778a133.Length, bytes, 0);
+			nint pointer = Marshal.AllocHGlobal(bytes.Length);
+			Marshal.Copy(bytes, 0, pointer, bytes.Length);
+			return pointer;
 		}
 
 		/// <summary>
-		/// Reads UTF-8 bytes up to the zero terminator. For "OK", num stops at 2.
+		/// Reads UTF-8 bytes up to the zero terminator. For "OK", length stops at 2.
 		/// </summary>
 		private static string c9254254f881eb20448ae109120342962(nint cb0006f14c24de961c3a15a64287cf98f)
 		{
-			int num = 0;
-			while (Marshal.ReadByte(cb0006f14c24de961c3a15a64287cf98f, num) != 0)
+			int length = 0;
+			while (Marshal.ReadByte(cb0006f14c24de961c3a15a64287cf98f, length) != 0)
 			{
-				num += 1;
+				length += 1;
 			}
-			byte[] array = new byte[num];
-			Marshal.Copy(cb0006f14c24de961c3a15a64287cf98f, array, 0, (int)array.LongLength);
-			return System.Text.Encoding.UTF8.GetString(array);
+			byte[] bytes = new byte[length];
+			Marshal.Copy(cb0006f14c24de961c3a15a64287cf98f, bytes, 0, bytes.Length);
+			return System.Text.Encoding.UTF8.GetString(bytes);
 		}
 	}
 }
