@@ -92,48 +92,38 @@ namespace ElbeTor.AllaRo.UI.Common.Controls
                 List<string> links = new List<string>();
                 List<string> fragments = new List<string>();
                 LabelWithLink.ProcessLinks(s, links, fragments);
-                int i = 0;
-                while (i < links.Count)
+                for (int i = 0; i < links.Count; i++)
                 {
-                    string str = fragments[i];
-                    UIElementCollection children = lwl.ContentPanel.Children;
                     TextBlock textBlock = new TextBlock();
-                    textBlock.Text = str;
-                    int index = children.Add(textBlock);
-                    string str2 = links[i];
-                    TextBlock textBlock2 = new TextBlock();
-                    textBlock2.Text = str2;
-                    textBlock2.Cursor = System.Windows.Input.Cursors.Hand;
-                    textBlock2.TextDecorations = TextDecorations.Underline;
+                    textBlock.Text = fragments[i];
+                    lwl.ContentPanel.Children.Add(textBlock);
+                    TextBlock linkBlock = new TextBlock();
+                    linkBlock.Text = links[i];
+                    linkBlock.Cursor = System.Windows.Input.Cursors.Hand;
+                    linkBlock.TextDecorations = TextDecorations.Underline;
                     // LinkColor is read only here, so changing it later recolours nothing until
                     // Text is set again.
-                    textBlock2.Foreground = lwl.LinkColor;
-                    textBlock2.TextTrimming = TextTrimming.CharacterEllipsis;
-                    TextBlock textBlock3 = textBlock2;
+                    linkBlock.Foreground = lwl.LinkColor;
+                    linkBlock.TextTrimming = TextTrimming.CharacterEllipsis;
                     // Every link raises the same Click with this control as sender; the clicked
                     // TextBlock is available through the event args' source.
-                    textBlock3.PreviewMouseLeftButtonDown += delegate (object sender, MouseButtonEventArgs e)
+                    linkBlock.PreviewMouseLeftButtonDown += delegate (object sender, MouseButtonEventArgs e)
                     {
                         lwl.InvokeClick(e);
                     };
-                    int value = lwl.ContentPanel.Children.Add(textBlock3);
-                    i = i + 1;
+                    lwl.ContentPanel.Children.Add(linkBlock);
                 }
                 // ProcessLinks always yields one more fragment than links, so this holds whenever
                 // it returns; the tail is skipped when blank.
-                bool flag = fragments.Count > links.Count;
-                if (flag)
+                if (fragments.Count > links.Count)
                 {
-                    string str3 = fragments[fragments.Count - 1];
-                    bool flag2 = !string.IsNullOrWhiteSpace(str3);
-                    if (flag2)
+                    string tail = fragments[fragments.Count - 1];
+                    if (!string.IsNullOrWhiteSpace(tail))
                     {
-                        UIElementCollection children = lwl.ContentPanel.Children;
-                        TextBlock textBlock4 = new TextBlock();
-                        textBlock4.Text = str3;
-                        textBlock4.TextTrimming = TextTrimming.CharacterEllipsis;
-                        TextBlock element = textBlock4;
-                        int index = children.Add(element);
+                        TextBlock tailBlock = new TextBlock();
+                        tailBlock.Text = tail;
+                        tailBlock.TextTrimming = TextTrimming.CharacterEllipsis;
+                        lwl.ContentPanel.Children.Add(tailBlock);
                     }
                 }
             }
@@ -146,20 +136,19 @@ namespace ElbeTor.AllaRo.UI.Common.Controls
         public static void ProcessLinks(string aboutText, List<string> links, List<string> fragments)
         {
             MatchCollection matches = new Regex(LabelWithLink.REGEX).Matches(aboutText);
-            // num counts characters already cut from the front, so match.Index, which is relative
+            // cutLength counts characters already cut from the front, so match.Index, relative
             // to the original string, maps into the shortened remainder.
-            int num = 0;
+            int cutLength = 0;
             foreach (Match match in matches)
             {
-                string text = match.Groups[0].Value;
-                string item = match.Groups[1].Value;
-                links.Add(item);
-                string item2 = aboutText.Substring(0, match.Index - num);
-                fragments.Add(item2);
-                aboutText = aboutText.Substring(match.Index - num + text.Length);
-                // Example "Go {0} now {1}.": first match at 3 gives fragment "Go " and num 6;
-                // second at 11-6=5 gives " now " and num 14; the final fragment is ".".
-                num += item2.Length + text.Length;
+                string placeholder = match.Groups[0].Value;
+                links.Add(match.Groups[1].Value);
+                string fragment = aboutText.Substring(0, match.Index - cutLength);
+                fragments.Add(fragment);
+                aboutText = aboutText.Substring(match.Index - cutLength + placeholder.Length);
+                // Example "Go {0} now {1}.": first match at 3 gives fragment "Go " and cutLength 6;
+                // second at 11-6=5 gives " now " and cutLength 14; the final fragment is ".".
+                cutLength += fragment.Length + placeholder.Length;
             }
             fragments.Add(aboutText);
         }

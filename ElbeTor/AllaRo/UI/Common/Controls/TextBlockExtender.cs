@@ -11,9 +11,9 @@ namespace ElbeTor.AllaRo.UI.Common.Controls
     {
         public static readonly DependencyProperty TextForInlinesProperty = DependencyProperty.RegisterAttached("TextForInlines", typeof(string), typeof(TextBlockExtender), new PropertyMetadata(string.Empty, new PropertyChangedCallback(TextBlockExtender.OnTextForInlinesChanged)));
 
-        public static string GetTextForInlines(DependencyObject obj)
+        public static string GetTextForInlines(DependencyObject element)
         {
-            return (string)obj.GetValue(TextForInlinesProperty);
+            return (string)element.GetValue(TextForInlinesProperty);
         }
 
         /// <summary>
@@ -64,9 +64,9 @@ namespace ElbeTor.AllaRo.UI.Common.Controls
             }
         }
 
-        public static void SetTextForInlines(DependencyObject obj, string value)
+        public static void SetTextForInlines(DependencyObject element, string value)
         {
-            obj.SetValue(TextForInlinesProperty, value);
+            element.SetValue(TextForInlinesProperty, value);
         }
     }
 }
