@@ -73,21 +73,14 @@ namespace ElbeTor.DalriTor.UI
 
 			base.DataContext = new DalriTorWindowViewModel(this, false)
 			{
-				ActivationUrst = urlActivation
+				UrlActivationCode = urlActivation
 			};
 			base.ShowInTaskbar = false;
 		}
 
 		public DalriTorWindow(bool allowTrial)
 		{
-			if (allowTrial)
-			{
-				Debugger.NotifyOfCrossThreadDependency();
-			}
-			else
-			{
-				Debugger.NotifyOfCrossThreadDependency();
-			}
+			Debugger.NotifyOfCrossThreadDependency();
 			cb3c7069fc689076940724dd59828ca9b = allowTrial;
 			InitializeComponent();
 			cd877f2c64cf653ac977b6690a57b981d();

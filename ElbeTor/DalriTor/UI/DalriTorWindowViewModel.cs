@@ -162,7 +162,7 @@ namespace ElbeTor.DalriTor.UI
         }
 
         bool keepUpToDate;
-        public bool KeeUpToDate
+        public bool KeepUpToDate
         {
             get
             {
@@ -173,7 +173,7 @@ namespace ElbeTor.DalriTor.UI
                 keepUpToDate = value;
                 // The string passed to RaisePropertyChanged must match the property name exactly
                 // for bindings to update.
-                RaisePropertyChanged("KeeUpToDate");
+                RaisePropertyChanged("KeepUpToDate");
             }
         }
 
@@ -307,19 +307,19 @@ namespace ElbeTor.DalriTor.UI
         }
 
 
-        string activationUrst;
+        string urlActivationCode;
         /// <summary>
         /// Activation code handed in by the URL scheme; it is entered as if pasted.
         /// </summary>
-        public string ActivationUrst
+        public string UrlActivationCode
         {
             get
             {
-                return activationUrst;
+                return urlActivationCode;
             }
             set
             {
-                activationUrst = value;
+                urlActivationCode = value;
                 if (!string.IsNullOrEmpty(value))
                 {
                     CurrentState = ActivationStates.ActivationScreen;
@@ -385,7 +385,7 @@ namespace ElbeTor.DalriTor.UI
                 // nothing.
                 var getUpgradeUrl = ActivationFramework.Current.FindDelegate(DelegateType.GetStoreLink) as Func<string>;
                 var task = Task.Factory.StartNew(() => getUpgradeUrl());
-                var continueTask = task.ContinueWith(t => { Process.Start(t.Result); storeOpened = true; }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                task.ContinueWith(t => { Process.Start(t.Result); storeOpened = true; }, TaskContinuationOptions.OnlyOnRanToCompletion);
             });
             WelcomeScreenCancelCommand = new DelegateCommand(param =>
             {
@@ -515,11 +515,11 @@ namespace ElbeTor.DalriTor.UI
             }
             // The request runs on a background task, and its result is handled in
             // OnActivationCompleted.
-            var continueTask = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 if (ShowAdditionalFields)
                 {
-                    return activate(ActivationCode, UserName, UserEmail, KeeUpToDate);
+                    return activate(ActivationCode, UserName, UserEmail, KeepUpToDate);
                 }
                 // Without the extra fields the keep-up-to-date choice is sent as null rather than
                 // false.
@@ -643,8 +643,7 @@ namespace ElbeTor.DalriTor.UI
                 // take its address as a long.
                 IntPtr trialTypePointer = Marshal.AllocHGlobal(Marshal.SizeOf(trialType));
                 Marshal.StructureToPtr(trialType, trialTypePointer, false);
-                long trialTypeAddress = trialTypePointer.ToInt64();
-                bool activationResult = method(trialTypeAddress);
+                bool activationResult = method(trialTypePointer.ToInt64());
                 Trace.WriteLine("Trial activation was finished.");
                 return activationResult;
             }
