@@ -675,7 +675,7 @@ namespace ElbeTor.DalriTor.UI
                     {
                         if (string.IsNullOrEmpty(UserName))
                         {
-                            return I18.Loc.Get("E020");
+                            return ValidationMessages.Current.Get("E020");
                         }
                     }
                 }
@@ -683,7 +683,7 @@ namespace ElbeTor.DalriTor.UI
                 {
                     if (!new EmailValidationRule().Validate(UserEmail, CultureInfo.CurrentCulture).IsValid)
                     {
-                        return I18.Loc.Get("E021");
+                        return ValidationMessages.Current.Get("E021");
                     }
                 }
 
@@ -691,7 +691,7 @@ namespace ElbeTor.DalriTor.UI
                 {
                     if (!ActivationFramework.Current.IsKeyValid(ActivationFramework.Current.PrepareKey(ActivationCode)))
                     {
-                        return I18.Loc.Get("E000");
+                        return ValidationMessages.Current.Get("E000");
                     }
                 }
 

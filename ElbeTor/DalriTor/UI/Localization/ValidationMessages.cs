@@ -4,9 +4,9 @@ namespace ElbeTor.DalriTor.UI.Localization
     /// Field validation messages of the activation dialog by code: E000 activation code,
     /// E020 name, E021 e-mail.
     /// </summary>
-    public class I18
+    public class ValidationMessages
     {
-        public static readonly I18 Loc = new I18();
+        public static readonly ValidationMessages Current = new ValidationMessages();
 
         public string Get(string code)
         {
