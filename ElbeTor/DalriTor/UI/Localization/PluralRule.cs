@@ -12,70 +12,70 @@ namespace ElbeTor.DalriTor.UI.Localization
     {
         public static string GetPluralStringForDays(int daysCount, bool useDays = true, bool useHours = false)
         {
-            var pluralRule = (PluralForms) LocType.PluralRule;
+            var pluralRule = (PluralForms) PluralTexts.PluralRule;
             // Culture checks override the default rule, and the first matching branch decides.
-            if (LocTypeCulture.CurrentRussianCultures.Contains(LocTypeCulture.CurrentCulture))
+            if (PluralCultures.CurrentRussianCultures.Contains(PluralCultures.CurrentCulture))
             {
-                pluralRule = (PluralForms) LocType.PluralRulePluralForms12;
+                pluralRule = (PluralForms) PluralTexts.RussianPluralRule;
             }
-            else if (LocTypeCulture.CurrentCulture == LocTypeCulture.Slovenian ||
-                     LocTypeCulture.CurrentCulture == LocTypeCulture.Romanian)
+            else if (PluralCultures.CurrentCulture == PluralCultures.Slovenian ||
+                     PluralCultures.CurrentCulture == PluralCultures.Romanian)
             {
-                pluralRule = (PluralForms) LocType.PluralRulePluralForms13;
+                pluralRule = (PluralForms) PluralTexts.SlovenianRomanianPluralRule;
             }
-            else if (LocTypeCulture.CurrentCulture == LocTypeCulture.Czech ||
-                     LocTypeCulture.CurrentCulture == LocTypeCulture.Slovak)
+            else if (PluralCultures.CurrentCulture == PluralCultures.Czech ||
+                     PluralCultures.CurrentCulture == PluralCultures.Slovak)
             {
-                pluralRule = (PluralForms) LocType.PluralRulePluralForms15;
+                pluralRule = (PluralForms) PluralTexts.CzechSlovakPluralRule;
             }
-            else if (LocTypeCulture.CurrentCulture == LocTypeCulture.Croatian ||
-                     LocTypeCulture.CurrentCulture == LocTypeCulture.Serbian)
+            else if (PluralCultures.CurrentCulture == PluralCultures.Croatian ||
+                     PluralCultures.CurrentCulture == PluralCultures.Serbian)
             {
-                pluralRule = (PluralForms) LocType.PluralRulePluralForms17;
+                pluralRule = (PluralForms) PluralTexts.CroatianSerbianPluralRule;
             }
-            else if (LocTypeCulture.CurrentCulture == LocTypeCulture.Polish)
+            else if (PluralCultures.CurrentCulture == PluralCultures.Polish)
             {
-                pluralRule = (PluralForms) LocType.PluralRulePluralForms19;
+                pluralRule = (PluralForms) PluralTexts.PolishPluralRule;
             }
 
             // Any rule value without a case below keeps this default key.
-            string pluralKey = LocType.PluralRule0;
+            string pluralKey = PluralTexts.PluralRule0;
             switch (pluralRule)
             {
                 case PluralForms.CMPluralRule0:
-                    pluralKey = LocType.PluralRule0;
+                    pluralKey = PluralTexts.PluralRule0;
                     break;
                 case PluralForms.CMPluralRule1:
                     pluralKey = daysCount == 1
-                        ? LocType.PluralRule1Case1
-                        : LocType.PluralRule1Case0;
+                        ? PluralTexts.PluralRule1Case1
+                        : PluralTexts.PluralRule1Case0;
                     break;
                 case PluralForms.CMPluralRule2:
                     // Any count up to 4, including 0 and negative counts, takes Case1.
                     pluralKey = daysCount <= 4
-                        ? LocType.PluralRule2Case1
-                        : LocType.PluralRule2Case0;
+                        ? PluralTexts.PluralRule2Case1
+                        : PluralTexts.PluralRule2Case0;
                     break;
                 case PluralForms.CMPluralRule7:
                     // Case0 holds counts ending in 1 other than 11 (1, 21, 101); Case1 holds
                     // endings 2 to 4 outside 12 to 14 (22, 104); all others, including 11 to 14, 0
                     // and negatives, fall to Case2.
                     pluralKey = (daysCount % 10 == 1) && (daysCount % 100 != 11)
-                        ? LocType.CMPluralRule7Case0
+                        ? PluralTexts.CMPluralRule7Case0
                         : ((daysCount % 10 >= 2) && (daysCount % 10 <= 4) && ((daysCount % 100 < 10) || (daysCount % 100 >= 20))
-                            ? LocType.CMPluralRule7Case1
-                            : LocType.CMPluralRule7Case2);
+                            ? PluralTexts.CMPluralRule7Case1
+                            : PluralTexts.CMPluralRule7Case2);
                     break;
                 case PluralForms.CMPluralRule9:
                     // Unlike CMPluralRule7, only 1 and 2 to 4 exactly get their own forms, so 21
                     // uses Case2.
-                    pluralKey = daysCount == 1 ? LocType.CMPluralRule9Case0 : (((daysCount >= 2) && (daysCount <= 4)) ? LocType.CMPluralRule9Case1 : LocType.CMPluralRule9Case2);
+                    pluralKey = daysCount == 1 ? PluralTexts.CMPluralRule9Case0 : (((daysCount >= 2) && (daysCount <= 4)) ? PluralTexts.CMPluralRule9Case1 : PluralTexts.CMPluralRule9Case2);
                     break;
             }
             string keyResult = "";
             string resultValue = "";
 
-            var propertyInfos = typeof(LocType).GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
+            var propertyInfos = typeof(PluralTexts).GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
             // When several properties match, the last one in reflection order wins, and with no
             // match the text stays empty and an empty string is returned.
             for (var i = 0; i < propertyInfos.Length; i++)
@@ -95,11 +95,11 @@ namespace ElbeTor.DalriTor.UI.Localization
                     if (propertyAttribute != null)
                     {
                         if (propertyAttribute.IsPluralKeyPostfix && typeAttribute != null)
-                            if (typeAttribute.UseDays == useDays && typeAttribute.UseHours == useHours && propertyInfo.Name.EndsWith(pluralKey + LocType.PluralRule7Case0))
+                            if (typeAttribute.UseDays == useDays && typeAttribute.UseHours == useHours && propertyInfo.Name.EndsWith(pluralKey + PluralTexts.PluralKeySuffix))
                             {
                                 keyResult = Convert.ToString(propertyInfo.GetValue(null, null));
                             }
-                        if (propertyAttribute.IsPluralResultPostfix && propertyInfo.Name.EndsWith(pluralKey + LocType.PluralRule7Case0))
+                        if (propertyAttribute.IsPluralResultPostfix && propertyInfo.Name.EndsWith(pluralKey + PluralTexts.PluralKeySuffix))
                         {
                             resultValue = Convert.ToString(propertyInfo.GetValue(null, null));
                         }

@@ -7,7 +7,7 @@ namespace ElbeTor.DalriTor.UI.Localization
     /// name ends in the plural key of its form (PluralForm0 = one, PluralForm1 = few or other,
     /// PluralForm2 = many), and the rule of the current UI culture.
     /// </summary>
-    public static class LocType
+    public static class PluralTexts
     {
         public const string PluralRule0 = "PluralForm0";
         public const string PluralRule1Case0 = "PluralForm1";
@@ -22,13 +22,13 @@ namespace ElbeTor.DalriTor.UI.Localization
         public const string CMPluralRule9Case2 = "PluralForm2";
 
         /// <summary>Suffix after every plural key (none).</summary>
-        public const string PluralRule7Case0 = "";
+        public const string PluralKeySuffix = "";
 
-        public const int PluralRulePluralForms12 = (int)PluralForms.CMPluralRule7;
-        public const int PluralRulePluralForms13 = (int)PluralForms.CMPluralRule9;
-        public const int PluralRulePluralForms15 = (int)PluralForms.CMPluralRule9;
-        public const int PluralRulePluralForms17 = (int)PluralForms.CMPluralRule7;
-        public const int PluralRulePluralForms19 = (int)PluralForms.CMPluralRule9;
+        public const int RussianPluralRule = (int)PluralForms.CMPluralRule7;
+        public const int SlovenianRomanianPluralRule = (int)PluralForms.CMPluralRule9;
+        public const int CzechSlovakPluralRule = (int)PluralForms.CMPluralRule9;
+        public const int CroatianSerbianPluralRule = (int)PluralForms.CMPluralRule7;
+        public const int PolishPluralRule = (int)PluralForms.CMPluralRule9;
 
         /// <summary>
         /// One form for languages without plural (Chinese, Japanese, Korean), else one and other.
@@ -67,7 +67,7 @@ namespace ElbeTor.DalriTor.UI.Localization
     /// <summary>
     /// The current UI language and the languages with their own plural rules.
     /// </summary>
-    public static class LocTypeCulture
+    public static class PluralCultures
     {
         public static readonly string[] CurrentRussianCultures = { "ru", "uk", "be" };
         public const string Slovenian = "sl";
