@@ -45,8 +45,6 @@ namespace ElbeTor.DalriTor.API
 		/// <returns>a <see cref="ActivationInfo"/> containing the license status</returns>
 		public ActivationInfo GetLicenseInformation(LicenseInformationKeys informationKeys)
 		{
-			var lError = string.Empty;
-
 			// If no delegate is found or it returns null, the result fails and carries an empty
 			// string instead.
 			var target = FindDelegate(DelegateType.LicenseInformation) as Func<int, object>;
@@ -54,10 +52,10 @@ namespace ElbeTor.DalriTor.API
 			{
 				var ret = target((int)informationKeys);
 				if(ret != null)
-					return new ActivationInfo(lError == string.Empty, ret);
+					return new ActivationInfo(true, ret);
 			}
 
-			return new ActivationInfo(lError != string.Empty, string.Empty);
+			return new ActivationInfo(false, string.Empty);
 		}
 		/// <summary>
 		/// activate the license key
@@ -87,13 +85,13 @@ namespace ElbeTor.DalriTor.API
 			//marshals managed object from trialType object to unmanaged memory block ptr
 			Marshal.StructureToPtr(trialType, ptr, false);
 			//convert the IntPtr to long because the delegate takes a long
-			var iprt = ptr.ToInt64();
+			var address = ptr.ToInt64();
 			// Any exception, including one from a null delegate, is swallowed and reported as
 			// TrialInfo(false, false).
 			try
 			{
-				var result = getTrial(iprt);
-				return new TrialInfo(result != false, result);
+				var result = getTrial(address);
+				return new TrialInfo(result, result);
 			}
 			catch(Exception)
 			{}
