@@ -40,7 +40,7 @@ namespace ElbeTor.DalriTor.API
 				case DelegateType.Validate:
 					return new Func<long>(() => Post(new DataHelper(null, null, null, DataHelperActions.Validate)));
 				case DelegateType.Deactivate:
-					return new Func<long>(() => Post(new DataHelper(null, null, null, DataHelperActions.Deativate)));
+					return new Func<long>(() => Post(new DataHelper(null, null, null, DataHelperActions.Deactivate)));
 				case DelegateType.IsActivated:
 					return new Func<int>(IsActivated);
 				case DelegateType.LicenseInformation:
@@ -128,7 +128,7 @@ namespace ElbeTor.DalriTor.API
 			Tuple<bool, byte[], byte[]> frame;
 			try
 			{
-				frame = helper.ParseReponse(new MemoryStream(Convert.FromBase64String(Encoding.UTF8.GetString(body))));
+				frame = helper.ParseResponse(new MemoryStream(Convert.FromBase64String(Encoding.UTF8.GetString(body))));
 			}
 			catch (Exception)
 			{
@@ -152,7 +152,7 @@ namespace ElbeTor.DalriTor.API
 			catch (Exception)
 			{
 			}
-			bool deactivate = helper.Action == DataHelperActions.Deativate;
+			bool deactivate = helper.Action == DataHelperActions.Deactivate;
 			if (response != null && response.errorCode != 0)
 			{
 				Fail(ref result, deactivate ? ErrorTypes.FailedToDeactivate : ErrorTypes.ErrorServerFailedToProcessRequest);

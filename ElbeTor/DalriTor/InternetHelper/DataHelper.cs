@@ -99,17 +99,14 @@ namespace ElbeTor.DalriTor.InternetHelper
 
                 EnhancedRijndaelCryptor.DefaultCryptorV2.Key = keyword;
                 var encryptedData = Convert.ToBase64String(StreamHelper.ConvertToArray(EnhancedRijndaelCryptor.DefaultCryptorV2.Encrypt(StreamHelper.ConvertToMemoryStream(activationDataJSON)), true));
-                string result = String.Format("data={0}&bundle_id={1}&keyword={2}&locales={3}&inout_proc=MiroTraV2", InternetHelper.UrlEncode(encryptedData),
+                return String.Format("data={0}&bundle_id={1}&keyword={2}&locales={3}&inout_proc=MiroTraV2", InternetHelper.UrlEncode(encryptedData),
                     InternetHelper.UrlEncode(bundle_id), uniqueKeyword, AllaRoSettings.Localization);
-                return result;
             }
         }
 
         string bundle_id;
 
         private string keyword;
-
-        private string locales;
 
         private string GenerateKeyword()
         {
@@ -130,22 +127,17 @@ namespace ElbeTor.DalriTor.InternetHelper
 
         public bool Verify(byte[] data, byte[] signature)
         {
-            byte[] DataToVerify = data;
-            byte[] SignedData = signature;
-
-            SHA1Managed Hash = new SHA1Managed();
-
-            byte[] hashedData = Hash.ComputeHash(DataToVerify);
+            byte[] hashedData = new SHA1Managed().ComputeHash(data);
 
             RSAKeyDecoder decoder = new RSAKeyDecoder();
 
             RSAPKCS1SignatureDeformatter RSADeformatter = new RSAPKCS1SignatureDeformatter(decoder.DecodePEMKey(AllaRoSettings.PublicRSAKey));
             RSADeformatter.SetHashAlgorithm("SHA1");
 
-            return RSADeformatter.VerifySignature(hashedData, SignedData);
+            return RSADeformatter.VerifySignature(hashedData, signature);
         }
 
-        public Tuple<bool, byte[], byte[]> ParseReponse(MemoryStream response)
+        public Tuple<bool, byte[], byte[]> ParseResponse(MemoryStream response)
         {
             var headerIndex = StreamHelper.FindIndexOfSequence(response.ToArray(), new byte[] { 0, 1, 2, 3 });
             response.Seek(0, SeekOrigin.Begin);

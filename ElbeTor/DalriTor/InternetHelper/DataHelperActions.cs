@@ -11,6 +11,6 @@ namespace ElbeTor.DalriTor.InternetHelper
     {
         Activate,
         Validate,
-        Deativate,
+        Deactivate,
     }
 }
