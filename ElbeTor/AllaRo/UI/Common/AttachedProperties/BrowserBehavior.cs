@@ -41,8 +41,7 @@ namespace ElbeTor.AllaRo.UI.Common.AttachedProperties
                 {
                     d.Navigated -= styleBody;
                     d.InvokeScript("eval", new object[] { "document.body.style.fontSize='13px'; document.body.style.fontFamily='微软雅黑'; document.body.style.color='#0c2234';", "" });
-                    string script = "";
-                    d.InvokeScript("eval", new object[] { script, "" });
+                    d.InvokeScript("eval", new object[] { "", "" });
                 };
                 d.Navigated += styleBody;
             }
@@ -78,8 +77,7 @@ namespace ElbeTor.AllaRo.UI.Common.AttachedProperties
                 {
                     d.Navigated -= styleBody;
                     d.InvokeScript("eval", new object[] { "document.body.style.fontSize='0.9em'; document.body.style.fontFamily='微软雅黑'; document.body.style.color='#8c959e';", "" });
-                    string script = "";
-                    d.InvokeScript("eval", new object[] { script, "" });
+                    d.InvokeScript("eval", new object[] { "", "" });
                 };
                 d.Navigated += styleBody;
             }
