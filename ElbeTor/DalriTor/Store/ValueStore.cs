@@ -20,13 +20,11 @@ namespace ElbeTor.DalriTor.Store
     /// </summary>
     internal sealed class ValueStore
     {
-        private byte[] tempmd5HashBytes;
-
         #region Fields
         public string AppName = AllaRoSettings.ApplicationNameDirectory;
         string AppCompany = AllaRoSettings.CompanyName;
 
-        private readonly byte[] indeciesEndValue =
+        private readonly byte[] keyIndices =
             new byte[]
             {
                 5, 11, 17, 24, 26,
@@ -44,7 +42,7 @@ namespace ElbeTor.DalriTor.Store
                 203, 205, 207, 209
             };
 
-        private readonly byte[] indeciesPeriod = 
+        private readonly byte[] valueIndices = 
             new byte[]
                 {
                     6, 12, 18, 25, 27,
@@ -120,21 +118,18 @@ namespace ElbeTor.DalriTor.Store
                 // requires after decryption.
                 var buffer = new byte[246];
                 new Random().NextBytes(buffer);
-                string aStr = "";
+                string randomHex = "";
                 foreach (byte item in buffer)
                 {
-                    aStr = aStr + item.ToString("X2");
+                    randomHex = randomHex + item.ToString("X2");
                 }
 
-                byte[] hexStrToArr = UTF8Encoding.UTF8.GetBytes(aStr);
-
-                string mod1 = key;
-                string mod2 = value;
+                byte[] hexStrToArr = UTF8Encoding.UTF8.GetBytes(randomHex);
 
                 // Lengths are stored as two hex digits. For example, the value "15" has length 2
                 // and is stored as "02".
-                string keyLengthHex = mod1.Length.ToString("X2");
-                string valLengthHex = mod2.Length.ToString("X2");
+                string keyLengthHex = key.Length.ToString("X2");
+                string valLengthHex = value.Length.ToString("X2");
 
                 // Position 1-2 holds the value length and position 3-4 holds the key length.
                 // ProcessBytes reads them back from the same positions.
@@ -146,14 +141,14 @@ namespace ElbeTor.DalriTor.Store
 
                 // Each character is cast to a byte, so only characters below 256 survive the round
                 // trip through ProcessBytes.
-                for (int i = 0; i < mod1.Length; i++)
+                for (int i = 0; i < key.Length; i++)
                 {
-                    hexStrToArr[indeciesEndValue[i]] = (byte)mod1[i];
+                    hexStrToArr[keyIndices[i]] = (byte)key[i];
                 }
 
-                for (int i = 0; i < mod2.Length; i++)
+                for (int i = 0; i < value.Length; i++)
                 {
-                    hexStrToArr[indeciesPeriod[i]] = (byte)mod2[i];
+                    hexStrToArr[valueIndices[i]] = (byte)value[i];
                 }
 
                 // The hash covers only the first 120 bytes of the record. Key and value characters
@@ -164,17 +159,17 @@ namespace ElbeTor.DalriTor.Store
                 {
                     sb.Append(hash[i].ToString("x2"));
                 }
-                string result = sb.ToString();
-                var tmp = Encoding.UTF8.GetBytes(result);
+                string hashHex = sb.ToString();
+                var hashHexBytes = Encoding.UTF8.GetBytes(hashHex);
 
                 // The SHA-256 hex string is 64 characters and fills positions 360 to 423. IsValid
                 // reads it back from there.
-                for (int i = 0; i < tmp.Length; i++)
+                for (int i = 0; i < hashHexBytes.Length; i++)
                 {
-                    hexStrToArr[360 + i] = tmp[i];
+                    hexStrToArr[360 + i] = hashHexBytes[i];
                 }
 
-                string str = Encoding.UTF8.GetString(hexStrToArr); 
+                string record = Encoding.UTF8.GetString(hexStrToArr); 
 
                 // The first 16 hex characters of the SID, lowercased and without dashes, form the
                 // key. A record written under one Windows user therefore fails IsValid for another
@@ -182,7 +177,7 @@ namespace ElbeTor.DalriTor.Store
                 EnhancedRijndaelCryptor.DefaultCryptor.Key =
                     SIDHelper.Value.ToLower().Replace("-", "").Substring(0, 16);
 
-                var encryptedHEXChars = EnhancedRijndaelCryptor.DefaultCryptor.Encrypt(StreamHelper.ConvertToMemoryStream(str,null));
+                var encryptedHEXChars = EnhancedRijndaelCryptor.DefaultCryptor.Encrypt(StreamHelper.ConvertToMemoryStream(record,null));
 
                 var bytesToStore = StreamHelper.ConvertToArray(encryptedHEXChars, true); 
 
@@ -510,24 +505,24 @@ namespace ElbeTor.DalriTor.Store
 
                 var decryptedHEXChars = System.Text.UTF8Encoding.UTF8.GetString(sbBytes);
 
-                var holdMyBeer = UTF8Encoding.UTF8.GetBytes(decryptedHEXChars);
+                var recordBytes = UTF8Encoding.UTF8.GetBytes(decryptedHEXChars);
 
        
 
                 // The two hex digits are parsed back into a length. For example, "0A" gives 10.
-                var valLen = Convert.ToInt32((((char)holdMyBeer[1]).ToString()) + (((char)holdMyBeer[2]).ToString()), 16);
+                var valLen = Convert.ToInt32((((char)recordBytes[1]).ToString()) + (((char)recordBytes[2]).ToString()), 16);
                 string valueString = "";
 
-                var keyLen = Convert.ToInt32((((char)holdMyBeer[3]).ToString()) + (((char)holdMyBeer[4]).ToString()), 16);
+                var keyLen = Convert.ToInt32((((char)recordBytes[3]).ToString()) + (((char)recordBytes[4]).ToString()), 16);
                 string keyString = "";
 
                 for (int i = 0; i < valLen; i++)
                 {
-                    valueString += (((char)holdMyBeer[indeciesPeriod[i]]).ToString());
+                    valueString += (((char)recordBytes[valueIndices[i]]).ToString());
                 }
                 for (int i = 0; i < keyLen; i++)
                 {
-                    keyString += (((char)holdMyBeer[indeciesEndValue[i]]).ToString());
+                    keyString += (((char)recordBytes[keyIndices[i]]).ToString());
                 }
 
                 return new Tuple<string, string>(keyString, valueString);
@@ -558,10 +553,10 @@ namespace ElbeTor.DalriTor.Store
 
                 var decryptedHEXChars = System.Text.UTF8Encoding.UTF8.GetString(sbBytes);
 
-                var holdMyBeer = UTF8Encoding.UTF8.GetBytes(decryptedHEXChars);
+                var recordBytes = UTF8Encoding.UTF8.GetBytes(decryptedHEXChars);
 
                 // check for length.
-                if (holdMyBeer.Length != 492)
+                if (recordBytes.Length != 492)
                 {
                     return false;
                 }
@@ -569,24 +564,23 @@ namespace ElbeTor.DalriTor.Store
                 bool returnValue = true;
                 try
                 {
-                    byte[] md5ExpectedBytes = new byte[64];
-                    Array.Copy(holdMyBeer, 360, md5ExpectedBytes, 0, 64);
+                    byte[] expectedHashHex = new byte[64];
+                    Array.Copy(recordBytes, 360, expectedHashHex, 0, 64);
                     // The 64 hex characters become 32 characters whose codes are the hash bytes.
                     // Each code is then converted back to a byte for comparison.
-                    var md5HexStr = HexString2Ascii(System.Text.UTF8Encoding.UTF8.GetString(md5ExpectedBytes));
+                    var expectedHashChars = HexString2Ascii(System.Text.UTF8Encoding.UTF8.GetString(expectedHashHex));
 
-                    byte[] md5Hashed = new byte[32];
+                    byte[] expectedHash = new byte[32];
                     for (int i = 0; i < 32; i++)
                     {
-                        md5Hashed[i] = Convert.ToByte(md5HexStr[i]);
+                        expectedHash[i] = Convert.ToByte(expectedHashChars[i]);
                     }
 
-                    System.Security.Cryptography.SHA256 T = System.Security.Cryptography.SHA256.Create();
-                    var hashedData = T.ComputeHash(holdMyBeer, 0, 120);
+                    var hashedData = SHA256.Create().ComputeHash(recordBytes, 0, 120);
 
                     for (int i = 0; i < 32; i++)
                     {
-                        returnValue &= md5Hashed[i] == hashedData[i];
+                        returnValue &= expectedHash[i] == hashedData[i];
                     }
                 }
                 catch
