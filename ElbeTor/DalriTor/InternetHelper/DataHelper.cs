@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using ElbeTor.VelvoDor.InternetHelper;
 using ElbeTor.VelvoDor.Cryptography;
 using ElbeTor.VelvoDor.WinInterop;
-using ElbeTor.AllaRo.Global;
 using ElbeTor.VelvoDor.SystemInfo;
 using Newtonsoft.Json;
 using ElbeTor.DalriTor.Store;

@@ -1,4 +1,0 @@
-namespace ElbeTor.AllaRo.Global
-{
-    // Framework-wide helpers shared by the ElbeTor parts; DataHelper imports this namespace.
-}
