@@ -1,0 +1,29 @@
+namespace ElbeTor.DalriTor.API
+{
+	public enum ServerErrorTypes
+	{
+		Unknown,
+		EmptyProduct,
+		NoSuchProduct,
+		AbsentUsername,
+		AbsentActivationCode,
+		NeedProductUpgrade,
+		OldKeyUsed,
+		WrongActivationNumber,
+		AlreadyActivated,
+		FailedToReactivate,
+		KeyExpired,
+		InternalServerError,
+		KeyForOtherProduct,
+		UFOTookServer,
+		ReactivationKeyNotFound,
+		BetaOnlyKeyError,
+		ProductVersionExpired,
+		ValidationErrorOnServer,
+		LicenseWasDeactivated,
+		OrderRefunded,
+		SubscriptionWasCanceled,
+		SubscriptionChargeFailed,
+		SubscriptionWasExpired
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ElbeTor.VelvoDor.TimeProvider
+{
+	public interface ITimeProvider
+	{
+		DateTimeOffset UtcNow();
+	}
+}

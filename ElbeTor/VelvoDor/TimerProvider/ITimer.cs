@@ -1,0 +1,13 @@
+using System;
+
+namespace ElbeTor.VelvoDor.TimerProvider
+{
+	public interface ITimer
+	{
+		void Start(double interval);
+
+		void Stop();
+
+		void Action(Action action);
+	}
+}
